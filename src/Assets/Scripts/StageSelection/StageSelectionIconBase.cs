@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class StageSelectionIconBase : MonoBehaviour
+{
+	public StageObject StageObj;
+}

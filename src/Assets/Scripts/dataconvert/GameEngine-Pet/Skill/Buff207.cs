@@ -1,0 +1,12 @@
+using GameEngine.Logic;
+
+namespace GameEngine_Pet.Skill
+{
+	public class Buff207 : BuffAbility
+	{
+		public Buff207()
+		{
+			
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace GameEngine_Pet.Skill
+{
+    public class SkillTypeParameter_v2
+    {
+        public virtual string Description { get; }
+    }
+}

@@ -1,0 +1,8 @@
+public class bgShake : StoryShake
+{
+    public bool Infinity;
+
+    public bgShake()
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class DownloadAudio : MonoBehaviour
+{
+	
+	void Start ()
+	{
+		
+	}
+	
+	void Update ()
+	{
+		
+	}
+}

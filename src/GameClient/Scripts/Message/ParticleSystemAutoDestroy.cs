@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class ParticleSystemAutoDestroy : MonoBehaviour
+{
+    private ParticleSystem ps;
+    
+    public void Start()
+    {
+        ps = GetComponent<ParticleSystem>();
+    }
+    
+    public void Update()
+    {
+        if( ps && !ps.IsAlive() )
+            Destroy(gameObject);
+    }
+}

@@ -1,0 +1,6 @@
+public class EAPIError
+{
+	public EAPIError ()
+	{
+	}
+}

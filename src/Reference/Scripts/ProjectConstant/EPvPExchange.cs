@@ -1,0 +1,6 @@
+public class EPvPExchange
+{
+	public EPvPExchange ()
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CharacterBackpackPageGuide : CharacterBackpackPage {
+		
+	private GameObject _fingerObj;
+}

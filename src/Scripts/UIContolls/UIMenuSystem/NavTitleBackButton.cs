@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class NavTitleBackButton : MonoBehaviour
+{
+    public UILabel TitleLabel;
+    public UIButton BackButton;
+}
