@@ -1,0 +1,99 @@
+// The host example: plays the engine's and the device's part. It starts the game-server stand-in, points GAME_SERVER at it,
+// loads the first scene and runs the frame loop, driven by text commands (click, type, wait, screen, quit).
+using System;
+using System.IO;
+using GameServer;
+using UnityEngine;
+
+namespace Host
+{
+    public sealed class GameHost : IDisposable
+    {
+        public readonly StandInServer Server;
+
+        // serverData: the stand-in server's answers; persistent: the device's storage (persistentDataPath, PlayerPrefs).
+        public GameHost(string serverData, string persistent)
+        {
+            Server = new StandInServer(serverData);
+            Environment.SetEnvironmentVariable("GAME_SERVER", Server.Address);
+            Engine.Reset();
+            Engine.DataFolder = persistent;
+            Application.LoadLevel(0);
+            Engine.Step();
+        }
+
+        // Runs one command line; false when the host should stop.
+        public bool Execute(string line, TextWriter output)
+        {
+            string[] parts = line.Trim().Split(' ', 2);
+            string rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "": return true;
+                case "quit": return false;
+                case "wait":
+                    Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+                case "screen":
+                    output.WriteLine(NGUIScreen.Describe());
+                    break;
+                case "click":
+                    if (!NGUIScreen.Click(Find(rest, output))) output.WriteLine("cannot click " + rest);
+                    Engine.Step();
+                    break;
+                case "type":
+                    int space = FindPathEnd(rest);
+                    if (!NGUIScreen.Type(Find(rest.Substring(0, space), output), rest.Substring(space).TrimStart()))
+                        output.WriteLine("cannot type into " + rest.Substring(0, space));
+                    Engine.Step();
+                    break;
+                default:
+                    output.WriteLine("unknown command: " + parts[0]);
+                    break;
+            }
+            return !Engine.QuitRequested;
+        }
+
+        static GameObject Find(string path, TextWriter output)
+        {
+            GameObject go = GameObject.Find("/" + path.TrimStart('/'));
+            if (go == null) output.WriteLine("no object " + path);
+            return go;
+        }
+
+        // Object names may hold spaces: the path is the longest prefix that names an active object.
+        static int FindPathEnd(string text)
+        {
+            for (int i = text.Length; i > 0; i = text.LastIndexOf(' ', i - 1))
+                if ((i == text.Length || text[i] == ' ') && GameObject.Find("/" + text.Substring(0, i).TrimStart('/')) != null) return i;
+            int first = text.IndexOf(' ');
+            return first < 0 ? text.Length : first;
+        }
+
+        public void Dispose() { Server.Dispose(); }
+    }
+
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string data = Environment.GetEnvironmentVariable("GAME_DATA") ?? FindUp(Path.Combine("stubs", "GameServer", "data"));
+            string persistent = Environment.GetEnvironmentVariable("GAME_PERSISTENT") ?? Path.Combine(Path.GetTempPath(), "game-host");
+            TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            using (GameHost host = new GameHost(data, persistent))
+            {
+                string line;
+                while ((line = input.ReadLine()) != null && host.Execute(line, Console.Out)) { }
+            }
+            return 0;
+        }
+
+        static string FindUp(string relative)
+        {
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
+                    if (Directory.Exists(Path.Combine(d.FullName, relative))) return Path.Combine(d.FullName, relative);
+            return relative;
+        }
+    }
+}

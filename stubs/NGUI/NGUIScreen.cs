@@ -1,0 +1,80 @@
+// For the host (no NGUI counterpart): the player's tap and typing on an object, and the screen as text lines.
+using System.Collections.Generic;
+using System.Text;
+using UnityEngine;
+
+public static class NGUIScreen
+{
+    // A tap on the object as UICamera delivers it: OnPress(true), OnPress(false), OnClick. False (and nothing sent) when the
+    // object is inactive, its collider is off or its UIButton is not enabled.
+    public static bool Click(GameObject go)
+    {
+        if (go == null || !go.activeInHierarchy) return false;
+        UIButton button = go.GetComponent<UIButton>();
+        if (button != null && !button.isEnabled) return false;
+        Collider collider = go.GetComponent<Collider>();
+        if (collider != null && !collider.enabled) return false;
+
+        UICamera.current = Object.FindObjectOfType<UICamera>();
+        UICamera.currentTouch = new UICamera.MouseOrTouch { current = go };
+        UICamera.hoveredObject = go;
+        try
+        {
+            UICamera.Notify(go, "OnPress", true);
+            UICamera.selectedObject = go;
+            UICamera.Notify(go, "OnPress", false);
+            UICamera.Notify(go, "OnClick", null);
+        }
+        finally
+        {
+            UICamera.currentTouch = null;
+            UICamera.current = null;
+        }
+        return true;
+    }
+
+    // Typing into the object's UIInput: it is selected, takes the text, and submits it. False when there is no active input.
+    public static bool Type(GameObject go, string text)
+    {
+        UIInput input = go != null && go.activeInHierarchy ? go.GetComponent<UIInput>() : null;
+        if (input == null) return false;
+        input.isSelected = true;
+        input.value = text;
+        input.Submit();
+        return true;
+    }
+
+    // One line per shown widget, in hierarchy order: "<path from the root>: <label text | sprite name | texture name | input value>".
+    // Widgets that are disabled, on inactive objects or fully transparent (their own alpha times that of the rects above) are left out.
+    public static string Describe()
+    {
+        List<string> lines = new List<string>();
+        foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
+        {
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            {
+                string shown = Shown(mb);
+                if (shown != null) lines.Add(Path(go.transform) + ": " + shown.Replace("\r\n", "\\n").Replace("\n", "\\n"));
+            }
+        }
+        return string.Join("\n", lines);
+    }
+
+    static string Shown(MonoBehaviour mb)
+    {
+        if (mb is UIInput input) return input.enabled ? input.value : null;
+        if (!(mb is UIWidget w) || !w.enabled || w.finalAlpha <= 0.001f) return null;
+        if (w is UILabel label) return label.text;
+        if (w is UISprite sprite) return sprite.spriteName;
+        if (w is UITexture texture) return texture.mainTexture != null ? texture.mainTexture.name : "";
+        if (w is UI2DSprite sprite2D) return sprite2D.sprite2D != null ? sprite2D.sprite2D.name : "";
+        return null;
+    }
+
+    static string Path(Transform t)
+    {
+        StringBuilder path = new StringBuilder(t.name);
+        for (Transform p = t.parent; p != null; p = p.parent) path.Insert(0, p.name + "/");
+        return path.ToString();
+    }
+}

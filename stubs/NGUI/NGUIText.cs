@@ -1,0 +1,24 @@
+// Stand-in for NGUI's NGUIText: text alignment and an estimate of glyph widths (no font is ever rasterized).
+using UnityEngine;
+
+public static class NGUIText
+{
+    public enum Alignment { Automatic, Left, Center, Right, Justified }
+
+    // The font and size of the label processed last.
+    public static Font dynamicFont;
+    public static int fontSize = 16;
+
+    // Full-width characters (CJK, kana, emoji, wide spaces) take the whole size, the others half of it.
+    public static float GetGlyphWidth(int ch, int prev)
+    {
+        return IsWide(ch) ? fontSize : fontSize * 0.5f;
+    }
+
+    internal static bool IsWide(int ch)
+    {
+        return ch >= 0x1100 && (ch <= 0x115F || ch >= 0x2000 && ch <= 0x200B || ch >= 0x2E80 && ch <= 0xA4CF
+            || ch >= 0xAC00 && ch <= 0xD7A3 || ch >= 0xD800 && ch <= 0xDFFF || ch >= 0xF900 && ch <= 0xFAFF || ch >= 0xFE30 && ch <= 0xFE4F
+            || ch >= 0xFF00 && ch <= 0xFF60 || ch >= 0xFFE0 && ch <= 0xFFE6);
+    }
+}
