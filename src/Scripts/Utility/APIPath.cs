@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class APIPath
 {
-    public static readonly string MAIN_DOMAIN = "203.0.113.10";
+    public static readonly string MAIN_DOMAIN = System.Environment.GetEnvironmentVariable("GAME_SERVER") ?? "203.0.113.10";
     public static string API_VERSION = "api/";
     public static readonly string API_MAIN_DOMAIN = "http://" + MAIN_DOMAIN + "/";
     public static string API_SUBSERVER_DOMAIN = string.Empty;

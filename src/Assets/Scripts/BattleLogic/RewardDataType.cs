@@ -1,0 +1,4 @@
+public static class RewardDataType
+{
+	public const RewardType GOLD_AMOUNT = RewardType.Gold;
+}

@@ -1,0 +1,4 @@
+// The puzzle core's logger, imported there as Debug; that part logs nothing.
+public static class QuaveNor
+{
+}

@@ -1,0 +1,5 @@
+public struct APIError
+{
+	public APIErrorCode code;
+	public string message;
+}
