@@ -183,7 +183,7 @@ public class GuildBuildingUpgradePage : PopupPageContainer {
 		Hashtable table = new Hashtable();
 		table.Add("data", param);
 
-		Utility.showLoadingIndicator(forceOn: false, delay: 0f);
+		Utility.showLoadingIndicator(isFullLoading: false, showIconDelay: 0f);
 		APIRequest request = new APIRequest(APIPath.GuildBuildingUpdate, NetworkHandler.HTTP_METHOD_POST, table);
 		APIRequester.OnAPISuccessResponse successCB = delegate(SimpleJSON.JSONNode responseObject) {
 

@@ -154,7 +154,7 @@ public class GuildDonateCell : ListEleBase {
 	/// Raises the confirm donate clicked event.
 	/// </summary>
 	private void OnConfirmDonateClicked() {
-		Utility.showLoadingIndicator(false, delay:0.5f);
+		Utility.showLoadingIndicator(false, showIconDelay:0.5f);
 
 		Hashtable ht = new Hashtable();
 		ht.Add("oblation_id", (int)this.DonateType);

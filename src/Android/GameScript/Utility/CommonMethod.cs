@@ -8,7 +8,7 @@ public class CommonMethod
 	protected static float fps = 0.0f;
 	protected static int frameCount = 0;
 
-	public static TweenAlpha faldInOut(GameObject target, float alpha, float duration, float delay, UITweener.Style style , UITweener.Method method = UITweener.Method.Linear, EventDelegate.Callback endEvent = null)
+	public static TweenAlpha faldInOut(GameObject target, float alpha, float duration, float delay = 0f, UITweener.Style style = UITweener.Style.Once, UITweener.Method method = UITweener.Method.Linear, EventDelegate.Callback endEvent = null)
 	{
 		TweenAlpha fader = TweenAlpha.Begin(target, duration, alpha);
 		fader.style = style;
@@ -18,7 +18,7 @@ public class CommonMethod
 		return fader;
 	}
 
-	public static TweenScale scaleTo(GameObject target, Vector3 scale, float duration, float delay, UITweener.Style style , UITweener.Method method = UITweener.Method.Linear, EventDelegate.Callback endEvent = null)
+	public static TweenScale scaleTo(GameObject target, Vector3 scale, float duration, float delay = 0f, UITweener.Style style = UITweener.Style.Once, UITweener.Method method = UITweener.Method.Linear, EventDelegate.Callback endEvent = null)
 	{
 		TweenScale scaler = TweenScale.Begin(target, duration, scale);
 		scaler.style = style;
@@ -28,7 +28,7 @@ public class CommonMethod
 		return scaler;
 	}
 
-	public static TweenColor TintTo(GameObject target, Color color, float duration, float delay, UITweener.Style style, EventDelegate.Callback endEvent = null)
+	public static TweenColor TintTo(GameObject target, Color color, float duration, float delay = 0f, UITweener.Style style = UITweener.Style.Once, EventDelegate.Callback endEvent = null)
 	{
 		TweenColor tnt = TweenColor.Begin(target, duration, color);
 		tnt.style = style;
@@ -37,7 +37,7 @@ public class CommonMethod
 		return tnt;
 	}
 
-	public static TweenPosition moveTo(GameObject target, Vector3 pos, float duration, float delay, UITweener.Style style , UITweener.Method method = UITweener.Method.Linear, EventDelegate.Callback endEvent = null)
+	public static TweenPosition moveTo(GameObject target, Vector3 pos, float duration, float delay = 0f, UITweener.Style style = UITweener.Style.Once, UITweener.Method method = UITweener.Method.Linear, EventDelegate.Callback endEvent = null)
 	{
 		TweenPosition tm = TweenPosition.Begin(target, duration, pos);
 		tm.style = style;

@@ -261,5 +261,6 @@ public abstract class PageControllerBase : MonoBehaviour
         fitHeight = 1,
         full = 2,
         fixedAspect = 3,
+        fitStretch = full,
     }
 }

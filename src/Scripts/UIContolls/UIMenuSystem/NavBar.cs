@@ -59,6 +59,7 @@ public class NavBar : MonoBehaviour
 		_6FullScreen = 6,
 		_7HiddenTitleOnly = 7,
 		_8HiddenChatWithAllBars = 8,
+		Normal = _0Normal, Single = _1HiddenBottomBar, _1LeaveGame = _1HiddenBottomBar,
 	}
 
 	public enum TtileBarUIMode
@@ -68,6 +69,7 @@ public class NavBar : MonoBehaviour
 		_2RightConfirmBtn,
 		LeftBtn,
 		RightBtn,
+		HiddenAllFunBtn = _0HiddenAllFunButton,
 	}
 
 	public enum NavigateMode

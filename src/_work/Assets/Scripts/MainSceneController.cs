@@ -119,6 +119,7 @@ public class MainSceneController : MonoBehaviour {
 	public GameObject multiSummonResult;
 
 	public StoryPlayer storyPlayer;
+	public List<TeamateData> FriendsTeamates { get { return APIBattleFriends.Share.friendHelperList; } }
 	#endregion
 	#region Chapter Maps
 	public Dictionary<string, Texture> dict_ChapterMaps = new Dictionary<string, Texture>();

@@ -454,7 +454,7 @@ public class FriendSelectionPage : PageControllerBase
 			yield return StartCoroutine(this.CreateCells());
 		}
 		
-        NavBar.shardedNavBar.setupTitleBarMode(NavBar.TtileBarUIMode._1SortFilterButton, sortFilterPrefab, SummonedPetFilterPopup.StringBySortingEnum(current_sortList[0]), forceResetButtonStatus: true);
+        NavBar.shardedNavBar.setupTitleBarMode(NavBar.TtileBarUIMode._1SortFilterButton, sortFilterPrefab, SummonedPetFilterPopup.StringBySortingEnum(current_sortList[0]), showNow: true);
 		this.startupTitleUIMode = NavBar.TtileBarUIMode._1SortFilterButton;
 		
 		TutorialStepID currentTutorialStep = TutorialManager.CurrentTutorial.CurrentTutorialStep();

@@ -511,17 +511,17 @@ public class PVPBattlePage : MonoBehaviour
         {
             Utility.ShowConfirmPurchaseDialog(
                 title: Localization.Get("reset") + Localization.Get("challengeRemain"),
-                content: Localization.Get("reset"),
-                costType: RewardType.Gem,
-                costValue: refillCost,
-                onConfirm: OnConfirmRefillCLick
+                actionString: Localization.Get("reset"),
+                rewardType: RewardType.Gem,
+                cost: refillCost,
+                confirmCallback: OnConfirmRefillCLick
             );
         }
         else
         {
             Utility.ShowAlertMessageBox(
                 title: Localization.Get("reset") + Localization.Get("challengeRemain"),
-                content: Localization.Get("challengeNoRemain")
+                message: Localization.Get("challengeNoRemain")
             );
         }
     }
@@ -576,8 +576,8 @@ public class PVPBattlePage : MonoBehaviour
         {
             Utility.ShowAlertWithCancel(
                 title: "防守隊編輯",
-                content: "請先編輯防守隊伍再進行挑戰!",
-                onConfirmClick: () => {
+                message: "請先編輯防守隊伍再進行挑戰!",
+                onConfirm: () => {
                     OnBtnDefTeamClick();
                 }
             );
@@ -615,10 +615,10 @@ public class PVPBattlePage : MonoBehaviour
         }
         Utility.ShowConfirmPurchaseDialog(
             title: Localization.Get("reset") + Localization.Get("challengeCoolDown"),
-            content: Localization.Get("reset"),
-            costType: RewardType.Gem,
-            costValue: coolDownReduceCost,
-            onConfirm:() => {
+            actionString: Localization.Get("reset"),
+            rewardType: RewardType.Gem,
+            cost: coolDownReduceCost,
+            confirmCallback:() => {
                 ChallengeCDReduce();
             }
         );

@@ -446,7 +446,7 @@ public class PetDetailPage_v2 : PageControllerBase
 				// Prevent disabled caused bugs.
 				this.kizuna.gameObject.SetActive (true);
 
-				Utility.ResetRenderOrder (this.kizuna.gameObject, renderQueue : 210);
+				Utility.ResetRenderOrder (this.kizuna.gameObject, order : 210);
 				this.kizuna.SetMe (this.petID);
 				this.kizuna.OpenPopup ();
 			} else {

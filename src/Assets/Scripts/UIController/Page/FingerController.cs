@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// The pointing finger of the tutorial layer.
+public class FingerController : MonoBehaviour
+{
+}

@@ -1,0 +1,4 @@
+public enum PagesManagerLayerMaskColor
+{
+    None, White, Black
+}

@@ -1,0 +1,4 @@
+public enum GuideDialogPosition
+{
+    Top, Center, Bottom
+}

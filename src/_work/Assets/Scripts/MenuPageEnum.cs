@@ -1,0 +1,4 @@
+public enum MenuPageEnum
+{
+    Main, ChapterMap, Team, Summon, Shop, Guild, Friend
+}
