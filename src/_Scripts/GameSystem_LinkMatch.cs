@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using SimpleJSON;
+using GameEngine_Pet.Skill;
 using DigitalRuby.ThunderAndLightning;
 
 public class GameSystem_LinkMatch : CoreGameSystem

@@ -74,6 +74,7 @@ namespace UnityEngine
     {
         public Texture mainTexture { get; set; }
         public Vector2 mainTextureOffset { get; set; }
+        public Shader shader { get; set; }
         public void SetFloat(string property, float value) { }
         public void SetColor(string property, Color value) { }
     }

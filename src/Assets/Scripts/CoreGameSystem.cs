@@ -467,7 +467,7 @@ public partial class CoreGameSystem : MonoBehaviour
             {
                 if (remain == pet.runtimeSkill.BuildUpSkillCD())
                 {
-                    List<GameEngine_Pet.Skill.BuildUpSkill> buffList = pet.GetAllBuffs<GameEngine_Pet.Skill.BuildUpSkill>();
+                    List<GameEngine_Pet.Skill.BuildUpSkill> buffList = new List<GameEngine_Pet.Skill.BuildUpSkill>(pet.GetAllBuffs<GameEngine_Pet.Skill.BuildUpSkill>());
                     if (buffList.Count > 0)
                     {
                         EnemyAimingTarget(pet);
@@ -475,7 +475,7 @@ public partial class CoreGameSystem : MonoBehaviour
                         {
                             yield return new WaitForSeconds(2f);
                         }
-                        startSkillPlay(pet);
+                        petSkillPlay(pet);
                         yield break;
                     }
                 }

@@ -12,6 +12,7 @@ public class PetSerializedData_v2 : CharacterBaseInfo_v2
 {
     public string SerialId;
     public string UserID;
+    public string common_id { get { return pet_id; } }
 
     public SecretInt FullHP = 1;
     public SecretInt CurrentHP = 1;

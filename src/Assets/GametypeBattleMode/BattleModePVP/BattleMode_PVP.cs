@@ -66,7 +66,7 @@ public class BattleMode_PVP : BattleMode
             if (icon != null)
             {
                 icon.transform.localPosition = new Vector3(x[idx], y[idx], 0);
-                icon.setupIcon(pet.PetData, PetIconController_v2.Mode.BattleIconPVP, isFriend: true);
+                icon.setupIcon(pet.PetData, PetIconController_v2.Mode.BattleIconPVP, isPVPMode: true);
             }
         }
 

@@ -158,7 +158,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		
 		foreach (var p in pets) {
 			var acceptedBlocks = p.AcceptedBlocks ();
-			if (acceptedBlocks.Contains (b._type) || (includeItem && b.isSpecialBlock ())) {
+			if (acceptedBlocks.Contains ((BlockType)b._type) || (includeItem && b.isSpecialBlock ())) {
 				var p0 = ((BattleMode_LinkGame)Mode).GetAttackParticle ();
 				if (p0 != null) {
 					p0.Reset ();
@@ -396,7 +396,7 @@ public partial class CoreGameSystem : MonoBehaviour
 				var tmpObj = obj;
 				tmpObj.transform.parent = _PetHoldEnemys.transform;
 				var standBy = Mode.info.standbyPositions[index];
-				tmpObj.setStandByPostion(standBy, true);
+				tmpObj.setStandByPostion(standBy);
 
 				pet = tmpObj._petObject.GetComponent<Pet>();
 				pet.core = this;
@@ -468,7 +468,7 @@ public partial class CoreGameSystem : MonoBehaviour
 			createGodPanelObject (waveObj.GodPets [0], true, delegate(PetPanel obj) {
 				var tmpObj = obj;
 				tmpObj.transform.parent = _PetHoldEnemys.transform;
-				tmpObj.setStandByPostion(Mode.info.enemyGodPositions[0], true);
+				tmpObj.setStandByPostion(Mode.info.enemyGodPositions[0]);
 				var pet = tmpObj._petObject.GetComponent<Pet>();
 				pet.core = this;
 				pet.transform.localScale = petScale;

@@ -546,7 +546,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 		foreach (var buff in attacker.GetAllBuffs<GameEngine_Pet.Skill.BuffPositive.Vampire>(true, true, true)) {
 			int healing = Mathf.FloorToInt(damage * buff.percent);
 			if (!attacker.IsEnemy) {
-				healOnPlayer(healing);
+				healOnPlayer(healing, attacker);
             }
             if(IsPVPBattle) {
 				this.healOnEnemyTeam(healing);

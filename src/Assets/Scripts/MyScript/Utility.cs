@@ -79,6 +79,14 @@ public class Utility : MonoBehaviour
     {
     }
 
+    public static void LogWarning(System.Object msg)
+    {
+    }
+
+    public static void LogMethodName()
+    {
+    }
+
     public static void WriteLogFile(string filename, string logMessage)
     {
         string path = Application.persistentDataPath + "/" + filename + ".log";

@@ -74,7 +74,7 @@ public class BattleSkill
 
             if (checkStatus && pet != null)
             {
-                foreach (var status in pet.GetAllBuffs<GameEngine_Pet.Skill.Status_MaxCD>(isIncludingTeam: true))
+                foreach (var status in pet.GetAllBuffs<GameEngine_Pet.Skill.Status_MaxCD>())
                 {
                     val = status.GetCD(val);
                 }
@@ -127,6 +127,10 @@ public class BattleSkill
         SetSkillCD(newCD);
         return newCD;
     }
+
+    public bool IsPrioritySkill() { return HasSkill && skill.PetSkillType == GameEngine_Pet.Skill.SkillType.Active; }
+    public bool HasOccasionalSkill() { return HasSkill && skill.Properties.Exists(p => p.Conditions.Count > 0); }
+    public int BuildUpSkillCD() { return GetSkillCD(); }
 
     public void RestoreSkillCD()
     {

@@ -6,6 +6,10 @@ using System;
 #region Table Type
 public enum BlockType
 {
+	NONE = 0,
+	ANY_COLOR = 998,
+	EMPTY_BLOCK = 100,
+	Chest = 300,
 
 	//Base
 
@@ -37,6 +41,10 @@ public enum BlockType
 	MATCHED_1LINE = 211,
 	MATCHED_2LINES = 212,
 	MATCHED_3LINES = 213,
+	MATCHED_XCROSS = 214,
+	SPECIAL_BLOCK_1LINE = MATCHED_1LINE,
+	SPECIAL_BLOCK_2LINES = MATCHED_2LINES,
+	SPECIAL_BLOCK_MOVE3LINES = MATCHED_3LINES,
 
 	// HEAL : 治癒心
 	MATCHED_HEAL1 = 231,
@@ -47,12 +55,20 @@ public enum BlockType
 	MATCHED_THUNDER1 = 241,
 	MATCHED_THUNDER2 = 242,
 	MATCHED_THUNDER3 = 243,
+	SPECIAL_BLOCK_THUNDER1 = MATCHED_THUNDER1,
 
 	// BOMB : 炸彈
 	SPECIAL_BOMB = 220,
 	MATCHED_BOMB1 = 221,
 	MATCHED_BOMB2 = 222,
 	MATCHED_BOMB3 = 223,
+	SPECIAL_BLOCK_BOMB1 = MATCHED_BOMB1,
+	SPECIAL_BLOCK_BOMB1_X = MATCHED_BOMB2,
+	SPECIAL_BLOCK_BOMB3 = MATCHED_BOMB3,
+	SPECIAL_BLOCK_INDEX = SPECIAL,
+	MATCHED_MULTI_COLOR = 260,
+	COLOR_SWITCHER = 270,
+	I_SHINING = 280,
 
 	// DROP BLOCK : 掉落阻礙
 	SPECIAL_DROP = 250,
@@ -60,6 +76,8 @@ public enum BlockType
 
 	// ENEMY : 敵方block
 	ENEMY = 400,
+	DEATH_BLOCK = 401,
+	ICE_BLOCK = 411,
 }
 #endregion
 
@@ -427,6 +445,8 @@ public class Block : MonoBehaviour
 			yield return eof;
 		}
 	}
+
+	public BlockType getType () { return (BlockType)_type; }
 
 	public bool isBaseBlock ()
 	{

@@ -5,7 +5,7 @@ using DG.Tweening;
 using GameStruct;
 using GameEnum;
 using GameInit;
-using Utility;
+using static Utility;
 using GameEngine_Pet;
 using GameEngine_Pet.Skill;
 using GameEngine_Pet.Equip;
@@ -19,7 +19,7 @@ using GameBase.Network;
 public partial class CoreGameSystem : MonoBehaviour {
 
   #region 數值攻換屬性
-  protected Buff215 SAC215(GameEngine_Pet.Pet pet, EffectProperty_v2 pp, Pet target, Boolean isPassive)
+  protected Buff215 SAC215(Pet pet, EffectProperty_v2 pp, Pet target, Boolean isPassive)
   {
       int times = Mathf.FloorToInt((float)pp.AffectValues[3].Value);
       int unit = pp.AffectUnits[2].ID;
@@ -34,7 +34,7 @@ public partial class CoreGameSystem : MonoBehaviour {
   }
 
 
-  protected BlockSwapTrigger SAC2021(GameEngine_Pet.Pet pet, EffectProperty_v2 pp)
+  protected BlockSwapTrigger SAC2021(Pet pet, EffectProperty_v2 pp)
   {
       int needValue = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
       int needBlock = pp.AffectRunes[0].ID;
@@ -54,7 +54,7 @@ public partial class CoreGameSystem : MonoBehaviour {
   }
 
 
-  protected BlockSwapTrigger SAC2022(GameEngine_Pet.Pet pet, EffectProperty_v2 pp)
+  protected BlockSwapTrigger SAC2022(Pet pet, EffectProperty_v2 pp)
   {
       int needValue = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
       int needBlock = pp.AffectRunes[0].ID;
@@ -74,7 +74,7 @@ public partial class CoreGameSystem : MonoBehaviour {
   }
 
 
-  protected BlockSwapTrigger SAC2023(GameEngine_Pet.Pet pet, EffectProperty_v2 pp)
+  protected BlockSwapTrigger SAC2023(Pet pet, EffectProperty_v2 pp)
   {
       int needValue = Mathf.FloorToInt((float)pp.AffectValues[0].Value);
       int needBlock = pp.AffectRunes[0].ID;

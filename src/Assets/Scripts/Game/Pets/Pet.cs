@@ -305,6 +305,11 @@ public class Pet : MonoBehaviour {
     public bool isSkillHit;
     public bool skipCutScene;
     public bool kizunaOpen ;
+    public int PriorityAttack;
+    public int enemySpecialBlock;
+    public UISprite uiSprite { get { return GetComponent<UISprite>(); } }
+    public bool FirstAttackSpecial() { return PriorityAttack > 0; }
+    public bool CanCastSkill() { return !negative.Silenced && !negative.Sleep; }
     public bool IsPreviewMode = false;
 	public CurrentRoundAttack CurrentNormalAttack;
 	public CurrentRoundAttack CurrentSkillAttack;
@@ -1678,11 +1683,11 @@ public class Pet : MonoBehaviour {
         }
     }
     
-    public void setIsEnemy(bool flag) {
+    public void setIsEnemy(bool flag, bool flip = true) {
         IsPlayer = !(flag);
         IsEnemy = flag;
         
-        if (flag) {
+        if (flag && flip) {
             Vector3 current = this.gameObject.transform.localScale;
             this.gameObject.transform.localScale = new Vector3(-current.x, current.y, current.z);
         }

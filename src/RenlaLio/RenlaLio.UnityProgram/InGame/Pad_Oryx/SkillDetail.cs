@@ -1,5 +1,6 @@
 using UnityEngine;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 
 public class SkillDetail : MonoBehaviour {
     public int index;

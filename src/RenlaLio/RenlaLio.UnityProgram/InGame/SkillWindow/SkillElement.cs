@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 using Common;
 
 public class SkillElement : MonoBehaviour

@@ -10,6 +10,9 @@ namespace GameEngine_Pet.Skill
 		{
 		}
 
+		// the heal held back until the round cycle ends
+		public void BuffRemainRound(int round) { if (heal > 0f) Heal(pet, heal); }
+
 		protected void Heal(Pet pet, float heal)
 		{
 			if (pet.IsPlayer)

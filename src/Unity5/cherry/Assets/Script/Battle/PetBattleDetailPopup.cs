@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using System;
 using GameEngine_Pet;
+using Skill = GameEngine_Pet.Skill;
 using GameEngine_Battle;
 using GameEngine_Pet.Skill;
 

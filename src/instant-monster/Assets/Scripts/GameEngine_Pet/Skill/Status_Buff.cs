@@ -49,7 +49,7 @@ namespace GameEngine_Pet.Skill
             return string.Empty;
         }
 
-        public virtual bool ActiveBuff(bool active)
+        public virtual bool ActiveBuff(bool active = true)
         {
             if (active && !readyDisplayed)
             {

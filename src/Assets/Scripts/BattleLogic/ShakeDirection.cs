@@ -1,0 +1,1 @@
+public enum ShakeDirection { Anywhere, Vertical, Horisonal }

@@ -1,0 +1,4 @@
+namespace GameEngine_Battle
+{
+	public enum MaterialType { NO_TYPE, COINS, EXP, Item, Pet }
+}

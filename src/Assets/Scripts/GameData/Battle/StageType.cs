@@ -1,0 +1,4 @@
+namespace GameEngine_Battle
+{
+	public enum StageType { Story, Normal, Elite, Evo, Coop, GuildCoop, Event }
+}

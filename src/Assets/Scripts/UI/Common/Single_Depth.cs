@@ -1,0 +1,1 @@
+public enum Single_Depth { CATALOG_MENU = 20 }

@@ -1,0 +1,1 @@
+public enum CharacterPos { left, right, center }

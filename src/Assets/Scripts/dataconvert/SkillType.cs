@@ -1,0 +1,4 @@
+namespace GameEngine_Pet.Skill
+{
+	public enum SkillType { Active, Passive, Resonance, PVP }
+}

@@ -1,0 +1,1 @@
+public enum SkillSettings { skill_base_info }

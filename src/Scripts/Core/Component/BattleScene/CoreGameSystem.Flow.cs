@@ -1,0 +1,251 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using SimpleJSON;
+using GameEngine_Battle;
+
+// the battle's course: refilling the board, the waves, the end of the battle and its report
+public partial class CoreGameSystem : MonoBehaviour
+{
+	protected bool _firstDropSpecial;
+	protected bool _firstSwapSpecial;
+	Vector3 shakeOrigin;
+
+	#region Board
+	protected internal virtual void displayAvailableBlocks() { }
+
+	protected virtual bool comboDestroy() { return false; }
+
+	protected virtual void onBlockDropDownFinished() { displayAvailableBlocks(); }
+
+	// drops the blocks into the holes of each column and fills the top with new ones
+	protected IEnumerator updateEmptyFill(bool notify)
+	{
+		refillingBlocks = true;
+		int w = _tiles.GetLength(0), h = _tiles.GetLength(1);
+		for (int x = 0; x < w; x++)
+		{
+			int to = h - 1;
+			for (int y = h - 1; y >= 0; y--)
+			{
+				Block b = _tiles[x, y];
+				if (b == null) continue;
+				if (y != to) DropTo(b, x, y, to);
+				to--;
+			}
+			for (int y = to; y >= 0; y--)
+			{
+				Block b = pushNewItem(NextDropIndex(), x, true);
+				if (b == null) break;
+				b.transform.localPosition = (Vector3)blocks.GetStartPosition(x) + (Vector3)blocks.upOffset * (to - y);
+				DropTo(b, x, 0, y);
+			}
+		}
+		while (isBlocksMoveToAnim()) yield return null;
+		refillingBlocks = false;
+		if (notify) onBlockDropDownFinished();
+		else _onFinishedBlocksDropDown = true;
+	}
+
+	void DropTo(Block b, int x, int from, int to)
+	{
+		_tiles[x, from] = null;
+		_tiles[x, to] = b;
+		b.SetPosition(x, to);
+		b.moveTo(blocks.GetPosition(x, to), 1f);
+	}
+
+	// the prefab index (or special type) of the next block to drop: the guide's scripted drops first
+	int NextDropIndex()
+	{
+		BlockType drop = isGuide && modeTutorialGuide != null ? modeTutorialGuide.NextDrop() : BlockType.NONE;
+		if (drop != BlockType.NONE) return (int)drop > 200 ? (int)drop : (int)drop - 1;
+		if (blockBalancer.ShouldHeal()) return (int)BlockType.MATCHED_HEAL1;
+		return blockBalancer.NextBase();
+	}
+
+	internal void showMoveCountDownAnimation(Action done)
+	{
+		StartCoroutine(MoveCountDown(done));
+	}
+
+	IEnumerator MoveCountDown(Action done)
+	{
+		TweenScale.Begin(_moveCountLabel.gameObject, 0.15f, Vector3.one * 1.3f);
+		yield return new WaitForSeconds(0.15f);
+		TweenScale.Begin(_moveCountLabel.gameObject, 0.15f, Vector3.one);
+		yield return new WaitForSeconds(0.15f);
+		if (done != null) done();
+	}
+	#endregion
+
+	#region Pets
+	internal void checkPlayerPetsSkillReady(Pet only = null)
+	{
+		foreach (Pet pet in _playerPets)
+		{
+			if (pet == null || (only != null && pet != only) || !pet.runtimeSkill.HasSkill) continue;
+			int cd = pet.GetSkillCD();
+			pet.runtimeSkill.isSkillReady = cd <= 0 && pet.CanCastSkill();
+			if (pet.battleIcon != null) pet.battleIcon.SetSkillCDValue(cd);
+		}
+	}
+
+	// marks the pets an enemy is about to hit
+	protected void EnemyAimingTarget(Pet pet)
+	{
+		foreach (Pet target in pet.attackTargets)
+			if (target != null && target.targetMarker != null) target.targetMarker.On();
+	}
+
+	// a guild boss keeps the HP the other members left it with
+	protected void AdjustWorldBossStatus(Pet pet)
+	{
+		int hp = pet.PetData.CurrentHP;
+		if (hp > 0) pet.setHP(Mathf.Min(hp, pet.GetMaxHP(true)));
+	}
+
+	protected void updateShakingScreen()
+	{
+		if (_camera == null) return;
+		if (_pShakingScreen <= 0f && _fShakingScreen <= 0f) return;
+		if (shakeOrigin == Vector3.zero) shakeOrigin = _camera.transform.localPosition;
+		_pShakingScreen -= Time.deltaTime;
+		_fShakingScreen -= Time.deltaTime;
+		float range = _pShakingScreen > 0f ? _pShakeRange : _fShakingScreen > 0f ? _fShakeRange : 0f;
+		float dx = _pShakingScreen > 0f && _pShakeDirection == ShakeDirection.Vertical ? 0f : UnityEngine.Random.Range(-range, range);
+		float dy = _pShakingScreen > 0f && _pShakeDirection == ShakeDirection.Horisonal ? 0f : UnityEngine.Random.Range(-range, range);
+		_camera.transform.localPosition = shakeOrigin + new Vector3(dx, dy, 0f);
+		if (range <= 0f) _camera.transform.localPosition = shakeOrigin;
+	}
+	#endregion
+
+	#region Waves
+	// once a wave's enemies are gone the team walks on to the next wave, or the battle is won
+	protected void updateWorking()
+	{
+		if (_gameEnd || (_gameState != GameState.GAME_ENTRY && _gameState != GameState.GAME_WORK)) return;
+		if (coNextWave != null || !isAllEnemyDead()) return;
+		if ((int)Mode.wave > 0 && Mode.IsAllWaveClear())
+		{
+			changeGameState(GameState.GAME_WORKING);
+			StartCoroutine(GameClear());
+		}
+		else
+		{
+			coNextWave = StartCoroutine(NextWave());
+		}
+	}
+
+	protected virtual IEnumerator NextWave()
+	{
+		changeGameState(GameState.GAME_WORKING);
+		Mode.NextWave();
+		createEnemyPets();
+		int wave = Mathf.Clamp((int)Mode.wave - 1, 0, _waves.Count - 1);
+		_isBossWave = !IsPVPBattle && _waves[wave].isBossWave;
+		if (_isBossWave) Mode.PlayBGM();
+		_top_field.GetComponent<Field>().transitionOn(true);
+		yield break;
+	}
+	#endregion
+
+	#region Battle end
+	// reports the battle to the server, then hands its answer on (null if the report failed)
+	protected virtual void battleEnd(Action<JSONNode> callback)
+	{
+		bool isWin = callback != null && callback.Equals((Action<JSONNode>)afterBattleWin);
+		BattleObject battle = _currentBattle;
+		string path;
+		if (IsPVPBattle) path = APIPath.PVP_BattleEnd.Replace("%BATTLE_ID%", battle.BattleId);
+		else if (IsCoopBattle || IsGuildBoss) path = APIPath.CoopBattleEnd.Replace("%BATTLE_COOP_ID%", battle.Meta.BattleCoopId);
+		else path = APIPath.BattleEnd.Replace("%BATTLE_ID%", battle.BattleId);
+
+		JSONNode report = JSON.Parse("{}");
+		report.Add("battle_log_id", battle.Meta.BattleLogId);
+		report.Add("is_win", isWin ? "1" : "0");
+		report.Add("round", ((int)Mode.roundTotal).ToString());
+		report.Add("max_combo", Mode.comboHighest.ToString());
+		report.Add("max_damage", ((int)Mode.damageHighest).ToString());
+		report.Add("reborn", ((int)Mode.reborn).ToString());
+		JSONNode missions = JSON.Parse("[]");
+		_newCompletionMissions.Clear();
+		if (isWin && IsNormalBattle && modeNormal != null && modeNormal.missionMarker != null)
+		{
+			foreach (BattleMission mission in battle.Meta.Missions)
+			{
+				if (!modeNormal.missionMarker.IsComplete(mission.MissionId)) continue;
+				missions.Add(mission.SerialId);
+				_newCompletionMissions[mission.MissionId] = 1;
+			}
+			report.Add("coins", ((int)modeNormal.coinDropped).ToString());
+		}
+		report.Add("missions", missions);
+
+		Hashtable param = new Hashtable();
+		param.Add("battle_log_id", battle.Meta.BattleLogId);
+		param.Add("e", ThreadSave.SetValue(report.ToString()));
+		APIRequester.Instance.SendAPIRequestWithResponse(new APIRequest(path, NetworkHandler.HTTP_METHOD_POST, param),
+			(JSONNode response) => { if (callback != null) callback(response); },
+			(WWW www, APIError error) => { if (callback != null) callback(null); });
+	}
+
+	protected virtual void afterBattleWin(JSONNode responseObject)
+	{
+		if (responseObject != null && responseObject["user"] != null)
+			MainGameController.RunningGame.playerInfo.SetPlayerInfo(responseObject["user"]);
+		StartCoroutine(showResultPageAfterDelay(responseObject, prefabWin, true));
+	}
+
+	protected virtual void afterGameLost(JSONNode responseObject)
+	{
+		StartCoroutine(showResultPageAfterDelay(responseObject, prefabLose, false));
+	}
+
+	protected IEnumerator showResultPageAfterDelay(JSONNode responseObject, GameObject fromObj, bool isWin)
+	{
+		yield return new WaitForSeconds(1f);
+		showResultPage(responseObject, fromObj, isWin);
+	}
+
+	// the win or lose banner, then the result page; its buttons take the player back to the lobby
+	protected virtual void showResultPage(JSONNode responseObject, GameObject fromObj, bool isWin = true)
+	{
+		changeGameState(GameState.GAME_END);
+		if (fromObj != null) AddToDrawAfter(fromObj);
+		ResultPage page = AddToDrawAfter(prefabResultPage).GetComponent<ResultPage>();
+		page.IsWin = isWin;
+		page.stageID = _currentBattle.StageId;
+		if (_myTeam != null) page.teamPets.AddRange(_myTeam.PetList);
+		foreach (var pair in _newCompletionMissions) page.NewCompletedMissionIds[pair.Key] = pair.Value;
+		if (responseObject != null)
+		{
+			page.AddExpValue = responseObject["exp"].AsInt;
+			page.AddCoinValue = responseObject["coins"].AsInt;
+			page.AddPVPScoreValue = responseObject["pvp_score"].AsInt;
+			page.AddRankingValue = responseObject["pvp_ranking"].AsInt;
+			page.addEventPoint = responseObject["event_point"].AsInt;
+			foreach (JSONNode reward in responseObject["rewards"].AsArray) page.rewards.Add(new RewardData(reward));
+			if (responseObject["user_rank_up"] != null) page.UserRankUpNode = responseObject["user_rank_up"];
+		}
+		page.OnConfirmed = () => { BattleManager.SetRestorePage(false); initMainSceneAndUnloadCaches(); };
+		page.OnRetry = () => { BattleManager.SetRestorePage(true); initMainSceneAndUnloadCaches(); };
+	}
+
+	GameObject AddToDrawAfter(GameObject prefab)
+	{
+		GameObject go = Instantiate(prefab);
+		go.transform.parent = _drawAfter.transform;
+		go.transform.localPosition = new Vector3(0f, 0f, -200f);
+		go.transform.localScale = Vector3.one;
+		return go;
+	}
+
+	protected void initMainSceneAndUnloadCaches()
+	{
+		unloadCaches();
+		MainGameController.RunningGame.SwitchToLevelAsyncly(GameSceneLevel.MainGameScene);
+	}
+	#endregion
+}

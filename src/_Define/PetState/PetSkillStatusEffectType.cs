@@ -1,0 +1,4 @@
+namespace GameEngine_Pet.Classes
+{
+	public enum PetSkillStatusEffectType { }
+}

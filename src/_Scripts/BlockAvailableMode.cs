@@ -1,0 +1,1 @@
+public enum BlockAvailableMode { DisplayAll, Connecting, SwapOnly, StackedOnly, TriggeredOnly }

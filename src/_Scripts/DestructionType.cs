@@ -1,0 +1,1 @@
+public enum DestructionType { None, ReachBottom }
