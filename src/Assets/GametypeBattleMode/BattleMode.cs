@@ -55,6 +55,7 @@ public abstract class BattleMode : MonoBehaviour
 		round.Value = 0;
 		roundTotal.Value = 0;
 		moveTotal.Value = 0;
+		core.changeGameState(GameState.GAME_WORK);
 		yield break;
 	}
 

@@ -11,7 +11,7 @@ namespace GameEngine_Battle
 
 		public static BattleObject GetCurrentBattle() { return current; }
 
-		public static void PrepareBattle(BattleObject battle, RestorePageId pageId, Hashtable info)
+		public static void PrepareBattle(BattleObject battle, RestorePageId pageId, Hashtable info = null)
 		{
 			current = battle;
 			battle.isStarted = false;

@@ -122,20 +122,12 @@ public partial class CoreGameSystem : MonoBehaviour
 	#endregion
 
 	#region Waves
-	// once a wave's enemies are gone the team walks on to the next wave, or the battle is won
+	// once a wave's enemies are gone the team walks on to the next wave (the last wave's clear ends the battle elsewhere)
 	protected void updateWorking()
 	{
-		if (_gameEnd || (_gameState != GameState.GAME_ENTRY && _gameState != GameState.GAME_WORK)) return;
-		if (coNextWave != null || !isAllEnemyDead()) return;
-		if ((int)Mode.wave > 0 && Mode.IsAllWaveClear())
-		{
-			changeGameState(GameState.GAME_WORKING);
-			StartCoroutine(GameClear());
-		}
-		else
-		{
-			coNextWave = StartCoroutine(NextWave());
-		}
+		if (_gameEnd || _gameState != GameState.GAME_WORK || coNextWave != null) return;
+		if (!isAllEnemyDead() || Mode.IsAllWaveClear()) return;
+		coNextWave = StartCoroutine(NextWave());
 	}
 
 	protected virtual IEnumerator NextWave()

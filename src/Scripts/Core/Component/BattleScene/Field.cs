@@ -25,15 +25,15 @@ public class Field : MonoBehaviour
 	{
 		Color c = dark ? new Color(0.3f, 0.3f, 0.3f, 1f) : red ? new Color(1f, 0.5f, 0.5f, 1f) : Color.white;
 		foreach (Renderer r in new[] { _frontRenderer, _middleRenderer, _backRenderer })
-			if (r != null) r.sharedMaterial.SetColor("_Color", c);
+			if (r != null) r.material.SetColor("_Color", c);
 	}
 
 	void Update()
 	{
 		if (!moving) return;
 		float step = Time.deltaTime * speed;
-		if (_frontRenderer != null) _frontRenderer.sharedMaterial.mainTextureOffset += new Vector2(step, 0f);
-		if (_middleRenderer != null) _middleRenderer.sharedMaterial.mainTextureOffset += new Vector2(step * 0.5f, 0f);
+		if (_frontRenderer != null) _frontRenderer.material.mainTextureOffset += new Vector2(step, 0f);
+		if (_middleRenderer != null) _middleRenderer.material.mainTextureOffset += new Vector2(step * 0.5f, 0f);
 		remain -= Time.deltaTime;
 		if (remain <= 0f)
 		{
