@@ -300,7 +300,7 @@ public class ItemBackpackPage : PageControllerBase
                     }, (www, apiError) =>
                     {
                         Utility.Trace("AP Purchase fail!!!!!");
-                    }, maxAttempTimes: 15, timeOutSecond: 30
+                    }, 30, 15
                     );
 
                 }, null, sender.MyItemData.Item_id, "物品\"" + sender.MyItemData.ItemName + "\"", false);

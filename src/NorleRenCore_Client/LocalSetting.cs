@@ -63,7 +63,7 @@ public class LocalSetting  {
 		}
 		return false;
 	}
-	public void setTutorialID(GameSystemBlocker.BlockedSystemType key , bool _value)
+	public void setTutorialID(GameSystemBlocker.BlockedSystemType key , bool _value = true)
 	{
 		PlayerPrefsX.SetBool(SettingKey.TutorialID_.ToString() + playerID + key.ToString(), _value);
 	}

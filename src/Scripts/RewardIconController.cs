@@ -78,7 +78,7 @@ public class RewardIconController : MonoBehaviour
     
     }
 
-    public void SetPetIcon(CharacterBaseInfo_v2 pet, bool isFragment, int fragment = 1) {
+    public void SetPetIcon(CharacterBaseInfo_v2 pet, bool isFragment = false, int fragment = 1) {
         CommonIconSprite.gameObject.SetActive(false);
 
         petIcon.gameObject.SetActive(true);

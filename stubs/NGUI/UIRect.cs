@@ -86,6 +86,8 @@ public abstract class UIRect : MonoBehaviour
     }
 
     public void ResetAndUpdateAnchors() { UpdateAnchors(); }
+    // Whether the rect may be anchored to other objects.
+    public virtual bool canBeAnchored { get { return true; } }
 
     // Moves the anchored edges to their targets (in the parent's space); the other edges stay.
     public void UpdateAnchors()

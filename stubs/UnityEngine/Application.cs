@@ -70,6 +70,16 @@ namespace UnityEngine
         public static string deviceName { get { return "standin"; } }
         public static DeviceType deviceType { get { return DeviceType.Handheld; } }
         public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
+        // One id per device folder, kept there.
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                string file = System.IO.Path.Combine(Engine.DataSubfolder(""), "device-id");
+                if (!System.IO.File.Exists(file)) System.IO.File.WriteAllText(file, System.Guid.NewGuid().ToString("N"));
+                return System.IO.File.ReadAllText(file);
+            }
+        }
     }
 
     public enum DeviceType { Unknown = 0, Handheld = 1 }

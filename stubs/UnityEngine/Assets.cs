@@ -88,6 +88,8 @@ namespace UnityEngine
     public sealed class Font : Object
     {
         public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font { name = fontname }; }
+        // Nothing is drawn: no glyphs to prepare.
+        public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
     }
 
     public class TextAsset : Object

@@ -55,6 +55,7 @@ public class PlayerData : PlayerBasicInfo
 
     public Dictionary<string, PetSerializedData_v2> PetList = new Dictionary<string, PetSerializedData_v2>();
 	public Dictionary<string, GodSerializedData> GodPetList = new Dictionary<string, GodSerializedData>();
+	public GodSerializedData GodSolt1st { get { return GodPetList.FirstValue(); } }
 	
 	// PetSerializedData_v2.pet_id => PetSerializedData_v2.SerialId
 	public Dictionary<string, string> PetIdMap = new Dictionary<string, string>();
@@ -898,6 +899,7 @@ public class TeamateData : PlayerData
 	public FriendRequestStatus FdStatus;
     public long CoopDamageScore = 0;
     public int CoopContribution = 0;
+    public List<SerialPetSimpleData> PetsInTeam = new List<SerialPetSimpleData>();
 	
 	private bool _canGiveAP = false;
     public bool CanGiveAP {
@@ -965,6 +967,7 @@ public class TeamateData : PlayerData
             if( dataNode[ "pvp_info" ] != null ) {
                 SetPvPInfo( dataNode[ "pvp_info" ] );
             }
+            foreach( JSONNode pet in dataNode[ "pets_in_team" ].AsArray ) PetsInTeam.Add( new SerialPetSimpleData( pet ) );
             localSetting = null;
         }
     }

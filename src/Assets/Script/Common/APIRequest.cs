@@ -186,23 +186,23 @@ public class APIRequest {
     /// <param name="param">Parameters use Hashtable</param>
     /// <param name="callbackFn">callbackFn returns JSONNode when success.</param>
     /// <param name="errorCallbackFN">Error CallbackFN in case failed.</param>
-    public static void APICall(string path, string httpMethod, Hashtable param, Action<JSONNode> callbackFn = null, Action errorCallbackFN = null)
+    public static void APICall(string path, string method, Hashtable args = null, Action<JSONNode> onSucceeded = null, Action onFailed = null)
     {
         var api = new APIRequest(
             path,
-            httpMethod,
-            param
+            method,
+            args
             );
 
         APIRequester.Instance.SendAPIRequestWithResponse(
             api,
             (JSONNode responseJSONNode) =>
             {
-                if (callbackFn != null) { callbackFn(responseJSONNode); }
+                if (onSucceeded != null) { onSucceeded(responseJSONNode); }
             },
             (WWW www, APIError apiError) =>
             {
-                if (errorCallbackFN != null) { errorCallbackFN(); }
+                if (onFailed != null) { onFailed(); }
             });
     }
 

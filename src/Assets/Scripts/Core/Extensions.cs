@@ -13,6 +13,18 @@ public static class Extensions
 		t.localScale = Vector3.one;
 	}
 
+	// The component at the child found by this path, or under it, inactive objects included.
+	public static T FindHiddenComponent<T>(this Transform t, params string[] path) where T : Component
+	{
+		foreach (string name in path) if (t != null) t = t.Find(name);
+		return t != null ? t.GetComponentInChildren<T>(true) : null;
+	}
+
+	public static void ResetRenderOrder(this GameObject go, int order, bool withChildren = true) { Utility.ResetRenderOrder(go, order, withChildren); }
+	public static void AddRenderOrder(this GameObject go, int order, bool withChildren = true) { Utility.AddRenderOrder(go, order, withChildren); }
+	public static void ResetSpineShader(this GameObject go) { Utility.ResetSpineShader(go); }
+	public static void ResetPariticlesShader(this GameObject go) { Utility.ResetPariticlesShader(go); }
+
 	public static T First<T>(this List<T> list, T byDefault = default(T)) { return list != null && list.Count > 0 ? list[0] : byDefault; }
 	public static T Last<T>(this List<T> list, T byDefault = default(T)) { return list != null && list.Count > 0 ? list[list.Count - 1] : byDefault; }
 	public static T At<T>(this List<T> list, int index, T byDefault = default(T)) { return index >= 0 && index < list.Count ? list[index] : byDefault; }
@@ -22,6 +34,7 @@ public static class Extensions
 	public static IEnumerable<T> ExceptNull<T>(this IEnumerable<T> items) { return Enumerable.Where(items, x => x != null); }
 	public static List<R> ListChildren<T, R>(this List<T> list, Func<T, R> child) { return list.Select(child).ToList(); }
 
+	public static void Enqueue<T>(this Queue<T> queue, params T[] items) { foreach (T item in items) queue.Enqueue(item); }
 	public static void AddUnqiue<T>(this List<T> list, T item) { if (!list.Contains(item)) list.Add(item); }
 	public static void AddUnqiue<T>(this List<T> list, IEnumerable<T> items) { foreach (T item in items) list.AddUnqiue(item); }
 	public static void AddRepeat<T>(this List<T> list, T item, int count) { for (int i = 0; i < count; i++) list.Add(item); }

@@ -387,7 +387,7 @@ public class NavBar : MonoBehaviour
 		}
 	}
 
-	public void SetUIMode(NavBarMode value, bool withAnimation)
+	public void SetUIMode(NavBarMode value, bool withAnimation = true)
 	{
 		this._uiMode = value;
 		switch (value)

@@ -112,15 +112,15 @@ public class PvPTopPlayers : MonoBehaviour
 	{
 		_springAnimation = true;
 		float animationDuration = 0.1f;
-		gameObject.GetComponent<UIWidget>().expandTo(_panelOpening ? HEIGHT_WHEN_EXPANDED+2 : HEIGHT_WHEN_CLOSED+2, animationDuration, 0);
+		CommonMethod.expandTo(gameObject.GetComponent<UIWidget>(), _panelOpening ? HEIGHT_WHEN_EXPANDED+2 : HEIGHT_WHEN_CLOSED+2, animationDuration, 0, UITweener.Style.Once);
 		yield return new WaitForSeconds(animationDuration);
 
 		animationDuration = 0.05f;
-		gameObject.GetComponent<UIWidget>().expandTo(_panelOpening ? HEIGHT_WHEN_EXPANDED+6 : HEIGHT_WHEN_CLOSED+6, animationDuration, 0);
+		CommonMethod.expandTo(gameObject.GetComponent<UIWidget>(), _panelOpening ? HEIGHT_WHEN_EXPANDED+6 : HEIGHT_WHEN_CLOSED+6, animationDuration, 0, UITweener.Style.Once);
 		yield return new WaitForSeconds(animationDuration);
 
 		animationDuration = 0.05f;
-		gameObject.GetComponent<UIWidget>().expandTo(_panelOpening ? HEIGHT_WHEN_EXPANDED : HEIGHT_WHEN_CLOSED, animationDuration, 0, UITweener.Style.Once, UITweener.Method.Linear, new EventDelegate.Callback(OnPanelTweenAnimationFinished));
+		CommonMethod.expandTo(gameObject.GetComponent<UIWidget>(), _panelOpening ? HEIGHT_WHEN_EXPANDED : HEIGHT_WHEN_CLOSED, animationDuration, 0, UITweener.Style.Once, UITweener.Method.Linear, new EventDelegate.Callback(OnPanelTweenAnimationFinished));
 		yield return new WaitForSeconds(animationDuration);
 		_springAnimation = false;
 		_animationFinished = true;

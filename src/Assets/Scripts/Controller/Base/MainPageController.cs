@@ -442,7 +442,7 @@ public class MainPageController : PageControllerBase
             && !blockGuide.JustCompleted)
         {
             blockGuide.JustCompleted = true;
-            StartCoroutine(AnimationManager.PlayLevelUpAnimation(target));
+            StartCoroutine(AnimationManager.PlayLevelUpAnimation(target, 0f, Vector3.zero));
         }
     }
 

@@ -416,7 +416,7 @@ public class PVPBattlePage : MonoBehaviour
         if (selfData != null)
         {
             PvPData.ERank rank = Converter.EloScoreToRank(selfData.PvPInfo.ELOScore);
-            AdjustPointBar(Mathf.FloorToInt(selfData.PvPInfo.ELOScore), Converter.GetRankMaxPoint(rank));
+            AdjustPointBar(Mathf.FloorToInt((float)selfData.PvPInfo.ELOScore), Converter.GetRankMaxPoint(rank));
             AdjustRankIcon(rank);
 
             AdjustChallengeRemain(selfData.PvPInfo.ChallengeRemain, selfData.PvPInfo.ChallengeLimit);

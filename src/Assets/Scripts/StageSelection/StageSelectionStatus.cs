@@ -1,0 +1,1 @@
+public enum StageSelectionStatus { StatusLocked, StatusDisabled, StatusCurrent, StatusUnCleared, StatusCleared }

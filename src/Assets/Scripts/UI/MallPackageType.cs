@@ -1,0 +1,1 @@
+public enum MallPackageType { NewPlayerPackage = 1 }

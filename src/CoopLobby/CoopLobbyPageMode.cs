@@ -1,0 +1,1 @@
+public enum CoopLobbyPageMode { JoinRoom, CreateRoom }

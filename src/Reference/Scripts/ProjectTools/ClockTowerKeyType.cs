@@ -1,0 +1,1 @@
+public enum ClockTowerKeyType { CHAPTER_MATERIALS, CHAPTER_ENERGY }

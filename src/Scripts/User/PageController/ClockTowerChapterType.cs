@@ -1,0 +1,1 @@
+public enum ClockTowerChapterType { EventStage, DailyStage }
