@@ -1,4 +1,4 @@
-// Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.json and serves download files from <data>.
+// Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.json ({{server}} there reads as its own host:port) and serves download files from <data>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -113,7 +113,7 @@ namespace GameServer
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             string file = FindFile(apiPath + ".json");
             string json = file != null
-                ? "{\"success\":true,\"response\":" + File.ReadAllText(file) + ",\"server_time\":" + now + "}"
+                ? "{\"success\":true,\"response\":" + File.ReadAllText(file).Replace("{{server}}", Address) + ",\"server_time\":" + now + "}"
                 : "{\"success\":false,\"error_code\":\"NOT_FOUND\",\"error_message\":" + JsonSerializer.Serialize(apiPath) + ",\"server_time\":" + now + "}";
             response.ContentType = "application/json";
             Write(response, Encoding.UTF8.GetBytes(json));

@@ -45,7 +45,7 @@ public static class NGUIScreen
     }
 
     // One line per shown widget, in hierarchy order: "<path from the root>: <label text | sprite name | texture name | input value>".
-    // Widgets that are disabled, on inactive objects or fully transparent (their own alpha times that of the rects above) are left out.
+    // Widgets that are disabled, on inactive objects, fully transparent (their own alpha times that of the rects above) or show nothing are left out.
     public static string Describe()
     {
         List<string> lines = new List<string>();
@@ -54,7 +54,7 @@ public static class NGUIScreen
             foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
             {
                 string shown = Shown(mb);
-                if (shown != null) lines.Add(Path(go.transform) + ": " + shown.Replace("\r\n", "\\n").Replace("\n", "\\n"));
+                if (!string.IsNullOrEmpty(shown)) lines.Add(Path(go.transform) + ": " + shown.Replace("\r\n", "\\n").Replace("\n", "\\n"));
             }
         }
         return string.Join("\n", lines);

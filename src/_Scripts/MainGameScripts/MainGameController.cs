@@ -274,6 +274,7 @@ public class MainGameController
 		RunningGame.playerInfo.completeBattleID = new List<string>();
         UpdatePlayerChapterRewardStatus();
         GetUserEventShopData();
+        GetUserPackageRecord();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 
@@ -284,6 +285,7 @@ public class MainGameController
         AssetsManager.UnloadSmallIcon();
 
         loadAllSettings();
+        initQuestSettings();
 
         //// Set VSync and Framerate
         QualitySettings.vSyncCount = 0;

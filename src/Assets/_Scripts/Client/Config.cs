@@ -8,7 +8,7 @@ public static class Config
 	public const string AppVersion = "1.0.0", BuildVersion = "100", AssetsBundleExtetion = "unity3d", CURRENT_LANGUAGE = "ChineseTraditional";
 	public const string TalkingDataAppID = "", TalkingDataChannel = "", PVPBattleNumber = "PVP";
 	public const string renameFirst = "改名需要 {0} 鑽石", renameConfirm = "確定花費 {0} 鑽石改名？";
-	public static string PersistentAssetsDirectory { get { return Application.persistentDataPath + "/Assets"; } }
+	public static string PersistentAssetsDirectory { get { return Directory.CreateDirectory(Application.persistentDataPath + "/Assets").FullName; } }
 
 	// battle tunables
 	public static int moveDefault = 3, specialPerCombo = 10, specialPerBlocks = 5, bonusBlocks = 2, bonusBlocksIfNoMoreMove = 2, blockMinimumConnectKill = 3;

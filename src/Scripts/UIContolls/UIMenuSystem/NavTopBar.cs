@@ -89,6 +89,8 @@ using System;
 		{
 			if (StoryPlayer.isShow)
 				return;
+			PlayerData p = MainGameController.RunningGame.playerInfo;
+			Utility.showAPPurchaseDialog(p.APMaxLimit - p.APAmount);
 		}
 
 		[ContextMenu("Buy Gems")]
