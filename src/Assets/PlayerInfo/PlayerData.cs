@@ -910,6 +910,9 @@ public class TeamateData : PlayerData
         get { return Utility.CurrentUnixTime(false, true) >= createTime + 24*60*60; }
     }
     public string FamilyStatus = string.Empty;
+	public List<SerialPetSimpleData> PetsInTeam = new List<SerialPetSimpleData>();
+
+	public static TeamateData CreateWithJSON(JSONNode node) { return new TeamateData(node); }
 	#region friend
 	public enum FriendRequestStatus
 	{
@@ -964,6 +967,10 @@ public class TeamateData : PlayerData
             }
             if( dataNode[ "pvp_info" ] != null ) {
                 SetPvPInfo( dataNode[ "pvp_info" ] );
+            }
+            if (dataNode["pets_in_team"] != null) {
+                PetsInTeam = new List<SerialPetSimpleData>();
+                foreach (JSONNode pet in dataNode["pets_in_team"].AsArray) PetsInTeam.Add(new SerialPetSimpleData(pet));
             }
             localSetting = null;
         }

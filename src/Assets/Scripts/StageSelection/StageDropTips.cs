@@ -46,7 +46,7 @@ public class StageDropTips : MonoBehaviour
                     Dictionary<string, CharacterBaseInfo_v2> dict = ServerSettingManager.SharedManager.dict_AllPetBaseInfo;
                     if (dict.ContainsKey(rewards.key))
                     {
-                        icon.SetPetIcon(dict[rewards.key]);
+                        icon.SetPetIcon(dict[rewards.key], true);
                     }
                 }
                 else if (rewards.type == RewardType.GodFragment)

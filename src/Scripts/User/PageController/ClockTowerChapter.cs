@@ -126,7 +126,7 @@ public class ClockTowerChapter:PageControllerBase
             error = true;
         },
         timeout: 15.0f,
-        loadingDelay: 30);
+        retry: 30);
 
         while (wait)
             yield return null;

@@ -394,7 +394,7 @@ public class FriendSelectionPage : PageControllerBase
 				fdCell.transform.localPosition = Vector3.zero;
 				fdCell.transform.localScale = Vector3.one;
 				
-				FDscript.onSelected = teamateSelected;
+				FDscript._FDClicked = teamateSelected;
 				FriendSelectionTwoPetsDisplayer FDsubscript = FDscript as FriendSelectionTwoPetsDisplayer;
 				if (FDsubscript != null)
 				{
@@ -408,8 +408,7 @@ public class FriendSelectionPage : PageControllerBase
 						FDsubscript.serialPets.Add(cellScript);
 					}
 				}
-				FDscript.teamateData = item;
-				FDscript.LoadSkillItems();
+				FDscript.importTeamateData(item);
 				FDscript.SetDisplayMode(_currentDisplayMode);
 				fdListTable.AddChild(fdCell.transform);
 				friendList.Add(FDscript);
@@ -424,7 +423,7 @@ public class FriendSelectionPage : PageControllerBase
 				fdCell.name = "Friend_" + index++;
 				fdCell.transform.localPosition = Vector3.zero;
 				fdCell.transform.localScale = Vector3.one;
-				FDscript.onSelected = teamateSelected;
+				FDscript._FDClicked = teamateSelected;
 				FriendSelectionTwoPetsDisplayer FDsubscript = FDscript as FriendSelectionTwoPetsDisplayer;
 				if (FDsubscript != null) {
 					GameObject prefab = CommonPrefabs.Instance.SerialPetDispalyer as GameObject;
@@ -436,8 +435,7 @@ public class FriendSelectionPage : PageControllerBase
 						FDsubscript.serialPets.Add (cellScript);
 					}
 				}
-				FDscript.teamateData = item;
-				FDscript.LoadSkillItems();
+				FDscript.importTeamateData(item);
 				FDscript.SetDisplayMode (_currentDisplayMode);
 				fdListTable.AddChild (fdCell.transform);
 				friendList.Add (FDscript);

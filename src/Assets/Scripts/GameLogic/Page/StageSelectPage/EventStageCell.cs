@@ -92,7 +92,7 @@ public class EventStageCell : MonoBehaviour
             UnlockRemainLabel.text = Localization.Get("unlockRemain") + ": " + Converter.ColorString((stageObj.UnlockAmount - (_dEStage != null ? _dEStage.UnlockCount : 0)) + "/" + stageObj.UnlockAmount, EColor.LIGHT_GREEN);
             m_LockSprite.gameObject.SetActive(_dEStage != null ? _dEStage.IsLocked : true);
 
-            m_KeySprite.spriteName = "key" + (ClockTowerKeyType)((int)stageObj.KeyType + 1);
+            m_KeySprite.spriteName = "key" + ((int)stageObj.KeyType + 1);
             m_KeyLabel.text = "x " + stageObj.KeyAmount;
         }
 
