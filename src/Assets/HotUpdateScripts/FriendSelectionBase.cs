@@ -424,7 +424,7 @@ public class FriendSelectionBase : MonoBehaviour {
 	{
 		if(SelectionType == PlayerSelectionType.TeamateSelection)
 		{
-			if(mode ==FriendSelectionPage.DisplayMode.IconPanel)
+			if(mode ==FriendSelectionPage.DisplayMode.Normal)
 			{
 				lb_petName.gameObject.SetActive(true);
 				_rankSprite.gameObject.SetActive(true);

@@ -620,6 +620,9 @@ public class PlayerData : PlayerBasicInfo
         return false;
     }
     
+    // the god in the team's one god slot (a PvP opponent's list holds its team's god)
+    public GodSerializedData GodSolt1st { get { foreach (GodSerializedData god in GodPetList.Values) return god; return null; } }
+
     public bool HasGodPetSummonRecord()
     {
         return MetaNode["gachapon_gem_count"] != null && MetaNode["gachapon_gem_count"].AsInt > 1;

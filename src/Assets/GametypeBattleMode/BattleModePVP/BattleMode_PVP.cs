@@ -25,9 +25,9 @@ public class BattleMode_PVP : BattleMode
         {
             team = battle.Meta.Replay_MyTeam;
             SimpleJSON.JSONNode js = battle.Meta.Replay_PVPActionScript;
-            if (js != null && js[PVP_LinkMatch.SeedKey] != null)
+            if (js != null && js[SeedKey] != null)
             {
-                string seed = Application.bundleIdentifier + js[PVP_LinkMatch.SeedKey].Value;
+                string seed = Application.bundleIdentifier + js[SeedKey].Value;
                 core._arcR.RenewTable(seed);
             }
         }

@@ -148,8 +148,8 @@ public class GuildMemberPage : GuildSubPage
 
             FdDetailPage.DetailPageMode mode =
                 GuildHelper.HasGuildControl(MainGameController.RunningGame.playerInfo.DataGuildMember.Position)
-                    ? FdDetailPage.DetailPageMode.GuildInvite
-                    : FdDetailPage.DetailPageMode.VisitProfile;
+                    ? FdDetailPage.DetailPageMode.GuildControl
+                    : FdDetailPage.DetailPageMode.GuildMember;
 
             pageScript.importTeamateData(sender.teamateData, mode);
             pageScript.OnTeamdateChanged = this.OnGuildActionDelegate;

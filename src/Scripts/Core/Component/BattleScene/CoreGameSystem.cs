@@ -491,8 +491,8 @@ public partial class CoreGameSystem : MonoBehaviour {
         yield return StartCoroutine(currentMode.StartSystem());
 
         //PvPLinkMatch and PvPReplay Random Table
-        if (_actionSheet != null && _actionSheet[PVP_LinkMatch.SeedKey] != null) {
-            string seed = Application.bundleIdentifier + _actionSheet[PVP_LinkMatch.SeedKey].Value;
+        if (_actionSheet != null && _actionSheet[BattleMode_PVP.SeedKey] != null) {
+            string seed = Application.bundleIdentifier + _actionSheet[BattleMode_PVP.SeedKey].Value;
             _arcR.RenewTable(seed);
         }
         m_DrawHelper = new CoreGameDrawHelper(_arcR);

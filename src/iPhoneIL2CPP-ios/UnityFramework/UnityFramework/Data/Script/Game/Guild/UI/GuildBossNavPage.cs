@@ -129,7 +129,7 @@ public class GuildBossNavPage : PageControllerBase
             ScoreGuage.fillAmount = ((float)_myData.GuildContribution / 2600.0f);
             GuildCoopBattleObject.RatingGrade grade = GuildCoopBattleObject.RatingGradeFromContribution(_myData.CoopContribution);;
             Color darkColor = new Color(0.5f, 0.5f, 0.5f);
-            if (grade < GuildCoopBattleObject.RatingGrade.SSI) SSICon.color = darkColor;
+            if (grade < GuildCoopBattleObject.RatingGrade.SS) SSICon.color = darkColor;
             if (grade < GuildCoopBattleObject.RatingGrade.S) SIcon.color = darkColor;
             if (grade < GuildCoopBattleObject.RatingGrade.A) AIcon.color = darkColor;
             if (grade < GuildCoopBattleObject.RatingGrade.B) BIcon.color = darkColor;

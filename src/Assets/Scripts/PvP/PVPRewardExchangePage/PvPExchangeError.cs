@@ -1,0 +1,8 @@
+public enum PvPExchangeError
+{
+	PEE_None,
+	PEE_Rank,
+	PEE_Quantity,
+	PEE_Expired,
+	PEE_MAX
+}

@@ -1,0 +1,5 @@
+public enum CoopLobbyPageMode
+{
+    JoinRoom,
+    CreateRoom
+}
