@@ -15,6 +15,7 @@ public class UIPanel : UIRect
     public int depth { get { return mDepth; } set { mDepth = value; } }
     public int sortingOrder { get { return mSortingOrder; } set { mSortingOrder = value; } }
     public UIDrawCall.Clipping clipping { get { return mClipping; } set { mClipping = value; } }
+    public override bool canBeAnchored { get { return mClipping != UIDrawCall.Clipping.None; } }
     // Center (x, y) and size (z, w) of the clip area, in the panel's space.
     public Vector4 baseClipRegion { get { return mClipRange; } set { mClipRange = value; } }
     public Vector2 clipOffset { get { return mClipOffset; } set { mClipOffset = value; } }

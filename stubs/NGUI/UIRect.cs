@@ -66,6 +66,8 @@ public abstract class UIRect : MonoBehaviour
         }
     }
 
+    public virtual bool canBeAnchored { get { return true; } }
+
     public void SetAnchor(Transform t)
     {
         leftAnchor.Set(t, 0f, 0f);

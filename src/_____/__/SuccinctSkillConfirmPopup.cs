@@ -49,7 +49,7 @@ public class SuccinctSkillConfirmPopup : PopupPageContainer
         {
             this.lb_confirm.text = "數值洗煉";
         }
-        else if (mode == PetPotentialPopup.ReplayerSkillMode.Full)
+        else if (mode == PetPotentialPopup.ReplayerSkillMode.WholeSkill)
         {
             this.lb_confirm.text = "完全洗煉";
         }

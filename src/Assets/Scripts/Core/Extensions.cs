@@ -13,6 +13,12 @@ public static class Extensions
 		t.localScale = Vector3.one;
 	}
 
+	public static T FindHiddenComponent<T>(this Transform t, params string[] path) where T : Component
+	{
+		foreach (string name in path) { t = t.Find(name); if (t == null) return null; }
+		return t.GetComponentInChildren<T>(true);
+	}
+
 	public static T First<T>(this List<T> list, T byDefault = default(T)) { return list != null && list.Count > 0 ? list[0] : byDefault; }
 	public static T Last<T>(this List<T> list, T byDefault = default(T)) { return list != null && list.Count > 0 ? list[list.Count - 1] : byDefault; }
 	public static T At<T>(this List<T> list, int index, T byDefault = default(T)) { return index >= 0 && index < list.Count ? list[index] : byDefault; }

@@ -329,7 +329,7 @@ public class SummonMultiResultPage : PageControllerBase
     private SummonResultPageController setupResultController()
     {
         //結果秀出來
-        NavBar.shardedNavBar.SetUIMode(NavBar.NavBarMode._6FullScreen);
+        NavBar.shardedNavBar.SetUIMode(NavBar.NavBarMode._6FullScreen, true);
         GameObject resultReceiver = Instantiate(_summonResultPrefab) as GameObject;
         resultReceiver.transform.parent = this.gameObject.transform.parent.parent.parent;
         resultReceiver.transform.localPosition = Vector3.zero;

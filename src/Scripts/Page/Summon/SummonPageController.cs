@@ -522,7 +522,7 @@ public class SummonPageController : PageControllerBase
     private SummonResultPageController setupResultController(bool hasCallback = true)
     {
         //結果秀出來
-        NavBar.shardedNavBar.SetUIMode(NavBar.NavBarMode._6FullScreen);
+        NavBar.shardedNavBar.SetUIMode(NavBar.NavBarMode._6FullScreen, true);
         GameObject resultReceiver = Instantiate(_summonResultPrefab) as GameObject;
         resultReceiver.transform.parent = this.gameObject.transform.parent.parent;
         resultReceiver.transform.localPosition = Vector3.zero;

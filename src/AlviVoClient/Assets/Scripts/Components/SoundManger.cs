@@ -75,6 +75,8 @@ public class SoundManger : MonoBehaviour
 		btn_guild_editor        =59,
 		
 		story_shake             =60,
+		mnu_pet_up              =61,
+		mnu_pet_down            =62,
 	}
 	
 	public AudioSource _bgmAudioSource;

@@ -172,7 +172,7 @@ public class CharacterMenuControllerPage : PageControllerBase
 		// for Tutorial
 		if( !MainGameController.RunningGame.playerInfo.localSetting.isSystemTutorialFinished(GameSystemBlocker.BlockedSystemType.TeamPetEdit) && sender == _teamBtn )
 		{
-			MainGameController.RunningGame.playerInfo.localSetting.setTutorialID(GameSystemBlocker.BlockedSystemType.TeamPetEdit);
+			MainGameController.RunningGame.playerInfo.localSetting.setTutorialID(GameSystemBlocker.BlockedSystemType.TeamPetEdit, true);
 			PagesManager controller = MainGameController.RunningGame.pageManager;
 			controller.TutorialControl.Hide();
 		}

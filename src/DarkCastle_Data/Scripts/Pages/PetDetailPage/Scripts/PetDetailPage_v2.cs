@@ -414,7 +414,7 @@ public class PetDetailPage_v2 : PageControllerBase
 			return false;
 		}
 		if (!MainGameController.RunningGame.playerInfo.localSetting.isSystemTutorialFinished (which)) {
-			MainGameController.RunningGame.playerInfo.localSetting.setTutorialID (which);
+			MainGameController.RunningGame.playerInfo.localSetting.setTutorialID (which, true);
 			PagesManager control = MainGameController.RunningGame.pageManager;
 			control.TutorialControl.Hide ();
 		}
@@ -601,7 +601,7 @@ public class PetDetailPage_v2 : PageControllerBase
 
 				popup.setupPopup (data, page);
 			} else {
-				popup.rewardIcon.SetPetIcon (myPet);
+				popup.rewardIcon.SetPetIcon (myPet, true);
 				popup.rewardName.text = myPet.Name;
 
 				if (Config.redirectShowSummonIfNoWay) {

@@ -1,0 +1,4 @@
+public enum MallPackageType
+{
+	NewPlayerPackage = 1
+}

@@ -1,0 +1,6 @@
+public class Payable
+{
+	public int id;
+	public string name;
+	public float price;
+}

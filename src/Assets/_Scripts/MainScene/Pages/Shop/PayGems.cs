@@ -1,0 +1,5 @@
+public class PayGems : Payable
+{
+	public int gems;
+	public string desc;
+}
