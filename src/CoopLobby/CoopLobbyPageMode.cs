@@ -1,1 +1,5 @@
-public enum CoopLobbyPageMode { JoinRoom, CreateRoom }
+public enum CoopLobbyPageMode
+{
+    JoinRoom,
+    CreateRoom
+}

@@ -1,18 +1,21 @@
 using System.Collections.Generic;
+using SimpleJSON;
 
 public class GodLevelUpAreaTypeSetting
 {
 	protected string areaTypeId;
 	Dictionary<string, GodLevelUpAreaPointRatio> dict_pointRatio = new Dictionary<string, GodLevelUpAreaPointRatio>();
 
-	public GodLevelUpAreaTypeSetting(SimpleJSON.JSONNode areaTypeNode, string areaTypeId)
+	public GodLevelUpAreaTypeSetting(JSONNode areaTypeNode, string areaTypeId)
 	{
 		this.areaTypeId = areaTypeId;
-		if (areaTypeNode != null) {
-			foreach (SimpleJSON.JSONNode node in areaTypeNode.AsArray) {
-				GodLevelUpAreaPointRatio ratio = new GodLevelUpAreaPointRatio (node, this);
+		if (areaTypeNode != null)
+		{
+			foreach (JSONNode node in areaTypeNode)
+			{
+				GodLevelUpAreaPointRatio ratio = new GodLevelUpAreaPointRatio(node, this);
 				if (ratio.PointID != null)
-					dict_pointRatio [ratio.PointID] = ratio;
+					dict_pointRatio[ratio.PointID] = ratio;
 			}
 		}
 	}
@@ -25,6 +28,6 @@ public class GodLevelUpAreaTypeSetting
 	public GodLevelUpAreaPointRatio getPointRatio(string pointId)
 	{
 		GodLevelUpAreaPointRatio ratio;
-		return dict_pointRatio.TryGetValue (pointId, out ratio) ? ratio : null;
+		return dict_pointRatio.TryGetValue(pointId, out ratio) ? ratio : null;
 	}
 }

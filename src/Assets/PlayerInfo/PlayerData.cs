@@ -55,7 +55,6 @@ public class PlayerData : PlayerBasicInfo
 
     public Dictionary<string, PetSerializedData_v2> PetList = new Dictionary<string, PetSerializedData_v2>();
 	public Dictionary<string, GodSerializedData> GodPetList = new Dictionary<string, GodSerializedData>();
-	public GodSerializedData GodSolt1st { get { return GodPetList.FirstValue(); } }
 	
 	// PetSerializedData_v2.pet_id => PetSerializedData_v2.SerialId
 	public Dictionary<string, string> PetIdMap = new Dictionary<string, string>();
@@ -621,6 +620,9 @@ public class PlayerData : PlayerBasicInfo
         return false;
     }
     
+    // the god in the team's one god slot (a PvP opponent's list holds its team's god)
+    public GodSerializedData GodSolt1st { get { foreach (GodSerializedData god in GodPetList.Values) return god; return null; } }
+
     public bool HasGodPetSummonRecord()
     {
         return MetaNode["gachapon_gem_count"] != null && MetaNode["gachapon_gem_count"].AsInt > 1;
@@ -899,7 +901,6 @@ public class TeamateData : PlayerData
 	public FriendRequestStatus FdStatus;
     public long CoopDamageScore = 0;
     public int CoopContribution = 0;
-    public List<SerialPetSimpleData> PetsInTeam = new List<SerialPetSimpleData>();
 	
 	private bool _canGiveAP = false;
     public bool CanGiveAP {
@@ -912,6 +913,9 @@ public class TeamateData : PlayerData
         get { return Utility.CurrentUnixTime(false, true) >= createTime + 24*60*60; }
     }
     public string FamilyStatus = string.Empty;
+	public List<SerialPetSimpleData> PetsInTeam = new List<SerialPetSimpleData>();
+
+	public static TeamateData CreateWithJSON(JSONNode node) { return new TeamateData(node); }
 	#region friend
 	public enum FriendRequestStatus
 	{
@@ -967,7 +971,10 @@ public class TeamateData : PlayerData
             if( dataNode[ "pvp_info" ] != null ) {
                 SetPvPInfo( dataNode[ "pvp_info" ] );
             }
-            foreach( JSONNode pet in dataNode[ "pets_in_team" ].AsArray ) PetsInTeam.Add( new SerialPetSimpleData( pet ) );
+            if (dataNode["pets_in_team"] != null) {
+                PetsInTeam = new List<SerialPetSimpleData>();
+                foreach (JSONNode pet in dataNode["pets_in_team"].AsArray) PetsInTeam.Add(new SerialPetSimpleData(pet));
+            }
             localSetting = null;
         }
     }

@@ -13,11 +13,10 @@ public static class Extensions
 		t.localScale = Vector3.one;
 	}
 
-	// The component at the child found by this path, or under it, inactive objects included.
 	public static T FindHiddenComponent<T>(this Transform t, params string[] path) where T : Component
 	{
-		foreach (string name in path) if (t != null) t = t.Find(name);
-		return t != null ? t.GetComponentInChildren<T>(true) : null;
+		foreach (string name in path) { t = t.Find(name); if (t == null) return null; }
+		return t.GetComponentInChildren<T>(true);
 	}
 
 	public static void ResetRenderOrder(this GameObject go, int order, bool withChildren = true) { Utility.ResetRenderOrder(go, order, withChildren); }

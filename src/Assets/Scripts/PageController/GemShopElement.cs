@@ -1,18 +1,17 @@
 using UnityEngine;
 
-// One bundle of the gem shop: its name, price and message, and a mark when it is a hot item.
 public class GemShopElement : MonoBehaviour
 {
-	public UILabel nameLabel;
-	public UILabel priceLabel;
-	public UILabel messageLabel;
-	public GameObject hotMark;
+	public UILabel m_Name;
+	public UILabel m_Price;
+	public UILabel m_Message;
+	public GameObject m_HotMark;
 
 	public void SetupEleData(GemShopBundleData data)
 	{
-		nameLabel.text = data.Name;
-		priceLabel.text = Converter.GetCurrency() + data.Price.ToString("#0.00");
-		messageLabel.text = data.Message;
-		hotMark.SetActive(data.IsHotItem);
+		m_Name.text = data.Name;
+		m_Price.text = Converter.GetCurrency() + data.Price.ToString("#0.00");
+		m_Message.text = data.Message;
+		m_HotMark.SetActive(data.IsHotItem);
 	}
 }

@@ -1,1 +1,2 @@
-public enum StageSelectionStatus { StatusLocked, StatusDisabled, StatusCurrent, StatusUnCleared, StatusCleared }
+// How a stage icon on the chapter map stands for the player.
+public enum StageSelectionStatus { StatusLocked, StatusDisabled, StatusUnCleared, StatusCurrent, StatusCleared }

@@ -1,27 +1,33 @@
-using GameEngine_Pet;
 using UnityEngine;
+using GameEngine_Pet;
 
-// A pet slot of a team plate: the pet's picture and level, empty when no pet; a tap hands the pet to the plate.
+// One pet slot of a team on the team page: the pet's team picture and level, or an empty slot; a tap hands the pet on.
 public class TeamPetIconController : MonoBehaviour
 {
 	public delegate void IconClickedDelegate(PetSerializedData_v2 pet);
 	public IconClickedDelegate onIconClicked;
 
 	public UITexture pet2DTexture;
-	public ImageFromFile petLoader;
 	public UILabel lb_level;
-	public GameObject emptyMark;
+	public GameObject emptyIcon;
+	public GameObject appearEffect;
+
 	public bool disableEffect, InPvPMode, isTutorial;
 
-	PetSerializedData_v2 petData;
-	TeamArrangementPage.TeamPageMode mode;
+	private PetSerializedData_v2 petData;
+	private GodSerializedData godData;
+	private TeamArrangementPage.TeamPageMode mode;
 
 	public PetSerializedData_v2 PetData { get { return petData; } }
 
-	public void setupIcon(PetSerializedData_v2 pet, GodSerializedData god, bool immediately)
+	public void setupIcon(PetSerializedData_v2 pet, GodSerializedData god, bool animate)
 	{
 		petData = pet;
-		Reimport(!immediately);
+		godData = god;
+		pet2DTexture.mainTexture = pet != null ? AssetsManager.CreatePetTeamTextureWithPetId(pet.pet_id, pet.starData != null ? pet.starData.ID : -1) : null;
+		lb_level.text = pet != null ? pet.LvDisplayString : string.Empty;
+		emptyIcon.SetActive(pet == null);
+		appearEffect.SetActive(pet != null && animate && !disableEffect);
 	}
 
 	public void setupMode(TeamArrangementPage.TeamPageMode mode)
@@ -29,19 +35,14 @@ public class TeamPetIconController : MonoBehaviour
 		this.mode = mode;
 	}
 
-	public void Reimport(bool animate = true)
+	// The tutorial empties a slot to have it filled: it stays empty until the tutorial lets go of it.
+	public void Reimport(bool animate)
 	{
-		emptyMark.SetActive(petData == null);
-		pet2DTexture.gameObject.SetActive(petData != null);
-		lb_level.gameObject.SetActive(petData != null);
-		if (petData == null) return;
-		petLoader.LoadTex(string.Format("/pets/Pet{0}/Pet{0}_Team.png", petData.pet_id));
-		lb_level.text = "Lv." + petData.currentLv;
+		setupIcon(isTutorial ? null : petData, godData, animate);
 	}
 
 	void OnClick()
 	{
-		if (isTutorial || onIconClicked == null) return;
-		onIconClicked(petData);
+		if (onIconClicked != null) onIconClicked(petData);
 	}
 }

@@ -2,25 +2,30 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// The summon result over the summon page: what the machine gave; closing it hands back to the page.
 public class SummonResultController : MonoBehaviour
 {
-	public UIGrid rewardGrid;
-	public GameObject rewardIconPrefab;
-	Action onFinished;
+	public UILabel m_Title;
+	public UIGrid m_Grid;
+	public GameObject m_ResultIconPrefab;
 
-	public void SetResultDetail(int machineId, List<RewardData> rewards, Action onFinished)
+	private Action _onFinished;
+
+	public void SetResultDetail(int machineID, List<RewardData> rewards, Action onFinished)
 	{
-		this.onFinished = onFinished;
+		_onFinished = onFinished;
+		m_Title.text = rewards.Count > 1 ? rewards.Count + Localization.Get("multiDraw") : Localization.Get("summon");
 		foreach (RewardData reward in rewards)
-			NGUITools.AddChild(rewardGrid.gameObject, rewardIconPrefab).GetComponent<RewardIconController>().SetupRewardData(reward);
-		rewardGrid.Reposition();
+		{
+			NGUITools.AddChild(m_Grid.gameObject, m_ResultIconPrefab).GetComponent<SummonResultIcon>().SetResultData(reward);
+		}
+		m_Grid.Reposition();
 	}
 
-	public void OnClick_Close()
+	public void OnConfirmClicked()
 	{
-		MainSceneController.Instance.blockBackButton = false;
-		if (onFinished != null) onFinished();
+		SoundManger.PlaySound(SoundManger.SoundEffectType.btn_confirm);
 		Destroy(gameObject);
+		if (_onFinished != null)
+			_onFinished();
 	}
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using SimpleJSON;
 
-// A chapter as chapter/{id}/stage answers: its title, its stages and the crowns each reward box asks.
+// A chapter as chapter/{id}/stage sends it: its title, its stages and the crowns each crown reward needs.
 public class ChapterData
 {
 	public string title;
@@ -11,9 +11,7 @@ public class ChapterData
 	public ChapterData(JSONNode node)
 	{
 		title = node["title"].Value;
-		foreach (JSONNode stage in node["stage_list"].AsArray)
-			StageList.Add(new StageObject(stage));
-		foreach (JSONNode crowns in node["reward_requests"].AsArray)
-			rewardRequests.Add(crowns.AsInt);
+		foreach (JSONNode stage in node["stage_list"].AsArray) StageList.Add(new StageObject(stage));
+		foreach (JSONNode crowns in node["reward_requests"].AsArray) rewardRequests.Add(crowns.AsInt);
 	}
 }

@@ -378,7 +378,7 @@ public class FriendSelectionPage : PageControllerBase
 		
 		if (this.botList != null && this.botList.Count > 0) {
 			foreach (JSONNode j in this.botList) {
-				TeamateData data = new TeamateData (j);
+				TeamateData data = TeamateData.CreateWithJSON (j);
 				datasource.Add (data);
 			}
 		}

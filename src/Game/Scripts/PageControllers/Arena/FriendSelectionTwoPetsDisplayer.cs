@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-// A helper cell that shows two pets of the helper's team besides the leader.
+// A helper cell of the friend selection that also shows the helper's team pets (the page adds them).
 public class FriendSelectionTwoPetsDisplayer : FriendSelectionBase
 {
 	public List<SerialPetDispalyer> serialPets = new List<SerialPetDispalyer>();

@@ -3,12 +3,12 @@ public class SerialPetDataContainer
 {
 	public enum ContainerType { TeamateFromOnline }
 
-	public SerialPetSimpleData petData;
+	public SerialPetSimpleData data;
 	public ContainerType type;
 
-	public SerialPetDataContainer(SerialPetSimpleData petData, ContainerType type)
+	public SerialPetDataContainer(SerialPetSimpleData data, ContainerType type)
 	{
-		this.petData = petData;
+		this.data = data;
 		this.type = type;
 	}
 }

@@ -1,12 +1,27 @@
+using System;
 using UnityEngine;
 
-// Shows one pet of a teammate's team as an icon.
+// A small pet icon (picture and level) of a SerialPetDataContainer; a tap hands the container on.
 public class SerialPetDispalyer : MonoBehaviour
 {
-	public PetIconController_v2 petIcon;
+	public UITexture icon;
+	public UILabel lb_level;
+	public GameObject selectedMark;
 
-	public void LoadWithDataContainer(object owner, SerialPetDataContainer container, bool checkPrompt)
+	private Action<SerialPetDataContainer> onClicked;
+	private SerialPetDataContainer container;
+
+	public void LoadWithDataContainer(Action<SerialPetDataContainer> onClicked, SerialPetDataContainer container, bool selected)
 	{
-		petIcon.setupIcon(container.petData, PetIconController_v2.Mode.Normal, false, checkPrompt);
+		this.onClicked = onClicked;
+		this.container = container;
+		icon.mainTexture = AssetsManager.CreatePetIconSpriteWithPetId(container.data.pet_id, container.data.star);
+		lb_level.text = container.data.lv.ToString();
+		selectedMark.SetActive(selected);
+	}
+
+	void OnClick()
+	{
+		if (onClicked != null) onClicked(container);
 	}
 }

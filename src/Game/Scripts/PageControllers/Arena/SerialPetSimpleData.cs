@@ -1,9 +1,15 @@
 using SimpleJSON;
 
-// A pet of another player's team, as the server lists it with the player.
-public class SerialPetSimpleData : GameEngine_Pet.PetSerializedData_v2
+// A pet of another player's team as a helper list sends it: enough to draw its icon.
+public class SerialPetSimpleData
 {
-	public SerialPetSimpleData(JSONNode node) : base(node)
+	public string pet_id;
+	public int lv, star;
+
+	public SerialPetSimpleData(JSONNode node)
 	{
+		pet_id = node["pet_id"].Value;
+		lv = node["lv"].AsInt;
+		star = node["star"].AsInt;
 	}
 }

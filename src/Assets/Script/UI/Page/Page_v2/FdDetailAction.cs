@@ -1,17 +1,17 @@
 using UnityEngine;
 
-// One action button of the friend detail page: its text, its kind, and what a tap does.
+// a menu button of the friend detail popup: its caption and what the page does when it is tapped
 public class FdDetailAction : MonoBehaviour
 {
 	public enum FdActionType { Normal, Close, Request, GuildRequest, GuildReject, Desctruction }
 
-	public delegate void OnClickedDelegate(FdDetailAction sender);
-	public OnClickedDelegate OnClicked;
 	public UILabel TextLabel;
-	public FdActionType ActionType;
+	public FdActionType ActionType = FdActionType.Normal;
+	public System.Action<FdDetailAction> OnClicked;
 
 	void OnClick()
 	{
-		if (OnClicked != null) OnClicked(this);
+		if (OnClicked != null)
+			OnClicked(this);
 	}
 }

@@ -1,9 +1,11 @@
 using SimpleJSON;
 
-// What a progression level grants: explore time cut, stage coin and item keys.
 public class ProgressionSetting
 {
-	public int id, exploreTime, stageCoinKey, stageItemKey;
+	public int id;
+	public int exploreTime;
+	public int stageCoinKey;
+	public int stageItemKey;
 
 	public ProgressionSetting(JSONNode node)
 	{

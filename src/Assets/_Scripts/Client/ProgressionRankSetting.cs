@@ -1,9 +1,13 @@
 using SimpleJSON;
 
-// What a progression level asks: player rank, pets, gods, star-ups and evolutions.
 public class ProgressionRankSetting
 {
-	public int id, rank, totalPets, totalGods, totalStarUp, totalEvolution;
+	public int id;
+	public int rank;
+	public int totalPets;
+	public int totalGods;
+	public int totalStarUp;
+	public int totalEvolution;
 
 	public ProgressionRankSetting(JSONNode node)
 	{

@@ -1,1 +1,0 @@
-public enum MallPackageType { NewPlayerPackage = 1 }

@@ -1,1 +1,0 @@
-public enum ClockTowerKeyType { CHAPTER_MATERIALS, CHAPTER_ENERGY }
