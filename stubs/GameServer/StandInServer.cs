@@ -1,4 +1,5 @@
-// Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.json ({{server}} there reads as its own host:port) and serves download files from <data>.
+// Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.<user>.json (the X-SYMENIA-USER header) or <data>/<path>.json
+// ({{server}} there reads as its own host:port; a file holding "error_code" is answered as that failure) and serves download files from <data>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Web;
 
@@ -86,7 +88,7 @@ namespace GameServer
                 lock (requests) requests.Add(new RecordedRequest { Method = request.HttpMethod, Path = path, Fields = fields });
 
                 if (path.StartsWith("api/", StringComparison.OrdinalIgnoreCase))
-                    AnswerApi(context.Response, path.Substring(4));
+                    AnswerApi(context.Response, path.Substring(4), request.Headers["X-SYMENIA-USER"]);
                 else
                     AnswerFile(context.Response, path);
             }
@@ -108,12 +110,15 @@ namespace GameServer
         }
 
         // Always HTTP 200: the client reads success/error_code only from a 200 answer (an HTTP error makes it retry).
-        private void AnswerApi(HttpListenerResponse response, string apiPath)
+        private void AnswerApi(HttpListenerResponse response, string apiPath, string user)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-            string file = FindFile(apiPath + ".json");
-            string json = file != null
-                ? "{\"success\":true,\"response\":" + File.ReadAllText(file).Replace("{{server}}", Address) + ",\"server_time\":" + now + "}"
+            string file = (string.IsNullOrEmpty(user) ? null : FindFile(apiPath + "." + user + ".json")) ?? FindFile(apiPath + ".json");
+            string answer = file != null ? File.ReadAllText(file).Replace("{{server}}", Address) : null;
+            string json = answer != null && JsonNode.Parse(answer) is JsonObject error && error.ContainsKey("error_code")
+                ? "{\"success\":false,\"server_time\":" + now + "," + answer.Trim().Substring(1)
+                : answer != null
+                ? "{\"success\":true,\"response\":" + answer + ",\"server_time\":" + now + "}"
                 : "{\"success\":false,\"error_code\":\"NOT_FOUND\",\"error_message\":" + JsonSerializer.Serialize(apiPath) + ",\"server_time\":" + now + "}";
             response.ContentType = "application/json";
             Write(response, Encoding.UTF8.GetBytes(json));

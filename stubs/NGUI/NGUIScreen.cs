@@ -63,6 +63,7 @@ public static class NGUIScreen
     static string Shown(MonoBehaviour mb)
     {
         if (mb is UIInput input) return input.enabled ? input.value : null;
+        if (mb is SkeletonAnimation spine) return spine.enabled && spine.AnimationName != null ? "spine " + spine.AnimationName : null;
         if (!(mb is UIWidget w) || !w.enabled || w.finalAlpha <= 0.001f) return null;
         if (w is UILabel label) return label.text;
         if (w is UISprite sprite) return sprite.spriteName;

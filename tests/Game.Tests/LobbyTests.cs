@@ -1,0 +1,101 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class LobbyTests : HostWorld
+    {
+        const string Main = "UI Root/Camera/Controllers/Main/", Profile = "UI Root/Camera/Profile(Clone)/";
+
+        public LobbyTests() { ToLobby(); }
+
+        [Fact]
+        public void BottomTabsSwitchPages()
+        {
+            string team = Play("click UI Root/Camera/NavBar/BottomBar/Team", "wait 2", "screen");
+            Assert.Contains("UI Root/Camera/Controllers/Team/Title: Pets", team);
+            Assert.DoesNotContain(Main + "Adventure/Label", team);
+            Assert.Contains(Main + "Adventure/Label: Adventure", Play("click UI Root/Camera/NavBar/BottomBar/Main", "wait 2", "screen"));
+        }
+
+        [Fact]
+        public void BackReturnsThroughThePagesOpened()
+        {
+            Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2", "click " + Main + "Settings(Clone)/Items", "wait 2");
+            string settings = Play("click UI Root/Camera/NavBar/BackButton", "wait 2", "screen");
+            Assert.Contains(Main + "Settings(Clone)/Items/Label: Items", settings);
+            Assert.DoesNotContain("Items(Clone)", settings);
+            Assert.DoesNotContain("Settings(Clone)", Play("click UI Root/Camera/NavBar/BackButton", "wait 2", "screen"));
+        }
+
+        [Fact]
+        public void RedDotsMarkWhatCanBeClaimed()
+        {
+            string screen = Screen();
+            Assert.Contains(Main + "Quests/RedDot: red_dot", screen);
+            Assert.Contains(Main + "LevelReward/RedDot: red_dot", screen);
+            Assert.DoesNotContain(Main + "Mail/RedDot", screen);
+        }
+
+        [Fact]
+        public void LockedSystemTellsTheLevelThatOpensIt()
+        {
+            Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [eb3b1e]星靈使等級到達20級後開放[-]", Play("click " + Main + "Explore", "wait 1", "screen"));
+        }
+
+        [Fact]
+        public void AnnouncementsOpenFromNotices()
+        {
+            Assert.DoesNotContain("Announcement(Clone)", Screen());
+            Assert.Contains(Main + "Announcement(Clone)/Board/Text: Welcome!", Play("click " + Main + "Notices", "wait 1", "screen"));
+        }
+
+        [Fact]
+        public void ProfileRenamesWithARandomName()
+        {
+            Play("click UI Root/Camera/NavBar/TopBar/Name", "wait 2", "click " + Profile + "Info/Rename", "wait 2", "click " + Profile + "Rename/Form/Random", "wait 1");
+            string name = Regex.Match(Screen(), "Rename/Form/Name: (.+)").Groups[1].Value;
+            Assert.NotEqual("", name);
+            Play("click " + Profile + "Rename/Form/OK", "wait 1", "click " + Profile + "Rename/Confirm/Yes", "wait 2");
+            Assert.Contains(Requests(), r => r.StartsWith("api/user/change_name") && r.Contains("=" + name));
+            Assert.Contains("TopBar/Name: " + name, Screen());
+        }
+
+        [Fact]
+        public void ProfileChangesTheLeaderPet()
+        {
+            Play("click UI Root/Camera/NavBar/TopBar/Name", "wait 2", "click " + Profile + "Info/ChangeLeader", "wait 3",
+                 "click " + Main + "PetList(Clone)/List/View/Grid/Cell 1", "wait 3");
+            Assert.Contains(Requests(), r => r.StartsWith("api/pet/set_leader_pet") && r.Contains("=s2"));
+        }
+
+        [Fact]
+        public void ProgressionShowsTheRecordAgainstTheRankNeeds()
+        {
+            string screen = Play("click UI Root/Camera/NavBar/TopBar/Name", "wait 2", "click " + Profile + "Info/Progression", "wait 2", "screen");
+            Assert.Contains("ProgressionDetailPopup(Clone)/Board/Details/Current/Rank: 12/1", screen);
+            Assert.Contains("ProgressionDetailPopup(Clone)/Board/Details/Current/Pets: 3/1", screen);
+        }
+
+        [Fact]
+        public void UsingAnItemSpendsOneAndAddsItsAP()
+        {
+            Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2", "click " + Main + "Settings(Clone)/Items", "wait 2",
+                 "click " + Main + "Items(Clone)/Usable/Grid/Cell 0", "wait 1", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
+            Assert.Contains("api/user/use_item amount=1&itemID=9001001", Requests());
+            string screen = Screen();
+            Assert.Contains(Main + "Items(Clone)/Usable/Grid/Cell 0/Count: 2", screen);
+            Assert.Contains("TopBar/AP: [00ff00]70[-]/60", screen);
+        }
+
+        [Fact]
+        public void RefillingAPOffersAPotionFirst()
+        {
+            Assert.Contains("UI Root/UIAlert/Message: Confirm使用?\\nAP Potion x1", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
+            Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
+            Assert.Equal("api/user/use_item amount=1&itemID=9001001", Requests().Last());
+            Assert.Contains("TopBar/AP: [00ff00]70[-]/60", Screen());
+        }
+    }
+}
