@@ -67,9 +67,8 @@ namespace Game.Tests
 
         protected void ToLobby()
         {
-            Play("wait 2", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 3", "click UI Root/Camera/Login/Buttons/Account",
-                 "type UI Root/Camera/Login/LoginAccount/Username tester", "type UI Root/Camera/Login/LoginAccount/Password secret",
-                 "click UI Root/Camera/Login/LoginAccount/OK", "wait 5", "click UI Root/Camera/Controllers/Main/Announcement(Clone)/Board/Close", "wait 1");
+            Play("wait 2", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 3", "click UI Root/Camera/Login/Buttons/Start", "wait 5",
+                 "click UI Root/Camera/Controllers/Main/Announcement(Clone)/Board/Close", "wait 1");
         }
 
         public override void Dispose()

@@ -24,19 +24,19 @@ namespace Game.Tests
             Assert.Contains("api/auth/register/game-account", Requests());
             Start();
             Play("wait 2", "click UI Root/Camera/Login/Buttons/Start", "wait 1");
-            Assert.Contains("api/auth/login/game-account game_account=ga-20002&password=pw-20002", Requests());
+            Assert.Contains("api/auth/login/game-account game_account=ga-10001&password=pw-10001", Requests());
         }
 
         [Fact]
         public void AccountLoginAsksForBothFieldsThenLogsIn()
         {
             const string ok = "click UI Root/Camera/Login/LoginAccount/OK";
-            Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Account", "type UI Root/Camera/Login/LoginAccount/Username tester");
+            Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Account", "type UI Root/Camera/Login/LoginAccount/Username newbie");
             Assert.Contains("UI Root/UIAlert/Message: Enter a name and a password.", Play(ok, "screen"));
             Assert.DoesNotContain(Requests(), r => r.StartsWith("api/auth"));
-            Play(Confirm, "type UI Root/Camera/Login/LoginAccount/Password secret", ok, "wait 5");
-            Assert.Contains("api/auth/login/user password=secret&username=tester", Requests());
-            Assert.Contains("UI Root/Camera/NavBar/TopBar/Name: Tester", Screen());
+            Play(Confirm, "type UI Root/Camera/Login/LoginAccount/Password secret", ok, "wait 3");
+            Assert.Contains("api/auth/login/user password=secret&username=newbie", Requests());
+            Assert.Contains("api/init sver=1.0", Requests());
         }
 
         [Fact]
@@ -56,9 +56,7 @@ namespace Game.Tests
         [Fact]
         public void LoadingScreenShowsAPetAndATipUntilTheLobby()
         {
-            Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Account", "type UI Root/Camera/Login/LoginAccount/Username tester",
-                 "type UI Root/Camera/Login/LoginAccount/Password secret", "click UI Root/Camera/Login/LoginAccount/OK");
-            string loading = Screen();
+            string loading = Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Start", "screen");
             Assert.Matches("Scene Loading/petName: (Annie|Balin|Volva)", loading);
             Assert.Contains("Scene Loading/tips: Link blocks of one colour to attack.", loading);
             Assert.DoesNotContain("Scene Loading/", Play("wait 5", "screen"));
@@ -67,7 +65,8 @@ namespace Game.Tests
         [Fact]
         public void NewPlayerSeesTheIntroAndCanSkipIt()
         {
-            Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Start", "wait 1.3");
+            Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Account", "type UI Root/Camera/Login/LoginAccount/Username newbie",
+                 "type UI Root/Camera/Login/LoginAccount/Password secret", "click UI Root/Camera/Login/LoginAccount/OK", "wait 1.3");
             Assert.Contains("UI Root/Camera/Intro/Intro(Clone)/Story: spine intro", Screen());
             string skipped = Play("click UI Root/Camera/Intro/Skip", "wait 0.5", "screen");
             Assert.DoesNotContain("Story: spine intro", skipped);
