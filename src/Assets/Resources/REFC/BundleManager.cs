@@ -61,16 +61,16 @@ public class BundleManager : MonoBehaviour
 		{
 			if (string.IsNullOrEmpty(Network.player.ipAddress) || Network.player.ipAddress.StartsWith("192.168.10"))
 			{
-				server = "http://192.168.10.100/user/builder";
+				server = "http://" + APIPath.MAIN_DOMAIN + "/user/builder";
 			}
 			else
 			{
-				server = "http://203.0.113.10/user/builder";
+				server = "http://" + APIPath.MAIN_DOMAIN + "/user/builder";
 			}
 		}
 		else
 		{
-			server = "http://203.0.113.10/user/builder";
+			server = "http://" + APIPath.MAIN_DOMAIN + "/user/builder";
 		}
 		if (Application.platform == RuntimePlatform.Android)
 		{
@@ -128,7 +128,7 @@ public class BundleManager : MonoBehaviour
 
 	public IEnumerator DownloadJson()
 	{
-		var w3 = new WWW("http://203.0.113.10/user/builder/getip.php");
+		var w3 = new WWW("http://" + APIPath.MAIN_DOMAIN + "/user/builder/getip.php");
 		yield return w3;
 		if (string.IsNullOrEmpty(w3.error))
 		{
@@ -137,11 +137,11 @@ public class BundleManager : MonoBehaviour
 			{
 				if (Application.platform == RuntimePlatform.Android)
 				{
-					instance.url = "http://192.168.10.100/user/builder/ab03_android";
+					instance.url = "http://" + APIPath.MAIN_DOMAIN + "/user/builder/ab03_android";
 				}
 				else if (Application.platform == RuntimePlatform.IPhonePlayer)
 				{
-					instance.url = "http://192.168.10.100/user/builder/ab03_ios";
+					instance.url = "http://" + APIPath.MAIN_DOMAIN + "/user/builder/ab03_ios";
 				}
 			}
 		}
