@@ -2,6 +2,7 @@
 // loads the first scene and runs the frame loop, driven by text commands (click, type, wait, screen, quit).
 using System;
 using System.IO;
+using System.Linq;
 using GameServer;
 using UnityEngine;
 
@@ -36,6 +37,8 @@ namespace Host
                     break;
                 case "screen":
                     output.WriteLine(NGUIScreen.Describe());
+                    foreach (var n in UTNotifications.Manager.Instance.Scheduled.OrderBy(n => n.Key))
+                        output.WriteLine("notification " + n.Key + ": " + n.Value.time.ToString("yyyy-MM-dd HH:mm:ss") + " " + n.Value.title);
                     break;
                 case "click":
                     if (!NGUIScreen.Click(Find(rest, output))) output.WriteLine("cannot click " + rest);

@@ -1,5 +1,6 @@
 // For the host (no NGUI counterpart): the player's tap and typing on an object, and the screen as text lines.
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -33,10 +34,12 @@ public static class NGUIScreen
         return true;
     }
 
-    // Typing into the object's UIInput: it is selected, takes the text, and submits it. False when there is no active input.
+    // Typing into the object's UIInput: it is selected, takes the text, and submits it; a UISlider is set to the number. False when there is neither.
     public static bool Type(GameObject go, string text)
     {
         UIInput input = go != null && go.activeInHierarchy ? go.GetComponent<UIInput>() : null;
+        UISlider slider = go != null && go.activeInHierarchy ? go.GetComponent<UISlider>() : null;
+        if (input == null && slider != null && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float v)) { slider.value = v; return true; }
         if (input == null) return false;
         input.isSelected = true;
         input.value = text;
@@ -44,7 +47,7 @@ public static class NGUIScreen
         return true;
     }
 
-    // One line per shown widget, in hierarchy order: "<path from the root>: <label text | sprite name | texture name | input value>".
+    // One line per shown widget, in hierarchy order: "<path from the root>: <label text | sprite name | texture name | input value | slider value>", and each playing sound.
     // Widgets that are disabled, on inactive objects, fully transparent (their own alpha times that of the rects above) or show nothing are left out.
     public static string Describe()
     {
@@ -56,6 +59,9 @@ public static class NGUIScreen
                 string shown = Shown(mb);
                 if (!string.IsNullOrEmpty(shown)) lines.Add(Path(go.transform) + ": " + shown.Replace("\r\n", "\\n").Replace("\n", "\\n"));
             }
+            foreach (AudioSource a in go.GetComponents<AudioSource>())
+                if (a.isActiveAndEnabled && a.isPlaying && a.clip != null)
+                    lines.Add(Path(go.transform) + ": sound " + System.IO.Path.GetFileName(a.clip.name) + " at " + a.volume.ToString("0.##", CultureInfo.InvariantCulture));
         }
         return string.Join("\n", lines);
     }
@@ -63,6 +69,7 @@ public static class NGUIScreen
     static string Shown(MonoBehaviour mb)
     {
         if (mb is UIInput input) return input.enabled ? input.value : null;
+        if (mb is UISlider slider && !(mb is UIScrollBar)) return slider.enabled ? "slider " + slider.value.ToString("0.##", CultureInfo.InvariantCulture) : null;
         if (mb is SkeletonAnimation spine) return spine.enabled && spine.AnimationName != null ? "spine " + spine.AnimationName : null;
         if (!(mb is UIWidget w) || !w.enabled || w.finalAlpha <= 0.001f) return null;
         if (w is UILabel label) return label.text;

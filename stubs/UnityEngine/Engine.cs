@@ -59,9 +59,9 @@ namespace UnityEngine
             frameCount++;
             time += FrameTime * timeScale;
             realTime += FrameTime;
-            LoadPendingScenes();
             foreach (Behaviour b in behaviours.ToArray())
                 if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
+            LoadPendingScenes();
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "FixedUpdate");
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "Update");
             WaitForRequests();

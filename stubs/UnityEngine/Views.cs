@@ -111,7 +111,7 @@ namespace UnityEngine
             foreach (GameObject root in built) if (!root.destroyed) ActivationChanged(root, new List<Behaviour>());
         }
 
-        // The switch happens at the start of the next frame; the operation is done after it.
+        // The switch happens in the next frame, after the Start of the objects made before it; the operation is done after it.
         internal static AsyncOperation LoadSceneAsync(string name)
         {
             AsyncOperation op = new AsyncOperation();

@@ -2,7 +2,7 @@ using System.Collections;
 using SimpleJSON;
 using UnityEngine;
 
-// The login scene's script: checks the assets, then logs the stored game account in (or registers one), or the
+// The login scene's script: checks the assets and the bundles, then logs the stored game account in (or registers one), or the
 // LoginAccount popup's user, and hands on to MainGameController.initMainGameScene.
 public class LoginManager : MonoBehaviour
 {
@@ -27,6 +27,9 @@ public class LoginManager : MonoBehaviour
 
 		SceneLoading loading = SceneLoading.Show();
 		yield return loading.StartCoroutine(loading.CheckDownload());
+		BundleManager bundles = BundleManager.GetInstance();
+		yield return bundles.StartCoroutine(bundles.DownloadJson());
+		if (bundles.hasJson) yield return bundles.StartCoroutine(bundles.DownloadALL(false));
 		SceneLoading.Close();
 
 		if (AUTO_LOGIN && foundAccount)
