@@ -74,7 +74,7 @@ public static class NGUIScreen
         if (!(mb is UIWidget w) || !w.enabled || w.finalAlpha <= 0.001f) return null;
         if (w is UILabel label) return label.text;
         if (w is UISprite sprite) return sprite.spriteName;
-        if (w is UITexture texture) return texture.mainTexture != null ? texture.mainTexture.name : "";
+        if (w is UITexture texture) return texture.mainTexture == null ? "" : texture.mainTexture.name != "" ? texture.mainTexture.name : "image " + texture.mainTexture.width + "x" + texture.mainTexture.height;
         if (w is UI2DSprite sprite2D) return sprite2D.sprite2D != null ? sprite2D.sprite2D.name : "";
         return null;
     }

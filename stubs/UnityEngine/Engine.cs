@@ -231,7 +231,7 @@ namespace UnityEngine
                 if (!more)
                 {
                     r.stack.Pop();
-                    if (r.stack.Count == 0) { Finish(r); return; }
+                    if (r.stack.Count == 0) { Finish(r); foreach (Routine p in routines.ToArray()) if (p.waitingOn == r.handle) Advance(p); return; }
                     continue;
                 }
                 object current = top.Current;
