@@ -135,7 +135,7 @@ public static class NM
         if (Config.Notification_FULL_AP && player.APAmount < player.APMaxLimit) {
             var now = Utility.CurrentUnixTime(false);
             var ap = player.APMaxLimit - player.APAmount;
-            var time = Mathf.CeilToInt(ap / ServerSettingManager.SharedManager.APRegenUnit * ServerSettingManager.SharedManager.APRegenTime);
+            var time = Mathf.CeilToInt((float)ap / ServerSettingManager.SharedManager.APRegenUnit) * ServerSettingManager.SharedManager.APRegenTime;
             var timeDif = Convert.ToInt32(now - player.APLastTime);
             time -= timeDif;
             var title = Localization.Get("apNotifyTitle");

@@ -2,7 +2,7 @@ using System.Collections;
 using SimpleJSON;
 using UnityEngine;
 
-// The login scene's script: checks the assets and the bundles, then logs the stored game account in (or registers one), or the
+// The login scene's script: checks the assets, starts the bundle download, then logs the stored game account in (or registers one), or the
 // LoginAccount popup's user, and hands on to MainGameController.initMainGameScene.
 public class LoginManager : MonoBehaviour
 {
@@ -28,8 +28,7 @@ public class LoginManager : MonoBehaviour
 		SceneLoading loading = SceneLoading.Show();
 		yield return loading.StartCoroutine(loading.CheckDownload());
 		BundleManager bundles = BundleManager.GetInstance();
-		yield return bundles.StartCoroutine(bundles.DownloadJson());
-		if (bundles.hasJson) yield return bundles.StartCoroutine(bundles.DownloadALL(false));
+		bundles.StartCoroutine(DownloadBundles(bundles));
 		SceneLoading.Close();
 
 		if (AUTO_LOGIN && foundAccount)
@@ -41,6 +40,13 @@ public class LoginManager : MonoBehaviour
 			LoginButtons.SetActive(true);
 			ResetObj.SetActive(foundAccount);
 		}
+	}
+
+	// The bundles download behind the login and the lobby, on the kept BundleManager.
+	IEnumerator DownloadBundles(BundleManager bundles)
+	{
+		yield return bundles.StartCoroutine(bundles.DownloadJson());
+		if (bundles.hasJson) yield return bundles.StartCoroutine(bundles.DownloadALL(false));
 	}
 
 	// Start: the stored game account, or a new one.
