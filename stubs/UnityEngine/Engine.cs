@@ -231,7 +231,14 @@ namespace UnityEngine
                 if (!more)
                 {
                     r.stack.Pop();
-                    if (r.stack.Count == 0) { Finish(r); foreach (Routine p in routines.ToArray()) if (p.waitingOn == r.handle) Advance(p); return; }
+                    if (r.stack.Count == 0)
+                    {
+                        Finish(r);
+                        // as in Unity, a routine waiting on this one goes on in the same frame
+                        foreach (Routine p in routines.ToArray())
+                            if (p.waitingOn == r.handle && Object.IsAlive(p.owner) && p.owner.gameObject.activeInHierarchy) Advance(p);
+                        return;
+                    }
                     continue;
                 }
                 object current = top.Current;
