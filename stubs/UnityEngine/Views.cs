@@ -20,6 +20,7 @@
 //   other asset fields get a blank placeholder; null entries of arrays/lists of those types are filled the same way (children "<field> <i>").
 //   The components so added are filled in turn, down to FillDepth levels. Fields with [HideInInspector] are left alone.
 //   Null strings become "", null arrays and lists empty ones, null serializable classes of the game new instances.
+//   The same holds for the fields a class given as an object (a <value> of its fields) leaves out.
 //   Components that code adds with AddComponent are not filled.
 using System;
 using System.Collections;
@@ -317,6 +318,8 @@ namespace UnityEngine
             {
                 object o = Activator.CreateInstance(type, true);
                 foreach (JsonProperty member in v.EnumerateObject()) SetMember(o, member.Name, member.Value, context);
+                foreach (FieldInfo f in Cloner.SerializedFields(type))
+                    if (f.GetValue(o) == null && !typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(o, Blank(f.FieldType));
                 return o;
             }
             Debug.LogWarning("views: can't make a " + type.Name + " of " + v.GetRawText());
