@@ -110,6 +110,28 @@ public class CoopRoomWaitingNavPage : PageControllerBase
         CoopRoomSocket.Ready(isReady);
     }
 
+    // the second pet (the first is the leader) is changed from the pet list
+    public void OnClick_ChangePets()
+    {
+        CharacterBackpackPage pets = MainSceneController.Instance.GetSummonList().GetComponent<CharacterBackpackPage>();
+        pets.setupOnePetMode(true);
+        pets.confirmSelection = chosen =>
+        {
+            CoopLobbySocket lobby = CoopLobbySocket.Instance;
+            PlayerData me = MainGameController.RunningGame.playerInfo;
+            lobby.pet2 = chosen[0].SerialPetData.SerialId;
+            CoopRoomSocket.UpdateTeam(me.PetList[lobby.pet1], me.PetList[lobby.pet2], MyGod(lobby.god));
+        };
+        MainGameController.RunningGame.pageManager.PushNewNavPageLayer(pets, null, true);
+    }
+
+    GodSerializedData MyGod(string id)
+    {
+        foreach (GodSerializedData god in MainGameController.RunningGame.playerInfo.GodPetList.Values)
+            if (god.pet_id == id) return god;
+        return null;
+    }
+
     public void OnClick_Invite()
     {
         CoopRoomSocket.InviteFriends(true, true);
@@ -195,9 +217,7 @@ public class CoopRoomWaitingNavPage : PageControllerBase
             battle.coopBot.Add(false);
             battle.coopPets.Add(pet);
         }
-        string godId = users[me.UserID]["my_team"]["pet_god_id"].Value;
-        foreach (GodSerializedData god in me.GodPetList.Values)
-            if (god.pet_id == godId) battle.coopGod = god;
+        battle.coopGod = MyGod(users[me.UserID]["my_team"]["pet_god_id"].Value);
         room.gotoBattle = true;
         Unhook();
         CoopLobbySocket.Instance.isInRoom = false;

@@ -1,6 +1,7 @@
 // Stands in for the game's socket.io server: keeps connected clients, coop lobby rooms and battle rooms in process, and answers each event the client emits with the one it listens for.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using SimpleJSON;
 
@@ -20,7 +21,7 @@ namespace GameServer
             public readonly Queue<KeyValuePair<string, string>> Inbox = new Queue<KeyValuePair<string, string>>();
         }
 
-        class Lobby { public string Id, Pass, Message = ""; public Client Owner; public JSONNode Battle; public bool Hidden; }
+        class Lobby { public string Id, Pass, Message = ""; public Client Owner; public JSONNode Battle; public bool Hidden, Near, Invite; }
 
         readonly List<Client> clients = new List<Client>();
         readonly Dictionary<string, Lobby> lobbies = new Dictionary<string, Lobby>();
@@ -29,7 +30,25 @@ namespace GameServer
         // Every event received, in order: name and JSON text.
         public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
 
+        public IEnumerable<Client> Clients => clients;
+
         public Client Connect() { var c = new Client(); clients.Add(c); return c; }
+
+        // Rooms other players hold from the start: [{"owner":{"u","n","lv"},"battle","room_id","hidden","message","my_team","invite"}];
+        // an "invite" room's owner invites each player who comes online.
+        public void Seed(string file)
+        {
+            if (!File.Exists(file)) return;
+            foreach (JSONNode r in JSON.Parse(File.ReadAllText(file)).AsArray)
+            {
+                Client owner = Connect();
+                Emit(owner, "register", r["owner"].ToString());
+                Emit(owner, "create_lobby_room", r.ToString());
+                Emit(owner, "join_lobby_room", new JSONClass { ["lobbyBattle_id"] = lastId.ToString(), ["my_team"] = r["my_team"] }.ToString());
+                Emit(owner, "update_lobby_message", r.ToString());
+                lobbies[lastId.ToString()].Invite = r["invite"].AsBool;
+            }
+        }
 
         public void Disconnect(Client c)
         {
@@ -49,6 +68,9 @@ namespace GameServer
                 case "register":
                     c.User = d["u"]; c.Name = d["n"]; c.Level = d["lv"];
                     Send(c, "register_response", Ok(new JSONClass()));
+                    foreach (Lobby l in lobbies.Values.Where(l => l.Invite && l.Owner != c))
+                        Send(c, "invite_friend_response", Ok(new JSONClass { ["lobby_id"] = l.Id, ["param"] = new JSONClass {
+                            ["battle_id"] = l.Battle["battle_id"], ["battle_number"] = l.Battle["battle_number"], ["name"] = l.Battle["battle_name"] }.ToString() }));
                     break;
                 case "test_socket":
                     foreach (Client p in Peers(c)) Send(p, "test_socket_response", Ok(new JSONClass { ["test"] = d }));
@@ -58,7 +80,7 @@ namespace GameServer
                     foreach (Client p in Peers(c)) Send(p, "lobby_room_chat_response", Ok(said));
                     break;
                 case "create_lobby_room":
-                    var made = new Lobby { Id = NewId(), Owner = c, Battle = d["battle"], Pass = d["room_id"], Hidden = d["is_tutor"].AsBool };
+                    var made = new Lobby { Id = NewId(), Owner = c, Battle = d["battle"], Pass = d["room_id"], Hidden = d["is_tutor"].AsBool, Near = d["hidden"].AsBool };
                     lobbies[made.Id] = made;
                     Send(c, "create_room_response", Ok(new JSONClass { ["battle"] = made.Battle, ["lobbyBattle_id"] = made.Id, ["message"] = "" }));
                     break;
@@ -72,8 +94,12 @@ namespace GameServer
                 case "get_lobby_rooms":
                     var rooms = new JSONClass();
                     foreach (Lobby l in lobbies.Values.Where(l => !l.Hidden))
+                    {
                         rooms[l.Id] = new JSONClass { ["battle"] = l.Battle, ["message"] = l.Message, ["amount"] = new JSONData(Members(l).Count()),
-                            ["room_id"] = l.Pass, ["lv"] = l.Owner.Level, ["host_username"] = l.Owner.Name };
+                            ["room_id"] = l.Pass, ["host_username"] = l.Owner.Name };
+                        // only a room kept to players near the owner's rank tells the rank
+                        if (l.Near) rooms[l.Id]["lv"] = l.Owner.Level;
+                    }
                     Send(c, "get_rooms_response", Ok(new JSONClass { ["rooms"] = rooms }));
                     break;
                 case "get_coop_room_count":

@@ -48,6 +48,7 @@ namespace GameServer
             listener.Start();
             thread = new Thread(Serve) { IsBackground = true, Name = "GameServer" };
             thread.Start();
+            SocketStandIn.Shared.Seed(Path.Combine(DataFolder, "socket", "rooms.json"));
         }
 
         private static int FreePort()

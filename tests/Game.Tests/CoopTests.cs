@@ -1,0 +1,190 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CoopTests : HostWorld
+    {
+        const string Lobby = "UI Root/Camera/Controllers/Main/Coop(Clone)/", Rooms = Lobby + "List/View/Grid/", Room = "UI Root/Camera/Controllers/Main/CoopRoom(Clone)/";
+        const string Drake = "{\"battle_id\":\"3001\",\"battle_name\":\"Fire Drake\",\"battle_number\":\"1\",\"chapter_id\":\"1\",\"battle_type\":\"coop\",\"meta\":{\"ap_require\":10,\"difficulty\":2}}";
+
+        // The socket stand-in of the running program, for a second player.
+        dynamic Server()
+        {
+            object host = typeof(HostWorld).GetField("host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
+            Assembly stubs = AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Stubs");
+            return stubs.GetType("GameServer.SocketStandIn").GetField("Shared").GetValue(null);
+        }
+
+        object Mate(string user, string name, int lv)
+        {
+            object mate = Server().Connect();
+            Server().Emit((dynamic)mate, "register", "{\"u\":\"" + user + "\",\"n\":\"" + name + "\",\"lv\":\"" + lv + "\"}");
+            return mate;
+        }
+
+        void Emit(object client, string ev, string json) { Server().Emit((dynamic)client, ev, json); }
+
+        // What the client was sent, and empties its inbox.
+        List<string> Inbox(object c)
+        {
+            dynamic client = c;
+            List<string> seen = new List<string>();
+            while (client.Inbox.Count > 0) { var m = client.Inbox.Dequeue(); seen.Add(m.Key + " " + m.Value); }
+            return seen;
+        }
+
+        List<string> Received()
+        {
+            List<string> seen = new List<string>();
+            foreach (dynamic m in Server().Received) seen.Add(m.Key + " " + m.Value);
+            return seen;
+        }
+
+        object Member(string user)
+        {
+            foreach (dynamic c in Server().Clients) if (c.User == user) return c;
+            return null;
+        }
+
+        string OpenLobby() { ToLobby(); return Play("click UI Root/Camera/Controllers/Main/Coop", "wait 3", "screen"); }
+
+        string Code(string digits)
+        {
+            List<string> taps = new List<string> { "click UI Root/Camera/NavBar/TitleBar/searchBtn", "wait 1" };
+            for (int d = 0; d < 4; d++) taps.AddRange(Enumerable.Repeat("click " + Lobby + "Search/Password/D" + (d + 1), digits[d] - '0'));
+            taps.AddRange(new[] { "click " + Lobby + "Search/OK", "wait 1", "screen" });
+            return Play(taps.ToArray());
+        }
+
+        // Creates a room for the first coop battle with the create popup's button, and returns the room page.
+        string Create(params string[] taps)
+        {
+            Play(new[] { "click " + Lobby + "Tabs/Create", "wait 3", "click " + Rooms + "Cell 0/Join", "wait 1" }.Concat(taps.Select(t => "click " + Lobby + "CreateRoom(Clone)/" + t)).ToArray());
+            return Play("wait 3", "screen");
+        }
+
+        [Fact]
+        public void OpenRoomsNearMyRankAreListedAndFilteredByKind()
+        {
+            string rooms = OpenLobby();
+            Assert.Contains(Rooms + "Cell 0/Info/Owner: Host：Mira", rooms);
+            Assert.Contains(Rooms + "Cell 0/Info/Message: Need a healer", rooms);
+            Assert.Contains(Rooms + "Cell 1/Name: Moon Festival", rooms);
+            Assert.DoesNotContain("Frost Giant", rooms);
+            rooms = Play("click UI Root/Camera/NavBar/TitleBar/sortBtn", "wait 1", "click " + Lobby + "RoomFilter(Clone)/Board/Controller/Event",
+                         "click " + Lobby + "RoomFilter(Clone)/Board/OK", "wait 1", "screen");
+            Assert.Contains(Rooms + "Cell 0/Name: Fire Drake", rooms);
+            Assert.DoesNotContain(Rooms + "Cell 1/", rooms);
+        }
+
+        [Fact]
+        public void APrivateRoomIsFoundByItsCodeAndAWrongCodeFindsNone()
+        {
+            OpenLobby();
+            string found = Code("1234");
+            Assert.Contains(Rooms + "Cell 0/Info/Owner: Host：Tess", found);
+            Assert.DoesNotContain(Rooms + "Cell 1/", found);
+            Play("click UI Root/Camera/NavBar/TitleBar/searchBtn", "wait 1");
+            Assert.DoesNotContain(Rooms + "Cell 0/", Code("0001"));
+        }
+
+        [Fact]
+        public void RoomsAreCreatedOpenPrivateOrForNearRanksAndLeft()
+        {
+            OpenLobby();
+            string room = Create("Board/All");
+            Assert.Contains(Room + "Members/M0/Name: Tester", room);
+            Assert.Contains(Room + "Start/Label: Start", room);
+            Assert.DoesNotContain(Room + "Ready/", room);
+            Play("click " + Room + "Leave", "wait 1", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
+            Assert.DoesNotContain("CoopRoom(Clone)", Screen());
+            Play("click UI Root/Camera/Controllers/Main/Coop", "wait 3");
+            string code = System.Text.RegularExpressions.Regex.Match(Play("click " + Lobby + "Tabs/Create", "wait 3", "click " + Rooms + "Cell 0/Join", "wait 1",
+                "click " + Lobby + "CreateRoom(Clone)/Board/Private", "wait 1", "screen"), "Password/Input: (\\d{4})").Groups[1].Value;
+            Play("click " + Lobby + "CreateRoom(Clone)/Password/OK", "wait 3", "click " + Room + "Leave", "wait 1", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2",
+                 "click UI Root/Camera/Controllers/Main/Coop", "wait 3");
+            Create("Board/Rank");
+            List<string> made = Received().Where(r => r.StartsWith("create_lobby_room {\"battle\"")).ToList();
+            Assert.Equal(3, made.Count);
+            Assert.Contains("\"room_id\":\"\",\"hidden\":false", made[0]);
+            Assert.Contains("\"room_id\":\"" + code + "\",\"hidden\":false", made[1]);
+            Assert.Contains("\"room_id\":\"\",\"hidden\":true", made[2]);
+            Assert.Equal(2, Received().Count(r => r.StartsWith("leave_lobby_room")));
+        }
+
+        [Fact]
+        public void AMemberJoinsGetsReadyAndChangesPets()
+        {
+            OpenLobby();
+            string room = Play("click " + Rooms + "Cell 0/Join", "wait 3", "screen");
+            Assert.Contains(Room + "Members/M0/Name: Mira", room);
+            Assert.Contains(Room + "Members/M1/Name: Tester", room);
+            Assert.Contains(Room + "Message: Need a healer", room);
+            Assert.DoesNotContain(Room + "Members/M1/Ready", room);
+            Inbox(Member("10002"));
+            Assert.Contains(Room + "Members/M1/Ready: ready", Play("click " + Room + "Ready", "wait 1", "screen"));
+            Assert.Contains(Inbox(Member("10002")), m => m.StartsWith("room_status_response") && m.Contains("\"10001\":{\"name\":\"Tester\",\"lv\":\"12\",\"is_ready\":true"));
+            Play("click " + Room + "Pets", "wait 2", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 2", "wait 2");
+            Assert.Contains("edit_pet {\"my_team\":{\"pet_serial_ids\":[\"s1\",\"s3\"],\"pet_god_id\":\"8001\"}}", Received());
+            Assert.Contains(Room + "Members/M0/Name: Mira", Screen());
+        }
+
+        [Fact]
+        public void TheOwnerStartsOnlyWhenAllAreReadyAndReachesMembersWithMessageAndInvite()
+        {
+            OpenLobby();
+            Create("Board/All");
+            object ann = Mate("10009", "Ann", 12);
+            Emit(ann, "join_lobby_room", "{\"lobbyBattle_id\":\"5\",\"my_team\":{\"pet_serial_ids\":[\"a1\",\"a2\"]}}");
+            Assert.Contains(Room + "Members/M1/Name: Ann", Play("wait 1", "screen"));
+            Assert.Contains("UI Root/UIAlert/Message: Not everyone is ready yet.", Play("click " + Room + "Start", "wait 1", "screen"));
+            Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "type " + Room + "Message Bring a healer", "click " + Room + "Invite", "wait 1");
+            List<string> seen = Inbox(ann);
+            Assert.Contains(seen, m => m.StartsWith("room_message_response") && m.Contains("\"message\":\"Bring a healer\""));
+            Assert.Contains(seen, m => m.StartsWith("invite_friend_response {\"success\":true,\"response\":{\"lobby_id\":\"5\""));
+            Emit(ann, "user_ready", "{\"is_ready\":true}");
+            Play("wait 1", "click " + Room + "Start", "wait 1");
+            Assert.Contains("battle_enter {}", Received());
+        }
+
+        [Fact]
+        public void MembersAreSentBackWhenTheOwnerCloses()
+        {
+            OpenLobby();
+            Play("click " + Rooms + "Cell 0/Join", "wait 3");
+            Emit(Member("10002"), "leave_lobby_room", "{}");
+            string screen = Play("wait 1", "screen");
+            Assert.Contains("UI Root/UIAlert/Message: The host closed the room.", screen);
+            Assert.DoesNotContain("CoopRoom(Clone)", screen);
+        }
+
+        [Fact]
+        public void AnInvitationBannerTakesThePlayerIntoTheRoom()
+        {
+            ToLobby();
+            const string Banner = "UI Root/Camera/Scene/noticeCenter/leftTop/CoopNotice(Clone)";
+            Assert.Contains(Banner + "/Stage: Moon Festival", Screen());
+            string room = Play("click " + Banner, "wait 3", "screen");
+            Assert.Contains(Room + "Members/M0/Name: Kai", room);
+            Assert.Contains(Room + "Members/M1/Name: Tester", room);
+        }
+
+        [Fact]
+        public void TheLobbyBadgeShowsWhileRoomsAreOpen()
+        {
+            ToLobby();
+            Play("wait 5");
+            Assert.Contains("UI Root/Camera/Controllers/Main/Coop/Rooms: coop_rooms", Screen());
+            Assert.Contains("UI Root/Camera/NavBar/BottomBar/CoopHelp: coop_help", Screen());
+            foreach (string owner in new[] { "10002", "10004", "10006", "10008" }) Emit(Member(owner), "leave_lobby_room", "{}");
+            string screen = Play("wait 6", "screen");
+            Assert.DoesNotContain("Coop/Rooms", screen);
+            Assert.DoesNotContain("CoopHelp", screen);
+        }
+    }
+}
