@@ -37,6 +37,7 @@ public class CharacterBackpackPage : PageControllerBase
 	protected bool isPVPTeam;
 	protected List<string> selectedSerials = new List<string>();
 	protected List<string> lockedSerials = new List<string>();
+	protected List<PetSerializedData_v2> editedTeam;
 
 	public CharacterBackpackMode Mode
 	{
@@ -64,6 +65,7 @@ public class CharacterBackpackPage : PageControllerBase
 	{
 		Mode = CharacterBackpackMode.TeamSelection;
 		isPVPTeam = isPVP;
+		editedTeam = teamPets;
 		selectedSerials.Clear();
 		if (teamPets != null)
 			foreach (PetSerializedData_v2 pet in teamPets)
@@ -79,6 +81,7 @@ public class CharacterBackpackPage : PageControllerBase
 
 	protected override IEnumerator loading()
 	{
+		yield return null; // the opener sets the mode after pushing the page
 		PlayerData me = MainGameController.RunningGame.playerInfo;
 		List<object> dataList = new List<object>();
 		if (mode == CharacterBackpackMode.NonSummonedPetList)
@@ -148,14 +151,23 @@ public class CharacterBackpackPage : PageControllerBase
 		foreach (string serial in selectedSerials)
 			if (me.PetList.ContainsKey(serial))
 				team.Add(me.PetList[serial]);
+		// the picked pets become the team; the team page sends changed teams
+		if (mode == CharacterBackpackMode.TeamSelection && editedTeam != null && teaminfo != null)
+		{
+			editedTeam.Clear();
+			foreach (CharacterBaseInfo_v2 pet in team)
+				editedTeam.Add(pet.SerialPetData);
+			if (teaminfo.onTeamSwaped != null)
+				teaminfo.onTeamSwaped(teaminfo.teamID);
+		}
 		confirm(team);
 	}
 
 	protected void confirm(List<CharacterBaseInfo_v2> pets)
 	{
+		MainGameController.RunningGame.pageManager.OnBackButtonTapped();
 		if (confirmSelection != null)
 			confirmSelection(pets);
-		MainGameController.RunningGame.pageManager.OnBackButtonTapped();
 	}
 
 	protected void setLeader(PetSerializedData_v2 pet)
