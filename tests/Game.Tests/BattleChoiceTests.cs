@@ -12,17 +12,10 @@ namespace Game.Tests
     {
         const string Ch = "UI Root/Camera/Controllers/Chapter2(Clone)/", Layer = Ch + "StageSelectionLayer(Clone)/Container/", Team = "UI Root/Camera/Controllers/TeamEditor(Clone)/";
 
-        string ToStage(string stage = "Stage1")
+        string ToStage()
         {
             ToLobby();
-            return Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "Stages/" + stage, "wait 3", "screen");
-        }
-
-        // Battle 2-1 with the helper: the team page it opens.
-        string ToTeamPage(string friend)
-        {
-            ToStage();
-            return Play("click " + Layer + "Battles/battle0/Battle", "wait 3", "click " + Ch + "FriendSelection(Clone)/Box/List/Table/" + friend, "wait 3", "screen");
+            return Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "Stages/Stage1", "wait 3", "screen");
         }
 
         string BattleStart()
@@ -97,8 +90,8 @@ namespace Game.Tests
         [Fact]
         public void ThePickedHelperJoinsTheBattleStart()
         {
-            string friends = ToStage();
-            friends = Play("click " + Layer + "Battles/battle0/Battle", "wait 3", "screen");
+            ToStage();
+            string friends = Play("click " + Layer + "Battles/battle0/Battle", "wait 3", "screen");
             Assert.Contains("FriendSelection(Clone)/Box/List/Table/Friend_1/Name: Mira", friends);
             Assert.Contains("FriendSelection(Clone)/Box/List/Table/Friend_2/Name: Wanderer", friends);
             Assert.Contains(Ch + "TeamEditor(Clone)/Team/Info/Pets/Helper/Level: 9", Play("click " + Ch + "FriendSelection(Clone)/Box/List/Table/Friend_2", "wait 3", "screen"));
@@ -110,8 +103,9 @@ namespace Game.Tests
         [Fact]
         public void AnEditedTeamIsSentBeforeTheBattle()
         {
-            ToTeamPage("Friend_1");
-            Play("click " + Ch + "TeamEditor(Clone)/Team/Info/Pets/Pet2", "wait 3", "click " + Ch + "PetList(Clone)/List/View/Grid/Cell 1", "wait 1", "click " + Ch + "PetList(Clone)/Confirm", "wait 3");
+            ToStage();
+            Play("click " + Layer + "Battles/battle0/Battle", "wait 3", "click " + Ch + "FriendSelection(Clone)/Box/List/Table/Friend_1", "wait 3",
+                 "click " + Ch + "TeamEditor(Clone)/Team/Info/Pets/Pet2", "wait 3", "click " + Ch + "PetList(Clone)/List/View/Grid/Cell 1", "wait 1", "click " + Ch + "PetList(Clone)/Confirm", "wait 3");
             string team = Screen();
             Assert.Contains(Team + "Team/Info/Pets/Pet2/Level: 5", team);
             Assert.Contains(Team + "Team/Info/Pets/Pet3/Empty: empty_slot", team);
@@ -121,14 +115,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShortAPOffersARefillAndWithoutItTheBattleWaits()
+        public void ShortAPOffersARefillAndTheBattleWaitsForIt()
         {
             File.WriteAllText(Path.Combine(Data, "init.json"), File.ReadAllText(Path.Combine(Data, "init.json")).Replace("\"ap\":40", "\"ap\":3"));
             ToStage();
             Assert.Contains("UI Root/UIAlert/UIGrid/Btn_Cancel", Play("click " + Layer + "Battles/battle0/Battle", "wait 2", "screen"));
-            string after = Play("click UI Root/UIAlert/UIGrid/Btn_Cancel", "wait 2", "screen");
-            Assert.DoesNotContain("FriendSelection(Clone)", after);
-            Assert.Contains(Layer + "Battles/battle0/Name: Cinder Gate", after);
+            Assert.DoesNotContain("FriendSelection(Clone)", Play("click UI Root/UIAlert/UIGrid/Btn_Cancel", "wait 2", "screen"));
+            string helpers = Play("click " + Layer + "Battles/battle0/Battle", "wait 2", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 3", "screen");
+            Assert.Contains(Requests(), r => r.StartsWith("api/user/use_item"));
+            Assert.Contains("FriendSelection(Clone)/Box/List/Table/Friend_1/Name: Mira", helpers);
         }
     }
 }
