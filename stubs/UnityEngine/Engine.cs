@@ -59,9 +59,9 @@ namespace UnityEngine
             frameCount++;
             time += FrameTime * timeScale;
             realTime += FrameTime;
-            LoadPendingScenes();
             foreach (Behaviour b in behaviours.ToArray())
                 if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
+            LoadPendingScenes();
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "FixedUpdate");
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "Update");
             WaitForRequests();
@@ -231,7 +231,14 @@ namespace UnityEngine
                 if (!more)
                 {
                     r.stack.Pop();
-                    if (r.stack.Count == 0) { Finish(r); return; }
+                    if (r.stack.Count == 0)
+                    {
+                        Finish(r);
+                        // as in Unity, a routine waiting on this one goes on in the same frame
+                        foreach (Routine p in routines.ToArray())
+                            if (p.waitingOn == r.handle && Object.IsAlive(p.owner) && p.owner.gameObject.activeInHierarchy) Advance(p);
+                        return;
+                    }
                     continue;
                 }
                 object current = top.Current;
