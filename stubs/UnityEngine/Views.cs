@@ -317,6 +317,7 @@ namespace UnityEngine
             {
                 object o = Activator.CreateInstance(type, true);
                 foreach (JsonProperty member in v.EnumerateObject()) SetMember(o, member.Name, member.Value, context);
+                foreach (FieldInfo f in Cloner.SerializedFields(type)) if (f.GetValue(o) == null) f.SetValue(o, Blank(f.FieldType));
                 return o;
             }
             Debug.LogWarning("views: can't make a " + type.Name + " of " + v.GetRawText());
