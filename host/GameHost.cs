@@ -56,9 +56,26 @@ namespace Host
 
         static GameObject Find(string path, TextWriter output)
         {
-            GameObject go = GameObject.Find("/" + path.TrimStart('/'));
+            GameObject go = path.Contains('#') ? FindNth(path.TrimStart('/')) : GameObject.Find("/" + path.TrimStart('/'));
             if (go == null) output.WriteLine("no object " + path);
             return go;
+        }
+
+        // "Name#n" in a path names the n-th active child of that name (objects made from one prefab side by side).
+        static GameObject FindNth(string path)
+        {
+            Transform at = null;
+            foreach (string part in path.Split('/'))
+            {
+                int hash = part.LastIndexOf('#'), n = hash < 0 ? 1 : int.Parse(part.Substring(hash + 1));
+                string name = hash < 0 ? part : part.Substring(0, hash);
+                if (at == null) { at = GameObject.Find("/" + name)?.transform; if (at == null) return null; continue; }
+                Transform next = null;
+                for (int i = 0; i < at.childCount && next == null; i++)
+                    if (at.GetChild(i).name == name && at.GetChild(i).gameObject.activeInHierarchy && --n == 0) next = at.GetChild(i);
+                if ((at = next) == null) return null;
+            }
+            return at.gameObject;
         }
 
         // Object names may hold spaces: the path is the longest prefix that names an active object.
