@@ -120,7 +120,7 @@ namespace GameServer
                     Send(c, "guildCrusadePlayerCount_response", Ok(new JSONClass { ["player_count"] = new JSONData(count) }));
                     break;
                 case "guild_boss_buff_trigger":
-                    var buff = new JSONClass { ["user_id"] = c.User, ["guild_id"] = d["guild_id"], ["buff_id"] = d["buff_id"] };
+                    var buff = new JSONClass { ["user_id"] = c.User, ["guild_id"] = d["guild_id"], ["buff_id"] = d["buff_id"], ["buff_end_time"] = (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 600).ToString() };
                     foreach (Client p in Peers(c)) Send(p, "guild_boss_buff_trigger_response", Ok(buff));
                     break;
             }

@@ -275,6 +275,7 @@ public class MainGameController
         UpdatePlayerChapterRewardStatus();
         GetUserEventShopData();
         GetUserPackageRecord();
+        GetGuilldRaidSkillSetting();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 

@@ -47,7 +47,7 @@ public class GuildBossRankingPage : MonoBehaviour
 
 				string displayName = jsonNode ["display_name"].Value;
 				
-				int contribution = jsonNode["conribution"].AsInt;
+				int contribution = jsonNode["contribution"].AsInt;
 				if (contribution > 0) {
 
 					FriendSelectionBase selectionBase = null;
