@@ -89,6 +89,7 @@ public class BattleMode_GuildBoss : BattleMode_LinkGame
 
     public override IEnumerator StartBattle()
     {
+        yield return StartCoroutine(base.StartBattle());
         GuildCoopBattleObject guildBattle = battle as GuildCoopBattleObject;
         CoopBossSocket socket = CoopBossSocket.Instance;
         socket.onPlayerJoin = OnPlayerJoin;
