@@ -41,20 +41,29 @@ namespace Host
                         output.WriteLine("notification " + n.Key + ": " + n.Value.time.ToString("yyyy-MM-dd HH:mm:ss") + " " + n.Value.title);
                     break;
                 case "click":
-                    if (!NGUIScreen.Click(Find(rest, output))) output.WriteLine("cannot click " + rest);
-                    Engine.Step();
+                    GameObject target = Find(rest, output);
+                    if (!InFrame(() => NGUIScreen.Click(target))) output.WriteLine("cannot click " + rest);
                     break;
                 case "type":
                     int space = FindPathEnd(rest);
-                    if (!NGUIScreen.Type(Find(rest.Substring(0, space), output), rest.Substring(space).TrimStart()))
+                    GameObject input = Find(rest.Substring(0, space), output);
+                    if (!InFrame(() => NGUIScreen.Type(input, rest.Substring(space).TrimStart())))
                         output.WriteLine("cannot type into " + rest.Substring(0, space));
-                    Engine.Step();
                     break;
                 default:
                     output.WriteLine("unknown command: " + parts[0]);
                     break;
             }
             return !Engine.QuitRequested;
+        }
+
+        // The player's input is handled inside a frame, as in Unity: after Start, beside the Updates.
+        static bool InFrame(Func<bool> input)
+        {
+            bool done = false;
+            Engine.InFrame(() => done = input());
+            Engine.Step();
+            return done;
         }
 
         static GameObject Find(string path, TextWriter output)

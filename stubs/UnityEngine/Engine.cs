@@ -28,7 +28,7 @@ namespace UnityEngine
         // Forgets every object and all time, as at the program's start (tests begin from here).
         public static void Reset()
         {
-            roots.Clear(); behaviours.Clear(); routines.Clear(); invokes.Clear(); pendingDestroys.Clear(); Errors.Clear();
+            roots.Clear(); behaviours.Clear(); input.Clear(); routines.Clear(); invokes.Clear(); pendingDestroys.Clear(); Errors.Clear();
             time = realTime = levelLoadTime = 0f; frameCount = 0; timeScale = 1f; BuildingAsset = false;
             ResetScenes();
             lock (requests) requests.Clear();
@@ -54,6 +54,10 @@ namespace UnityEngine
             return true;
         }
 
+        static readonly List<Action> input = new List<Action>();
+        // Runs the action in the next frame where Unity handles input: after Start, beside the Updates.
+        public static void InFrame(Action action) { input.Add(action); }
+
         static void Frame()
         {
             frameCount++;
@@ -63,6 +67,11 @@ namespace UnityEngine
                 if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
             LoadPendingScenes();
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "FixedUpdate");
+            foreach (Action action in input.ToArray())
+            {
+                input.Remove(action);
+                try { action(); } catch (Exception e) { Debug.LogException(e); }
+            }
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "Update");
             WaitForRequests();
             ResumeRoutines(false);

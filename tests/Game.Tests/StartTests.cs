@@ -56,7 +56,7 @@ namespace Game.Tests
         [Fact]
         public void LoadingScreenShowsAPetAndATipUntilTheLobby()
         {
-            string loading = Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Start", "screen");
+            string loading = Play("wait 2", Confirm, "wait 3", "click UI Root/Camera/Login/Buttons/Start", "wait 0.1", "screen");
             Assert.Matches("Scene Loading/petName: (Annie|Balin|Volva)", loading);
             Assert.Contains("Scene Loading/tips: Link blocks of one colour to attack.", loading);
             Assert.DoesNotContain("Scene Loading/", Play("wait 5", "screen"));
