@@ -70,7 +70,7 @@ namespace Game.Tests
             Play("click " + Page + "Tabs/Search", "wait 2", "click " + Page + "Search/View/Grid/Cell 0", "wait 2", "click " + Detail + "Menu/GuildAction(Clone)", "wait 2");
             Assert.Contains(Detail + "Menu/Action(Clone)/Label: cancelRequest", Screen());
             Play("click " + Detail + "Menu/Action(Clone)", "wait 2");
-            Assert.Contains(Detail + "Menu/GuildAction(Clone)/Label: addFrd", Screen());
+            Assert.Contains(Detail + "Menu/GuildAction(Clone)/Label: Add friend", Screen());
             Assert.Equal(new[] { "api/user/send-fd-request user_id=10003", "api/user/cancel-fd-request user_id=10003" }, Requests().Where(r => r.Contains("fd-request ")));
         }
 
