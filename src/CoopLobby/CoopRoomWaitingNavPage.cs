@@ -37,6 +37,13 @@ public class CoopRoomWaitingNavPage : PageControllerBase
         startupTitleUIMode = NavBar.TtileBarUIMode._0HiddenAllFunButton;
     }
 
+    // the nav bar's chat button opens the room's chat while the room is shown
+    public override void didAppear()
+    {
+        base.didAppear();
+        NavBar.shardedNavBar.ShowChatButton(true, false);
+    }
+
     public void InitRoom()
     {
         CoopRoomSocket room = GlobalSocket.Room;

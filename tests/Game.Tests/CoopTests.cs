@@ -12,45 +12,6 @@ namespace Game.Tests
         const string Lobby = "UI Root/Camera/Controllers/Main/Coop(Clone)/", Rooms = Lobby + "List/View/Grid/", Room = "UI Root/Camera/Controllers/Main/CoopRoom(Clone)/";
         const string Drake = "{\"battle_id\":\"3001\",\"battle_name\":\"Fire Drake\",\"battle_number\":\"1\",\"chapter_id\":\"1\",\"battle_type\":\"coop\",\"meta\":{\"ap_require\":10,\"difficulty\":2}}";
 
-        // The socket stand-in of the running program, for a second player.
-        dynamic Server()
-        {
-            object host = typeof(HostWorld).GetField("host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
-            Assembly stubs = AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Stubs");
-            return stubs.GetType("GameServer.SocketStandIn").GetField("Shared").GetValue(null);
-        }
-
-        object Mate(string user, string name, int lv)
-        {
-            object mate = Server().Connect();
-            Server().Emit((dynamic)mate, "register", "{\"u\":\"" + user + "\",\"n\":\"" + name + "\",\"lv\":\"" + lv + "\"}");
-            return mate;
-        }
-
-        void Emit(object client, string ev, string json) { Server().Emit((dynamic)client, ev, json); }
-
-        // What the client was sent, and empties its inbox.
-        List<string> Inbox(object c)
-        {
-            dynamic client = c;
-            List<string> seen = new List<string>();
-            while (client.Inbox.Count > 0) { var m = client.Inbox.Dequeue(); seen.Add(m.Key + " " + m.Value); }
-            return seen;
-        }
-
-        List<string> Received()
-        {
-            List<string> seen = new List<string>();
-            foreach (dynamic m in Server().Received) seen.Add(m.Key + " " + m.Value);
-            return seen;
-        }
-
-        object Member(string user)
-        {
-            foreach (dynamic c in Server().Clients) if (c.User == user) return c;
-            return null;
-        }
-
         string OpenLobby() { ToLobby(); return Play("click UI Root/Camera/Controllers/Main/Coop", "wait 3", "screen"); }
 
         string Code(string digits)
@@ -109,12 +70,12 @@ namespace Game.Tests
             Play("click " + Lobby + "CreateRoom(Clone)/Password/OK", "wait 3", "click " + Room + "Leave", "wait 1", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2",
                  "click UI Root/Camera/Controllers/Main/Coop", "wait 3");
             Create("Board/Rank");
-            List<string> made = Received().Where(r => r.StartsWith("create_lobby_room {\"battle\"")).ToList();
+            List<string> made = this.Received().Where(r => r.StartsWith("create_lobby_room {\"battle\"")).ToList();
             Assert.Equal(3, made.Count);
             Assert.Contains("\"room_id\":\"\",\"hidden\":false", made[0]);
             Assert.Contains("\"room_id\":\"" + code + "\",\"hidden\":false", made[1]);
             Assert.Contains("\"room_id\":\"\",\"hidden\":true", made[2]);
-            Assert.Equal(2, Received().Count(r => r.StartsWith("leave_lobby_room")));
+            Assert.Equal(2, this.Received().Count(r => r.StartsWith("leave_lobby_room")));
         }
 
         [Fact]
@@ -126,11 +87,11 @@ namespace Game.Tests
             Assert.Contains(Room + "Members/M1/Name: Tester", room);
             Assert.Contains(Room + "Message: Need a healer", room);
             Assert.DoesNotContain(Room + "Members/M1/Ready", room);
-            Inbox(Member("10002"));
+            SocketPlayers.Inbox(this.Member("10002"));
             Assert.Contains(Room + "Members/M1/Ready: ready", Play("click " + Room + "Ready", "wait 1", "screen"));
-            Assert.Contains(Inbox(Member("10002")), m => m.StartsWith("room_status_response") && m.Contains("\"10001\":{\"name\":\"Tester\",\"lv\":\"12\",\"is_ready\":true"));
+            Assert.Contains(SocketPlayers.Inbox(this.Member("10002")), m => m.StartsWith("room_status_response") && m.Contains("\"10001\":{\"name\":\"Tester\",\"lv\":\"12\",\"is_ready\":true"));
             Play("click " + Room + "Pets", "wait 2", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 2", "wait 2");
-            Assert.Contains("edit_pet {\"my_team\":{\"pet_serial_ids\":[\"s1\",\"s3\"],\"pet_god_id\":\"8001\"}}", Received());
+            Assert.Contains("edit_pet {\"my_team\":{\"pet_serial_ids\":[\"s1\",\"s3\"],\"pet_god_id\":\"8001\"}}", this.Received());
             Assert.Contains(Room + "Members/M0/Name: Mira", Screen());
         }
 
@@ -139,17 +100,36 @@ namespace Game.Tests
         {
             OpenLobby();
             Create("Board/All");
-            object ann = Mate("10009", "Ann", 12);
-            Emit(ann, "join_lobby_room", "{\"lobbyBattle_id\":\"5\",\"my_team\":{\"pet_serial_ids\":[\"a1\",\"a2\"]}}");
+            object ann = this.Mate("10009", "Ann", 12);
+            this.Emit(ann, "join_lobby_room", "{\"lobbyBattle_id\":\"5\",\"my_team\":{\"pet_serial_ids\":[\"a1\",\"a2\"]}}");
             Assert.Contains(Room + "Members/M1/Name: Ann", Play("wait 1", "screen"));
             Assert.Contains("UI Root/UIAlert/Message: Not everyone is ready yet.", Play("click " + Room + "Start", "wait 1", "screen"));
             Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "type " + Room + "Message Bring a healer", "click " + Room + "Invite", "wait 1");
-            List<string> seen = Inbox(ann);
+            List<string> seen = SocketPlayers.Inbox(ann);
             Assert.Contains(seen, m => m.StartsWith("room_message_response") && m.Contains("\"message\":\"Bring a healer\""));
             Assert.Contains(seen, m => m.StartsWith("invite_friend_response {\"success\":true,\"response\":{\"lobby_id\":\"5\""));
-            Emit(ann, "user_ready", "{\"is_ready\":true}");
+            this.Emit(ann, "user_ready", "{\"is_ready\":true}");
             Play("wait 1", "click " + Room + "Start", "wait 1");
-            Assert.Contains("battle_enter {}", Received());
+            Assert.Contains("battle_enter {}", this.Received());
+        }
+
+        [Fact]
+        public void QuickJoinTakesAnOpenRoomOfTheBattleOrOpensOne()
+        {
+            const string Ch = "UI Root/Camera/Controllers/Chapter2(Clone)/", QuickRoom = Ch + "CoopRoom(Clone)/";
+            string[] quick = { "click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "Stages/Stage1", "wait 3",
+                "click " + Ch + "StageSelectionLayer(Clone)/Container/Battles/battle2/Battle", "wait 2", "click " + Ch + "StageSelectionLayer(Clone)/BattleMode/Modes/Quick", "wait 4", "screen" };
+            ToLobby();
+            string room = Play(quick);
+            Assert.Contains(QuickRoom + "Members/M0/Name: Mira", room);
+            Assert.Contains(QuickRoom + "Members/M1/Name: Tester", room);
+            Start();
+            ToLobby();
+            this.Emit(this.Member("10002"), "leave_lobby_room", "{}");
+            room = Play(quick);
+            Assert.Contains(QuickRoom + "Members/M0/Name: Tester", room);
+            Assert.Contains(QuickRoom + "Start/Label: Start", room);
+            Assert.Contains(this.Received(), r => r.StartsWith("create_lobby_room {\"battle\":{\"battle_id\":\"3001\""));
         }
 
         [Fact]
@@ -157,7 +137,7 @@ namespace Game.Tests
         {
             OpenLobby();
             Play("click " + Rooms + "Cell 0/Join", "wait 3");
-            Emit(Member("10002"), "leave_lobby_room", "{}");
+            this.Emit(this.Member("10002"), "leave_lobby_room", "{}");
             string screen = Play("wait 1", "screen");
             Assert.Contains("UI Root/UIAlert/Message: The host closed the room.", screen);
             Assert.DoesNotContain("CoopRoom(Clone)", screen);
@@ -181,10 +161,52 @@ namespace Game.Tests
             Play("wait 5");
             Assert.Contains("UI Root/Camera/Controllers/Main/Coop/Rooms: coop_rooms", Screen());
             Assert.Contains("UI Root/Camera/NavBar/BottomBar/CoopHelp: coop_help", Screen());
-            foreach (string owner in new[] { "10002", "10004", "10006", "10008" }) Emit(Member(owner), "leave_lobby_room", "{}");
+            foreach (string owner in new[] { "10002", "10004", "10006", "10008" }) this.Emit(this.Member(owner), "leave_lobby_room", "{}");
             string screen = Play("wait 6", "screen");
             Assert.DoesNotContain("Coop/Rooms", screen);
             Assert.DoesNotContain("CoopHelp", screen);
+        }
+    }
+
+    // Other players: the socket stand-in of the running program, its clients and what they were sent.
+    static class SocketPlayers
+    {
+        public static dynamic Server(this HostWorld world)
+        {
+            object host = typeof(HostWorld).GetField("host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(world);
+            Assembly stubs = AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Stubs");
+            return stubs.GetType("GameServer.SocketStandIn").GetField("Shared").GetValue(null);
+        }
+
+        public static object Mate(this HostWorld world, string user, string name, int lv)
+        {
+            object mate = world.Server().Connect();
+            world.Emit(mate, "register", "{\"u\":\"" + user + "\",\"n\":\"" + name + "\",\"lv\":\"" + lv + "\"}");
+            return mate;
+        }
+
+        public static object Member(this HostWorld world, string user)
+        {
+            foreach (dynamic c in world.Server().Clients) if (c.User == user) return c;
+            return null;
+        }
+
+        public static void Emit(this HostWorld world, object client, string ev, string json) { world.Server().Emit((dynamic)client, ev, json); }
+
+        // What the client was sent, and empties its inbox.
+        public static List<string> Inbox(object c)
+        {
+            dynamic client = c;
+            List<string> seen = new List<string>();
+            while (client.Inbox.Count > 0) { var m = client.Inbox.Dequeue(); seen.Add(m.Key + " " + m.Value); }
+            return seen;
+        }
+
+        public static List<string> Received(this HostWorld world)
+        {
+            List<string> seen = new List<string>();
+            foreach (dynamic m in world.Server().Received) seen.Add(m.Key + " " + m.Value);
+            return seen;
         }
     }
 }
