@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIScrollView, UIDragScrollView, UICenterOnChild and UIWrapContent: a scroll view moves its panel's content (there is no dragging here, only the calls).
+// Stand-in for NGUI's UIScrollView, UIDragScrollView, UICenterOnChild, UICenterOnClick and UIWrapContent: a scroll view moves its panel's content (there is no dragging here, only the calls).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -111,6 +111,8 @@ public class UICenterOnChild : MonoBehaviour
 
     public OnCenterCallback onCenter;
 
+    void Start() { Recenter(); }
+
     // Centers the active child nearest to the panel's center.
     public void Recenter()
     {
@@ -150,6 +152,16 @@ public class UICenterOnChild : MonoBehaviour
     {
         Vector4 r = p.finalClipRegion;
         return p.clipping == UIDrawCall.Clipping.None ? p.transform.position : p.transform.TransformPoint(new Vector3(r.x, r.y, 0f));
+    }
+}
+
+// A tap on a child of a centering grid centers it.
+public class UICenterOnClick : MonoBehaviour
+{
+    void OnClick()
+    {
+        UICenterOnChild center = NGUITools.FindInParents<UICenterOnChild>(gameObject);
+        if (center != null && center.enabled) center.CenterOn(transform);
     }
 }
 
