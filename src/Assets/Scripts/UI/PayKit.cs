@@ -24,8 +24,6 @@ public static class PayKit
 			APIRequester.Instance.SendAPIRequestWithResponse(request, (JSONNode response) =>
 			{
 				Utility.hideHalfLoadingIndicator();
-				if (response["user"] != null)
-					MainGameController.RunningGame.playerInfo.SetPlayerInfo(response["user"]);
 				if (onSuccess != null)
 					onSuccess(response);
 			}, (www, apiError) =>
