@@ -273,6 +273,7 @@ public class MainGameController
 
 		RunningGame.playerInfo.completeBattleID = new List<string>();
         UpdatePlayerChapterRewardStatus();
+        GetEventShopSettings();
         GetUserEventShopData();
         GetUserPackageRecord();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
