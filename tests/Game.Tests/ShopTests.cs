@@ -100,5 +100,26 @@ namespace Game.Tests
             Assert.Contains("api/mall/purchase_package id=3&transaction_id=", Requests());
             Assert.Contains("cannot click", Play(Yes, "click " + pack + "Buy"));
         }
+
+        [Fact]
+        public void ExchangeShopSellsSeveralWithinThePointsAndTheLimit()
+        {
+            Write("shop/purchase.json", "{\"user_event_shop_record\":{\"1\":{\"setting_id\":1,\"purchase_count\":3}},\"user_event_shop_currency\":{\"9802\":{\"amount\":50}}}");
+            string ch = "UI Root/Camera/Controllers/Chapter2(Clone)/", x = ch + "ClockTowerStage(Clone)/Exchange/", buy = ch + "ClockTowerStage(Clone)/MultiPurchase(Clone)/";
+            ToLobby();
+            Play("click " + Main + "Adventure", "wait 3", "click " + ch + "ClockTower", "wait 3", "click " + ch + "ClockTower(Clone)/List/Grid/1.Gear Bazaar/Board", "wait 3",
+                 "click " + ch + "ClockTowerStage(Clone)/Tabs/Exchange", "wait 2", "click " + x + "Grid/Cell 1", "wait 1", "click " + buy + "More");
+            Assert.Contains(buy + "Price: [FF2B00]260[-]", Screen());
+            Assert.Contains("cannot click", Play("click " + buy + "OK", "click " + buy + "Cancel", "wait 1", "click " + x + "Grid/Cell 0", "wait 1", "click " + buy + "More"));
+            string two = Play("screen", "click " + buy + "More");
+            Assert.Contains(buy + "Amount: 2/2", two);
+            Assert.Contains(buy + "Price: [FFFFFFFF]200[-]", two);
+            Assert.Contains("cannot click", two);
+            string bought = Play("click " + buy + "OK", "wait 2", "screen");
+            Assert.Contains("api/shop/purchase amount=2&setting_id=1", Requests());
+            Assert.Contains(x + "Points: 50", bought);
+            Assert.Contains(x + "Grid/Cell 0/SoldOut: sold_out", bought);
+            Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]None left[-]", Play("wait 3", "click " + x + "Grid/Cell 0", "wait 1", "screen"));
+        }
     }
 }

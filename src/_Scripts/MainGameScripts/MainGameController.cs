@@ -276,6 +276,7 @@ public class MainGameController
         GetEventShopSettings();
         GetUserEventShopData();
         GetUserPackageRecord();
+        GetGuilldRaidSkillSetting();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 
