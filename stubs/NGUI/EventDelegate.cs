@@ -125,6 +125,7 @@ public class EventDelegate
             for (int i = 0; i < ps.Length; i++)
             {
                 object v = given[i] != null ? given[i].value : null;
+                if (v is GameObject go && typeof(Component).IsAssignableFrom(ps[i].ParameterType)) v = go.GetComponent(ps[i].ParameterType);
                 if (v == null && ps[i].ParameterType.IsValueType) v = Activator.CreateInstance(ps[i].ParameterType);
                 args[i] = v;
             }

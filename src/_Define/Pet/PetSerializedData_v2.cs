@@ -199,6 +199,13 @@ public class PetSerializedData_v2 : CharacterBaseInfo_v2
                 }
             }
 
+            if (petDataNode["passive_skills"] != null && petDataNode["passive_skills"].Count > 0)
+            {
+                PassiveSkills.Clear();
+                foreach (JSONNode node in petDataNode["passive_skills"].AsArray)
+                    PassiveSkills.Add(new SkillInfo_v2(node, skillUpIndex) { PetSkillType = SkillType.Passive });
+            }
+
             if (petDataNode["solid_passive_skills"] != null && petDataNode["solid_passive_skills"].Value != "null" &&
                 petDataNode["solid_passive_skills"].AsArray[0] != null && petDataNode["solid_passive_skills"].AsArray[0].Value != "null")
             {

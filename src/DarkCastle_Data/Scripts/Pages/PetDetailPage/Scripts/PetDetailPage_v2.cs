@@ -500,6 +500,12 @@ public class PetDetailPage_v2 : PageControllerBase
 		}
 	}
 
+	public GameObject prefabAwaken;
+	public void OnClick_Awaken ()
+	{
+		NGUITools.AddChild (gameObject, prefabAwaken).GetComponent<PetAwakenPanel> ().ImportSkills (myPet.SerialPetData.PassiveSkills, myPet.SerialPetData.SerialId);
+	}
+
 	#region Non-Summon Pet -> Redirect Popup
 
 	public void OnClick_GetWay ()
