@@ -67,6 +67,7 @@ public class KizunaPopup : PopupPageContainer
         y -= 170;
         
         var row = slot.GetComponent<KizunaPopupRow>();
+        row.popup = this;
 
         row.icon = Instantiate(prefabIcon) as GameObject;
         row.icon.transform.parent = slot.transform;
