@@ -37,6 +37,11 @@ public class CharacterBackpackPage : PageControllerBase
 	protected bool isPVPTeam;
 	protected List<string> selectedSerials = new List<string>();
 	protected List<string> lockedSerials = new List<string>();
+	public GameObject sortFilterPrefab;
+	protected List<SummonedPetFilterPopup.FilterEnum> filterList = new List<SummonedPetFilterPopup.FilterEnum>((SummonedPetFilterPopup.FilterEnum[])Enum.GetValues(typeof(SummonedPetFilterPopup.FilterEnum)));
+	protected List<SummonedPetFilterPopup.SortingEnum> sortList = new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.CreateTime };
+	static readonly SummonedPetFilterPopup.FilterEnum[] propertyFilters = { SummonedPetFilterPopup.FilterEnum.fire, SummonedPetFilterPopup.FilterEnum.water, SummonedPetFilterPopup.FilterEnum.wind, SummonedPetFilterPopup.FilterEnum.thunder, SummonedPetFilterPopup.FilterEnum.nihility };
+	static readonly SummonedPetFilterPopup.FilterEnum[] clanFilters = { SummonedPetFilterPopup.FilterEnum.human, SummonedPetFilterPopup.FilterEnum.nature, SummonedPetFilterPopup.FilterEnum.god, SummonedPetFilterPopup.FilterEnum.machine };
 
 	public CharacterBackpackMode Mode
 	{
@@ -77,10 +82,35 @@ public class CharacterBackpackPage : PageControllerBase
 					lockedSerials.Add(pet.SerialId);
 	}
 
-	protected override IEnumerator loading()
+	public override void TitleBarBeforeIn()
+	{
+		base.TitleBarBeforeIn();
+		if (mode == CharacterBackpackMode.AllGodBackpack || mode == CharacterBackpackMode.GodOneShootSelection) return;
+		NavBar.shardedNavBar.setupTitleBarMode(NavBar.TtileBarUIMode._1SortFilterButton, sortFilterPrefab, SummonedPetFilterPopup.StringBySortingEnum(sortList[0]), false);
+		NavBar.shardedNavBar.sortFilterButton.openSortFilter = OpenSortFilterPopup;
+	}
+
+	protected void OpenSortFilterPopup(PopupPageContainer popup)
+	{
+		SummonedPetFilterPopup selectPopup = popup as SummonedPetFilterPopup;
+		selectPopup.importSortFilterData(filterList, sortList);
+		selectPopup.OnSortingFilterColsed = (filters, sorts) =>
+		{
+			filterList = filters;
+			sortList = sorts;
+			_petScrollModule.SetDataList(petDataList());
+		};
+	}
+
+	protected static SummonedPetFilterPopup.FilterEnum filterOf(SummonedPetFilterPopup.FilterEnum[] filters, int id, SummonedPetFilterPopup.FilterEnum other)
+	{
+		return id > 0 && id <= filters.Length ? filters[id - 1] : other;
+	}
+
+	protected List<object> petDataList()
 	{
 		PlayerData me = MainGameController.RunningGame.playerInfo;
-		List<object> dataList = new List<object>();
+		List<CharacterBaseInfo_v2> pets = new List<CharacterBaseInfo_v2>();
 		if (mode == CharacterBackpackMode.NonSummonedPetList)
 		{
 			title = "未召喚寵物";
@@ -89,14 +119,23 @@ public class CharacterBackpackPage : PageControllerBase
 				owned.Add(pet.pet_id);
 			foreach (CharacterBaseInfo_v2 pet in ServerSettingManager.SharedManager.dict_AllPetBaseInfo.Values)
 				if (!pet.is_enemy && !owned.Contains(pet.pet_id))
-					dataList.Add(pet);
+					pets.Add(pet);
 		}
 		else
 		{
 			title = mode == CharacterBackpackMode.TeamSelection ? "選擇隊伍寵物" : mode == CharacterBackpackMode.OnePetSelection && (selectOne || profile != null) ? "選擇寵物" : "寵物";
 			foreach (PetSerializedData_v2 pet in me.PetList.Values)
-				dataList.Add(pet);
+				pets.Add(pet);
 		}
+		pets = pets.FindAll(pet => filterList.Contains(filterOf(propertyFilters, pet.PropertyList.Count > 0 ? pet.PropertyList[0].ID : 0, SummonedPetFilterPopup.FilterEnum.fire))
+			&& filterList.Contains(filterOf(clanFilters, pet.ClanList.Count > 0 ? pet.ClanList[0].ID : 0, SummonedPetFilterPopup.FilterEnum.unknown)));
+		pets.Sort(new PetComparer(sortList));
+		return pets.ConvertAll(pet => (object)pet);
+	}
+
+	protected override IEnumerator loading()
+	{
+		List<object> dataList = petDataList();
 		btn_confirm.gameObject.SetActive(mode == CharacterBackpackMode.TeamSelection);
 
 		yield return StartCoroutine(_petScrollModule.initPool(Math.Min(dataList.Count, petCellDisplayLimit), scrollingUpdate_PetCell, 4, 2));
