@@ -199,18 +199,9 @@ public class CharacterBackpackPage : PageControllerBase
 
 	protected void setLeader(PetSerializedData_v2 pet)
 	{
-		Hashtable param = new Hashtable();
-		param.Add("pet_serial_id", pet.SerialId);
-		Utility.showLoadingIndicator(false, 0.5f);
-		APIRequest.APICall(APIPath.SetLeader, NetworkHandler.HTTP_METHOD_POST, param, (response) =>
-		{
-			Utility.hideHalfLoadingIndicator();
-			PlayerData me = MainGameController.RunningGame.playerInfo;
-			me.leaderPetSerial = pet.SerialId;
-			me.LeaderPetData = pet;
-			profile = null;
-			MainGameController.RunningGame.pageManager.OnBackButtonTapped();
-		}, Utility.hideHalfLoadingIndicator);
+		profile.parent.SetLeader(pet.SerialId);
+		profile = null;
+		MainGameController.RunningGame.pageManager.OnBackButtonTapped();
 	}
 
 	protected void showDetail(CharacterBaseInfo_v2 pet)
