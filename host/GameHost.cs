@@ -41,14 +41,14 @@ namespace Host
                         output.WriteLine("notification " + n.Key + ": " + n.Value.time.ToString("yyyy-MM-dd HH:mm:ss") + " " + n.Value.title);
                     break;
                 case "click":
-                    if (!NGUIScreen.Click(Find(rest, output))) output.WriteLine("cannot click " + rest);
-                    Engine.Step();
+                    GameObject target = Find(rest, output);
+                    if (!InFrame(() => NGUIScreen.Click(target))) output.WriteLine("cannot click " + rest);
                     break;
                 case "type":
                     int space = FindPathEnd(rest);
-                    if (!NGUIScreen.Type(Find(rest.Substring(0, space), output), rest.Substring(space).TrimStart()))
+                    GameObject input = Find(rest.Substring(0, space), output);
+                    if (!InFrame(() => NGUIScreen.Type(input, rest.Substring(space).TrimStart())))
                         output.WriteLine("cannot type into " + rest.Substring(0, space));
-                    Engine.Step();
                     break;
                 default:
                     output.WriteLine("unknown command: " + parts[0]);
@@ -57,11 +57,37 @@ namespace Host
             return !Engine.QuitRequested;
         }
 
+        // The player's input is handled inside a frame, as in Unity: after Start, beside the Updates.
+        static bool InFrame(Func<bool> input)
+        {
+            bool done = false;
+            Engine.InFrame(() => done = input());
+            Engine.Step();
+            return done;
+        }
+
         static GameObject Find(string path, TextWriter output)
         {
-            GameObject go = GameObject.Find("/" + path.TrimStart('/'));
+            GameObject go = path.Contains('#') ? FindNth(path.TrimStart('/')) : GameObject.Find("/" + path.TrimStart('/'));
             if (go == null) output.WriteLine("no object " + path);
             return go;
+        }
+
+        // "Name#n" in a path names the n-th active child of that name (objects made from one prefab side by side).
+        static GameObject FindNth(string path)
+        {
+            Transform at = null;
+            foreach (string part in path.Split('/'))
+            {
+                int hash = part.LastIndexOf('#'), n = hash < 0 ? 1 : int.Parse(part.Substring(hash + 1));
+                string name = hash < 0 ? part : part.Substring(0, hash);
+                if (at == null) { at = GameObject.Find("/" + name)?.transform; if (at == null) return null; continue; }
+                Transform next = null;
+                for (int i = 0; i < at.childCount && next == null; i++)
+                    if (at.GetChild(i).name == name && at.GetChild(i).gameObject.activeInHierarchy && --n == 0) next = at.GetChild(i);
+                if ((at = next) == null) return null;
+            }
+            return at.gameObject;
         }
 
         // Object names may hold spaces: the path is the longest prefix that names an active object.

@@ -42,6 +42,7 @@ public class CharacterBackpackPage : PageControllerBase
 	protected List<SummonedPetFilterPopup.SortingEnum> sortList = new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.CreateTime };
 	static readonly SummonedPetFilterPopup.FilterEnum[] propertyFilters = { SummonedPetFilterPopup.FilterEnum.fire, SummonedPetFilterPopup.FilterEnum.water, SummonedPetFilterPopup.FilterEnum.wind, SummonedPetFilterPopup.FilterEnum.thunder, SummonedPetFilterPopup.FilterEnum.nihility };
 	static readonly SummonedPetFilterPopup.FilterEnum[] clanFilters = { SummonedPetFilterPopup.FilterEnum.human, SummonedPetFilterPopup.FilterEnum.nature, SummonedPetFilterPopup.FilterEnum.god, SummonedPetFilterPopup.FilterEnum.machine };
+	protected List<PetSerializedData_v2> editedTeam;
 
 	public CharacterBackpackMode Mode
 	{
@@ -69,6 +70,7 @@ public class CharacterBackpackPage : PageControllerBase
 	{
 		Mode = CharacterBackpackMode.TeamSelection;
 		isPVPTeam = isPVP;
+		editedTeam = teamPets;
 		selectedSerials.Clear();
 		if (teamPets != null)
 			foreach (PetSerializedData_v2 pet in teamPets)
@@ -135,6 +137,7 @@ public class CharacterBackpackPage : PageControllerBase
 
 	protected override IEnumerator loading()
 	{
+		yield return null; // the opener sets the mode after pushing the page
 		List<object> dataList = petDataList();
 		btn_confirm.gameObject.SetActive(mode == CharacterBackpackMode.TeamSelection);
 
@@ -187,14 +190,23 @@ public class CharacterBackpackPage : PageControllerBase
 		foreach (string serial in selectedSerials)
 			if (me.PetList.ContainsKey(serial))
 				team.Add(me.PetList[serial]);
+		// the picked pets become the team; the team page sends changed teams
+		if (mode == CharacterBackpackMode.TeamSelection && editedTeam != null && teaminfo != null)
+		{
+			editedTeam.Clear();
+			foreach (CharacterBaseInfo_v2 pet in team)
+				editedTeam.Add(pet.SerialPetData);
+			if (teaminfo.onTeamSwaped != null)
+				teaminfo.onTeamSwaped(teaminfo.teamID);
+		}
 		confirm(team);
 	}
 
 	protected void confirm(List<CharacterBaseInfo_v2> pets)
 	{
+		MainGameController.RunningGame.pageManager.OnBackButtonTapped();
 		if (confirmSelection != null)
 			confirmSelection(pets);
-		MainGameController.RunningGame.pageManager.OnBackButtonTapped();
 	}
 
 	protected void setLeader(PetSerializedData_v2 pet)
