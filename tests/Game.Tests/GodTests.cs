@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -13,10 +14,15 @@ namespace Game.Tests
             return Play("click UI Root/Camera/NavBar/BottomBar/Team", "wait 2", "click " + Team + "Gods", "wait 2", "screen");
         }
 
-        string OpenBoard(int level)
+        void EditInit(string pattern, string replacement)
         {
             string init = Path.Combine(Data, "init.json");
-            File.WriteAllText(init, File.ReadAllText(init).Replace("\"pet_god_id\":\"8001\",\"user_id\":\"10001\",\"level\":5", "\"pet_god_id\":\"8001\",\"user_id\":\"10001\",\"level\":" + level));
+            File.WriteAllText(init, Regex.Replace(File.ReadAllText(init), pattern, replacement));
+        }
+
+        string OpenBoard(int level)
+        {
+            EditInit("(\"pet_god_id\":\\s*\"8001\"[^}]*?\"level\":\\s*)5", "${1}" + level);
             OpenGods();
             return Play("click " + Grid + "Cell 0", "wait 2", "click " + Detail + "LevelUp", "wait 2", "screen");
         }
@@ -63,6 +69,21 @@ namespace Game.Tests
             Assert.Contains("api/battle/get_battle battle_id=910", Requests());
             Assert.Contains(Board + "Confirm/Label: 挑戰", screen);
             Assert.Contains(Board + "Battle/Mission0: Win within 5 turns.", screen);
+        }
+    
+
+        [Fact]
+        public void TeamTakesTheGodPickedFromTheGodList()
+        {
+            EditInit("\"1006\":\\s*\\{", "\"1009\":{\"completed\":true},\"1006\":{");
+            EditInit("(\"pet_god_id\":\\s*\"8002\"[^}]*?\"star_id\":\\s*)-1", "${1}0");
+            ToLobby();
+            const string God = Team + "TeamEditor(Clone)/Team/Info/God";
+            Play("click UI Root/Camera/NavBar/BottomBar/Team", "wait 2", "click " + Team + "Teams", "wait 3", "click " + God, "wait 3");
+            Assert.Contains(Grid + "Cell 1/lb_name: Moon God", Screen());
+            Play("click " + Grid + "Cell 1", "wait 3");
+            Assert.Contains(Requests(), r => r.StartsWith("api/me/pet-god-team/update") && r.Contains("8002"));
+            Assert.Contains("TeamEditor(Clone)/Team/Info/God/Name: Moon God", Screen());
         }
     }
 }

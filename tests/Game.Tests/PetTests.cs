@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GameEngine_Pet;
 using Xunit;
 
@@ -149,7 +150,7 @@ namespace Game.Tests
         public void BondsListThePartnersAndWhatEachLevelGives()
         {
             string init = Path.Combine(Data, "init.json");
-            File.WriteAllText(init, File.ReadAllText(init).Replace("\"lv\":12", "\"lv\":20"));
+            File.WriteAllText(init, Regex.Replace(File.ReadAllText(init), "\"lv\":\\s*12", "\"lv\":20"));
             OpenPet(2);
             const string Row = Detail + "Bonds(Clone)/Board/View/Pets/1045/";
             string screen = Play("click " + Detail + "Bonds", "wait 1", "screen");
