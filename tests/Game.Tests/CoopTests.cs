@@ -90,7 +90,7 @@ namespace Game.Tests
             SocketPlayers.Inbox(this.Member("10002"));
             Assert.Contains(Room + "Members/M1/Ready: ready", Play("click " + Room + "Ready", "wait 1", "screen"));
             Assert.Contains(SocketPlayers.Inbox(this.Member("10002")), m => m.StartsWith("room_status_response") && m.Contains("\"10001\":{\"name\":\"Tester\",\"lv\":\"12\",\"is_ready\":true"));
-            Play("click " + Room + "Pets", "wait 2", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 2", "wait 2");
+            Play("click " + Room + "Pets", "wait 2", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 0", "wait 2");
             Assert.Contains("edit_pet {\"my_team\":{\"pet_serial_ids\":[\"s1\",\"s3\"],\"pet_god_id\":\"8001\"}}", this.Received());
             Assert.Contains(Room + "Members/M0/Name: Mira", Screen());
         }
