@@ -125,6 +125,8 @@ public class EventDelegate
             for (int i = 0; i < ps.Length; i++)
             {
                 object v = given[i] != null ? given[i].value : null;
+                // An object given for a component parameter stands for its component of that type (NGUI's inspector keeps the component).
+                if (v is GameObject g && typeof(Component).IsAssignableFrom(ps[i].ParameterType)) v = g.GetComponent(ps[i].ParameterType);
                 if (v == null && ps[i].ParameterType.IsValueType) v = Activator.CreateInstance(ps[i].ParameterType);
                 args[i] = v;
             }

@@ -50,12 +50,14 @@ namespace UnityEngine
 
         public string url { get; }
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
-        public bool isDone { get { return done; } }
-        public override bool keepWaiting { get { return !done; } }
-        public float progress { get { return done ? 1f : 0f; } }
+        // As in Unity, a request is not done in the frame that made it (its callers are never called back from within).
+        readonly int frame = Time.frameCount;
+        public bool isDone { get { return done && Time.frameCount > frame; } }
+        public override bool keepWaiting { get { return !isDone; } }
+        public float progress { get { return isDone ? 1f : 0f; } }
         // Null on success; set when the connection failed or the server answered with a status of 400 or more.
-        public string error { get { return done ? failure : null; } }
-        public byte[] bytes { get { return done ? data : none; } }
+        public string error { get { return isDone ? failure : null; } }
+        public byte[] bytes { get { return isDone ? data : none; } }
         public string text
         {
             get
@@ -68,7 +70,7 @@ namespace UnityEngine
         public int size { get { return bytes.Length; } }
         public int bytesDownloaded { get { return bytes.Length; } }
         // "STATUS" holds the status line, as in Unity; names are matched in any case.
-        public Dictionary<string, string> responseHeaders { get { return done ? headers : new Dictionary<string, string>(); } }
+        public Dictionary<string, string> responseHeaders { get { return isDone ? headers : new Dictionary<string, string>(); } }
 
         // A blank texture of the image's size (8x8 when the data is no image, as Unity's error texture).
         public Texture2D texture
@@ -87,7 +89,7 @@ namespace UnityEngine
         }
         public AssetBundle assetBundle
         {
-            get { return done && failure == null && data.Length > 0 ? bundle ?? (bundle = AssetBundle.CreateFromMemoryImmediate(data)) : null; }
+            get { return isDone && failure == null && data.Length > 0 ? bundle ?? (bundle = AssetBundle.CreateFromMemoryImmediate(data)) : null; }
         }
         public void Dispose() { }
 

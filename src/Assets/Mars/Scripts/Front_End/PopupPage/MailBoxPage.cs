@@ -120,7 +120,7 @@ public class MailBoxPage : PageControllerBase {
 		
 		if (aData.Claimed || aData.Read)
 		{
-			if ((bData.HasAttachment && !bData.Claimed) || (!bData.HasAttachment && bData.Read))
+			if ((bData.HasAttachment && !bData.Claimed) || (!bData.HasAttachment && !bData.Read))
 			{
 				return 1;
 			}
@@ -128,7 +128,7 @@ public class MailBoxPage : PageControllerBase {
 		
 		if (bData.Claimed || bData.Read)
 		{
-			if ((aData.HasAttachment && !aData.Claimed) || (!aData.HasAttachment && aData.Read))
+			if ((aData.HasAttachment && !aData.Claimed) || (!aData.HasAttachment && !aData.Read))
 			{
 				return -1;
 			}
