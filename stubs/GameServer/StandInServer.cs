@@ -1,5 +1,5 @@
 // Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.<user>.json (the X-SYMENIA-USER header) or <data>/<path>.json
-// ({{server}} there reads as its own host:port; a file holding "error_code" is answered as that failure) and serves download files from <data>.
+// ({{server}} there reads as its own host:port, {{today}} as the date; a file holding "error_code" is answered as that failure) and serves download files from <data>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -114,7 +114,7 @@ namespace GameServer
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             string file = (string.IsNullOrEmpty(user) ? null : FindFile(apiPath + "." + user + ".json")) ?? FindFile(apiPath + ".json");
-            string answer = file != null ? File.ReadAllText(file).Replace("{{server}}", Address) : null;
+            string answer = file != null ? File.ReadAllText(file).Replace("{{server}}", Address).Replace("{{today}}", DateTime.Now.ToString("yyyy-MM-dd")) : null;
             string json = answer != null && JsonNode.Parse(answer) is JsonObject error && error.ContainsKey("error_code")
                 ? "{\"success\":false,\"server_time\":" + now + "," + answer.Trim().Substring(1)
                 : answer != null
