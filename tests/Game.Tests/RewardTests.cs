@@ -49,7 +49,7 @@ namespace Game.Tests
             Answer("reward/get_user_daily_activity.json", "\"claimed_stage\":0", "\"claimed_stage\":1");
             string screen = Play("click " + Quests + "ActivityReward(Clone)/Board/Claim", "wait 2", "screen");
             Assert.Contains("api/reward/claim_user_daily_activity id=1", Requests());
-            Assert.Contains(Quests + "ActivityReward(Clone)/Board/Claim/Label: claimedAlready", screen);
+            Assert.Contains(Quests + "ActivityReward(Clone)/Board/Claim/Label: Claimed", screen);
             Assert.Contains(Quests + "Activity/Boxes/Box1: Icon_Box_Off", screen);
             Assert.DoesNotContain("Box1/Particle", screen);
         }
