@@ -7,7 +7,7 @@ namespace Game.Tests
     public class RewardTests : HostWorld
     {
         const string Main = "UI Root/Camera/Controllers/Main/", Quests = Main + "Quests(Clone)/", Levels = Main + "LevelRewards(Clone)/List/View/Grid/";
-        const string SignIn = Main + "SignIn(Clone)/Board/";
+        const string SignIn = Main + "SignIn(Clone)/Board/", Chapter = "UI Root/Camera/Controllers/Chapter1(Clone)/", Crowns = Chapter + "CrownProgress(Clone)/";
 
         void Answer(string path, string from, string to)
         {
@@ -44,7 +44,8 @@ namespace Game.Tests
         public void ActivityChestOpensOnceItsScoreIsReached()
         {
             OpenQuests();
-            Assert.Contains("cannot click", Play("click " + Quests + "Activity/Boxes/Box2", "wait 2", "click " + Quests + "ActivityReward(Clone)/Board/Claim"));
+            Play("click " + Quests + "Activity/Boxes/Box2", "wait 2");
+            Assert.StartsWith("cannot click", Play("click " + Quests + "ActivityReward(Clone)/Board/Claim"));
             Play("click " + Quests + "ActivityReward(Clone)/Board/Close", "wait 1", "click " + Quests + "Activity/Boxes/Box1", "wait 2");
             Answer("reward/get_user_daily_activity.json", "\"claimed_stage\":0", "\"claimed_stage\":1");
             string screen = Play("click " + Quests + "ActivityReward(Clone)/Board/Claim", "wait 2", "screen");
@@ -77,6 +78,31 @@ namespace Game.Tests
             Assert.DoesNotContain(Main + "LevelReward/RedDot", screen);
             Assert.Contains(Levels + "Cell 1/Claimed: claimed", screen);
             Assert.DoesNotContain(Levels + "Cell 0/Claimed", screen);
+        }
+
+        string OpenChapter1()
+        {
+            ToLobby();
+            return Play("click " + Main + "Adventure", "wait 3", "click UI Root/Camera/Controllers/Chapter2(Clone)/WorldMap", "wait 3",
+                        "click UI Root/Camera/Controllers/WorldMap(Clone)/World/1", "wait 3", "screen");
+        }
+
+        [Fact]
+        public void ClaimingAChapterCrownReward()
+        {
+            Assert.Contains(Crowns + "Box1/Glow: glow", OpenChapter1());
+            Play("click " + Crowns + "Box1", "wait 2", "click " + Chapter + "CrownReward(Clone)/Board/Claim", "wait 2");
+            Assert.Contains("api/stage/claim_chapter_reward setting_id=1", Requests());
+            Assert.Contains(Crowns + "Box1: Icon_Box_Off", Screen());
+        }
+
+        [Fact]
+        public void ChapterCrownRewardsClaimedBeforeComeMarkedFromTheirBits()
+        {
+            Answer("stage/get_user_chapter_reward.json", "0", "1");
+            Assert.Contains(Crowns + "Box1: Icon_Box_Off", OpenChapter1());
+            Assert.Contains(Chapter + "CrownReward(Clone)/Board/Claim/Label: Claimed", Play("click " + Crowns + "Box1", "wait 2", "screen"));
+            Assert.StartsWith("cannot click", Play("click " + Chapter + "CrownReward(Clone)/Board/Claim"));
         }
 
         [Fact]
