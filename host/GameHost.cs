@@ -41,6 +41,16 @@ namespace Host
                     if (!NGUIScreen.Click(Find(rest, output))) output.WriteLine("cannot click " + rest);
                     Engine.Step();
                     break;
+                case "drag":
+                    for (string left = rest; left.Length > 0; Engine.Step())
+                    {
+                        int end = FindPathEnd(left);
+                        NGUIScreen.Hold(Find(left.Substring(0, end), output));
+                        left = left.Substring(end).TrimStart();
+                    }
+                    NGUIScreen.Hold(null);
+                    Engine.Step();
+                    break;
                 case "type":
                     int space = FindPathEnd(rest);
                     if (!NGUIScreen.Type(Find(rest.Substring(0, space), output), rest.Substring(space).TrimStart()))

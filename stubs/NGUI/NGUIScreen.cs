@@ -33,6 +33,13 @@ public static class NGUIScreen
         return true;
     }
 
+    // A finger held on the object (where the UI camera shows it), or lifted when go is null.
+    public static void Hold(GameObject go)
+    {
+        Input.Held = go != null;
+        if (go != null) Input.mousePosition = UICamera.currentCamera.WorldToScreenPoint(go.transform.position);
+    }
+
     // Typing into the object's UIInput: it is selected, takes the text, and submits it. False when there is no active input.
     public static bool Type(GameObject go, string text)
     {

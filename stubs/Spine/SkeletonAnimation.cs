@@ -1,13 +1,21 @@
-// Stands in for spine-unity's SkeletonRenderer and SkeletonAnimation (global namespace, as the old runtime had them): nothing drawn; Update runs the AnimationState.
+// Stands in for spine-unity's SkeletonRenderer and SkeletonAnimation (global namespace, as the old runtime had them): nothing drawn; Update runs the AnimationState
+// on the skeleton data read from skeletonJSON.
 using UnityEngine;
 
 public class SkeletonRenderer : MonoBehaviour
 {
     public Spine.Skeleton skeleton = new Spine.Skeleton();
     public Spine.Skeleton Skeleton => skeleton;
+    public TextAsset skeletonJSON;
 
     // Spine's renderer requires a MeshRenderer on its object.
-    protected virtual void Awake() { if (GetComponent<MeshRenderer>() == null) gameObject.AddComponent<MeshRenderer>(); }
+    protected virtual void Awake()
+    {
+        if (GetComponent<MeshRenderer>() == null) gameObject.AddComponent<MeshRenderer>();
+        Load();
+    }
+
+    protected void Load() { if (skeletonJSON != null) skeleton.data = Spine.SkeletonData.FromJson(skeletonJSON.text); }
 }
 
 public class SkeletonAnimation : SkeletonRenderer
@@ -27,6 +35,7 @@ public class SkeletonAnimation : SkeletonRenderer
     protected override void Awake()
     {
         base.Awake();
+        state.Data.SkeletonData = skeleton.data;
         if (!string.IsNullOrEmpty(_animationName)) AnimationName = _animationName;
     }
 
@@ -35,7 +44,9 @@ public class SkeletonAnimation : SkeletonRenderer
     public void Reset()
     {
         skeleton = new Spine.Skeleton();
+        Load();
         state = new Spine.AnimationState();
+        state.Data.SkeletonData = skeleton.data;
         if (!string.IsNullOrEmpty(_animationName)) AnimationName = _animationName;
     }
 }

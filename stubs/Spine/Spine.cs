@@ -1,5 +1,8 @@
-// Stands in for the Spine runtime (namespace Spine): no skeleton data; tracks run on the clock for a fixed length and fire End, never Spine events.
+// Stands in for the Spine runtime (namespace Spine): tracks run on the clock and fire the events their skeleton data (Spine's JSON export,
+// animations' events only) holds, then End; an animation the data lacks lasts a fixed length and fires no events.
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
 using UnityEngine;
 
 namespace Spine
@@ -18,7 +21,7 @@ namespace Spine
 
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
-            var entry = new TrackEntry(animationName, loop);
+            var entry = new TrackEntry(Find(animationName), loop);
             SetCurrent(trackIndex, entry);
             return entry;
         }
@@ -26,7 +29,7 @@ namespace Spine
         // Queued after the last entry of the track; a delay <= 0 counts from the end of the one before.
         public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
         {
-            var entry = new TrackEntry(animationName, loop);
+            var entry = new TrackEntry(Find(animationName), loop);
             TrackEntry last = GetCurrent(trackIndex);
             if (last == null) { SetCurrent(trackIndex, entry); return entry; }
             while (last.next != null) last = last.next;
@@ -44,6 +47,8 @@ namespace Spine
             End?.Invoke(this, trackIndex);
             if (tracks[trackIndex] == current) tracks[trackIndex] = null;
         }
+
+        Animation Find(string name) => Data.SkeletonData.Animations.Find(a => a.name == name) ?? new Animation(name);
 
         public void ClearTracks() { for (int i = 0; i < tracks.Count; i++) ClearTrack(i); }
 
@@ -64,6 +69,10 @@ namespace Spine
                 if (current == null) continue;
                 current.LastTime = current.Time;
                 current.Time += delta;
+                foreach (EventTimeline line in current.Animation.Timelines.OfType<EventTimeline>())
+                    foreach (Event e in line.Events)
+                        if (e.Time > current.LastTime && e.Time <= current.Time && tracks[i] == current) Event?.Invoke(this, i, e);
+                if (tracks[i] != current) continue;
                 TrackEntry next = current.next;
                 if (next != null)
                 {
@@ -86,7 +95,7 @@ namespace Spine
         internal float delay;
         internal bool ended;
 
-        internal TrackEntry(string name, bool loop) { Animation = new Animation(name); Loop = loop; }
+        internal TrackEntry(Animation animation, bool loop) { Animation = animation; Loop = loop; }
         internal void OnEnd(AnimationState state, int index) => End?.Invoke(state, index);
     }
 
@@ -94,8 +103,9 @@ namespace Spine
     {
         public string name;
         public string Name => name;
-        // No Spine data here: each animation lasts 1 s, except Walking, whose caller (Pet.WalkingPlay) counts on 3 s.
-        public float Duration => name == "Walking" ? 3f : 1f;
+        // Without data an animation lasts 1 s, except Walking, whose caller (Pet.WalkingPlay) counts on 3 s.
+        internal float? duration;
+        public float Duration => duration ?? (name == "Walking" ? 3f : 1f);
         public List<Timeline> Timelines = new List<Timeline>();
         public Animation(string name) { this.name = name; }
     }
@@ -108,6 +118,31 @@ namespace Spine
     public class SkeletonData
     {
         public List<Animation> Animations = new List<Animation>();
+
+        // An animation lasts until its last event.
+        public static SkeletonData FromJson(string json)
+        {
+            var data = new SkeletonData();
+            using JsonDocument doc = JsonDocument.Parse(json);
+            if (!doc.RootElement.TryGetProperty("animations", out JsonElement animations)) return data;
+            foreach (JsonProperty a in animations.EnumerateObject())
+            {
+                var events = new List<Event>();
+                if (a.Value.TryGetProperty("events", out JsonElement list))
+                    foreach (JsonElement e in list.EnumerateArray())
+                        events.Add(new Event(new EventData(e.GetProperty("name").GetString()))
+                        {
+                            Time = Number(e, "time"), Int = (int)Number(e, "int"), Float = Number(e, "float"),
+                            String = e.TryGetProperty("string", out JsonElement s) ? s.GetString() : null,
+                        });
+                var animation = new Animation(a.Name) { duration = events.Count > 0 ? events.Max(e => e.Time) : null };
+                animation.Timelines.Add(new EventTimeline { Events = events.ToArray() });
+                data.Animations.Add(animation);
+            }
+            return data;
+        }
+
+        static float Number(JsonElement e, string name) => e.TryGetProperty(name, out JsonElement v) ? v.GetSingle() : 0f;
         public int FindSlotIndex(string slotName) => -1;
     }
 
@@ -131,6 +166,7 @@ namespace Spine
     public class Event
     {
         public EventData Data;
+        public float Time;
         public int Int;
         public float Float;
         public string String;

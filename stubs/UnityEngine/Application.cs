@@ -84,12 +84,13 @@ namespace UnityEngine
 
     public enum DeviceType { Unknown = 0, Handheld = 1 }
 
-    // No touches and no keys: nothing is ever pressed.
+    // No touches and no keys; the mouse's left button is down while the host holds it (Held) at mousePosition.
     public static class Input
     {
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        public static Vector3 mousePosition { get; set; }
+        public static bool Held { get; set; }
         public static int touchCount { get { return 0; } }
-        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButton(int button) { return button == 0 && Held; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
     }

@@ -46,6 +46,12 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
+            float aspect = (float)Screen.width / Screen.height;
+            return ViewportToScreenPoint(new Vector3(local.x / (2f * orthographicSize * aspect) + 0.5f, local.y / (2f * orthographicSize) + 0.5f, local.z));
+        }
     }
 
     public class Renderer : Component

@@ -383,7 +383,7 @@ public partial class CoreGameSystem : MonoBehaviour
             yield break;
         }
 
-        checkEnemyBlocks();
+        petsAttack(roundNumber);
     }
 
     IEnumerator playSkillAfterDelay(Pet onAttackPet, float delay = 0.2f)
@@ -428,7 +428,7 @@ public partial class CoreGameSystem : MonoBehaviour
 
     private void swapTurnIdFromPlayerTurn()
     {
-        modePVP.PlayerEndTurn();
+        if (IsPVPBattle) modePVP.PlayerEndTurn();
         _isSwitchingFromPlayerToEnemyAttack = true;
     }
 

@@ -404,6 +404,9 @@ public partial class CoreGameSystem : MonoBehaviour
 				pet.listIndex = index;
 				pet._tag = index;
 				pet.setIsEnemy(true, IsGuildBoss == false);
+				pet.targetMarker = NGUITools.AddChild(_PetHoldEnemys, prefabTargetMarker).GetComponent<TargetMarker>();
+				pet.targetMarker.core = this;
+				pet.targetMarker.pet = pet;
 
 				/**
 				 * SepcialBlock PIThulu

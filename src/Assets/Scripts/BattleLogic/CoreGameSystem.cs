@@ -683,6 +683,7 @@ public partial class CoreGameSystem : MonoBehaviour {
                 pet._skillTurnLabel.transform.parent.gameObject.SetActive(pet.runtimeSkill.HasSkill);
 				
 			}
+			else if (pet != null) pet.EntryPlay();
 		}
 	}
 

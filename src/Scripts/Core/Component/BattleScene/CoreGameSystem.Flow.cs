@@ -119,6 +119,41 @@ public partial class CoreGameSystem : MonoBehaviour
 		_camera.transform.localPosition = shakeOrigin + new Vector3(dx, dy, 0f);
 		if (range <= 0f) _camera.transform.localPosition = shakeOrigin;
 	}
+
+	// once the round's moves are spent the pets that charged hit in turn (their Hit events bring the next one on), on the enemy the
+	// player aims at, else on their own pick; then the enemies whose turn has come hit back and the round ends
+	protected void petsAttack(int roundNumber)
+	{
+		if (MoveGetRemain() > 0) { moveEnd(); return; }
+		List<Pet> enemies = new List<Pet>(GetEnemyTeam(true));
+		foreach (Pet pet in GetPlayerTeam(true))
+		{
+			if (pet.AttackFinished || pet.CurrentNormalAttack == null || enemies.Count == 0) continue;
+			Pet target = targetedPets.Find(t => t != null && t.IsAlive()) ?? enemies[pet.preTargetEnemy.First(0) % enemies.Count];
+			pet.attackTargets.Clear();
+			pet.attackTargets.Add(target);
+			target.whoAttackMe.AddUnqiue(pet);
+			changeGameState(GameState.GAME_ATTACKING);
+			pet.AttackPlay();
+			return;
+		}
+		StartCoroutine(enemiesAttack(roundNumber));
+	}
+
+	IEnumerator enemiesAttack(int roundNumber)
+	{
+		foreach (Pet pet in new List<Pet>(GetEnemyTeam(true)))
+		{
+			if ((int)pet.PetData.AttackCD > 0 || pet.attackTargets.Count == 0) continue;
+			changeGameState(GameState.GAME_ATTACKING);
+			pet.AttackPlay();
+			while (pet.isAttacking) yield return null;
+			pet.PetData.AttackCD.Value = pet.PetData.AttackMaxCd;
+			if (Mode.IsPlayerDead) yield break;
+		}
+		updateTurnUI();
+		StartCoroutine(checkEnemyAttack(roundNumber));
+	}
 	#endregion
 
 	#region Waves
