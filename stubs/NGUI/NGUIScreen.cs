@@ -40,10 +40,13 @@ public static class NGUIScreen
         if (go != null) Input.mousePosition = UICamera.currentCamera.WorldToScreenPoint(go.transform.position);
     }
 
-    // Typing into the object's UIInput: it is selected, takes the text, and submits it. False when there is no active input.
+    // Typing into the object's UIInput: it is selected, takes the text, and submits it; a number typed on a slider moves it there.
+    // False when there is no active input.
     public static bool Type(GameObject go, string text)
     {
         UIInput input = go != null && go.activeInHierarchy ? go.GetComponent<UIInput>() : null;
+        UIProgressBar bar = go != null && go.activeInHierarchy ? go.GetComponent<UIProgressBar>() : null;
+        if (bar != null && float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v)) { bar.value = v; return true; }
         if (input == null) return false;
         input.isSelected = true;
         input.value = text;
@@ -70,6 +73,7 @@ public static class NGUIScreen
     static string Shown(MonoBehaviour mb)
     {
         if (mb is UIInput input) return input.enabled ? input.value : null;
+        if (mb is UISlider slider && !(slider is UIScrollBar)) return slider.enabled ? slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null;
         if (mb is SkeletonAnimation spine) return spine.enabled && spine.AnimationName != null ? "spine " + spine.AnimationName : null;
         if (!(mb is UIWidget w) || !w.enabled || w.finalAlpha <= 0.001f) return null;
         if (w is UILabel label) return label.text;

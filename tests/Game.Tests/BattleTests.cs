@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Text;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Game.Tests
@@ -11,40 +12,55 @@ namespace Game.Tests
     public class BattleTests : HostWorld
     {
         const string B = "UI Root/Camera/GameSystem/", Page = B + "DrawAfter/CoreGameSystem.prefabResultPage(Clone)/", Alert = "UI Root/UIAlert/UIGrid/";
-        static readonly string[] Round1 = { "10 11 21 31 32", "20 21 32 33 42", "34 43 44" }, Round2 = { "23 24 34 44 54", "10 20 30", "33 42 43 53" };
+        const string Icons = B + "Board/PetIcons/", Settings = "UI Root/Camera/Controllers/Main/Settings(Clone)/";
+        static readonly string[] Round1 = { "10 11 21 31 32", "20 21 32 33 42", "34 43 44" };
 
-        // From the lobby into battle 101 as the stage pages do (BattleManager.PrepareBattle, MainGameController.initBattleScene), the board seeded.
-        string Enter(string seed = "seed")
+        Type Game(string name, string assembly = "Assembly-CSharp")
         {
-            ToLobby();
             object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
-            AssemblyLoadContext context = AssemblyLoadContext.GetLoadContext(host.GetType().Assembly);
-            Func<string, Type> game = name => context.LoadFromAssemblyName(new AssemblyName("Assembly-CSharp")).GetType(name);
-            game("GameEngine_Battle.BattleManager").GetMethod("PrepareBattle").Invoke(null,
-                new[] { Activator.CreateInstance(game("GameEngine_Battle.BattleObject"), "101"), Enum.Parse(game("RestorePageId"), "None"), null });
-            game("MainGameController").GetMethod("initBattleScene").Invoke(null, null);
-            MethodInfo find = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Object").GetMethod("FindObjectOfType", new[] { typeof(Type) });
+            return AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).LoadFromAssemblyName(new AssemblyName(assembly)).GetType(name);
+        }
+
+        // From the lobby into battle 101 (2-1 Cinder Gate) as the stage pages do (BattleManager.PrepareBattle, MainGameController.initBattleScene);
+        // the board is seeded through the battle's RandomTable before it fills.
+        string Enter()
+        {
+            object node = Game("SimpleJSON.JSON", "Stubs").GetMethod("Parse").Invoke(null,
+                new object[] { "{\"battle_id\":\"101\",\"battle_name\":\"Cinder Gate\",\"battle_number\":\"2-1\",\"chapter_id\":\"2\",\"stage_id\":\"3\"}" });
+            Game("GameEngine_Battle.BattleManager").GetMethod("PrepareBattle").Invoke(null,
+                new[] { Activator.CreateInstance(Game("GameEngine_Battle.BattleObject"), node), Enum.Parse(Game("RestorePageId"), "None"), null });
+            Game("MainGameController").GetMethod("initBattleScene").Invoke(null, null);
+            MethodInfo find = Game("UnityEngine.Object", "Stubs").GetMethod("FindObjectOfType", new[] { typeof(Type) });
             dynamic core = null;
-            for (int i = 0; i < 100 && core == null; i++) { Play("wait 0.1"); core = find.Invoke(null, new object[] { game("CoreGameSystem") }); }
-            core._arcR.RenewTable(seed);
+            for (int i = 0; i < 100 && core == null; i++) { Play("wait 0.1"); core = find.Invoke(null, new object[] { Game("CoreGameSystem") }); }
+            core._arcR.RenewTable("seed");
             return Play("wait 8", "screen");
         }
 
         // Drags a finger across the board's cells ("xy": column, row), then waits for the move to end.
         string Link(string cells, float wait = 3) { return Play("drag " + string.Join(" ", cells.Split(' ').Select(c => B + "Board/Connects/" + c)), "wait " + wait, "screen"); }
 
-        string Report(string path = "api/battle/101/end")
+        string PlayRound1() { foreach (string move in Round1) Link(move); return Play("wait 12", "screen"); }
+
+        string Report()
         {
-            string fields = Requests().Last(r => r.StartsWith(path + " "));
+            string fields = Requests().Last(r => r.StartsWith("api/battle/101/end "));
             return Encoding.UTF8.GetString(Convert.FromBase64String(Uri.UnescapeDataString(fields.Split("e=")[1].Split('&')[0])));
         }
 
-        void Answer(string path, string json) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Data, path))); File.WriteAllText(Path.Combine(Data, path), json); }
+        void Answer(string path, string json) { File.WriteAllText(Path.Combine(Data, path), json); }
+
+        void ChangePlayer(Action<JsonNode> change)
+        {
+            JsonNode init = JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "init.json")));
+            change(init);
+            Answer("init.json", init.ToJsonString());
+        }
 
         // A lone enemy that takes no harm to speak of and strikes the whole team down when its turn comes (after the first round).
         void StrongEnemy()
         {
-            string start = "{\"battle_log_id\":\"502\",\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":1,\"current_hp\":99999,\"current_atk\":5000}]}]}";
+            string start = "{\"battle_log_id\":\"502\",\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":1,\"current_hp\":99999,\"current_atk\":9000}]}]}";
             Answer("battle/101/start.json", "{\"e\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(start)) + "\"}");
             Answer("battle/101/end.json", "{\"exp\":0,\"coins\":0}");
         }
@@ -52,14 +68,14 @@ namespace Game.Tests
         [Fact]
         public void WinningBothWavesReportsTheBattleShowsTheResultsAndGoesBackToTheLobby()
         {
+            ToLobby();
             string start = Enter();
             Assert.Contains(Requests(), r => r.StartsWith("api/battle/101/start e="));
             Assert.Contains(B + "UI/battleWave/wave: 1/2", start);
             Assert.Contains(B + "UI/Moves: 3", start);
-            foreach (string move in Round1) Link(move);
-            Assert.Contains(B + "UI/battleWave/wave: 2/2", Play("wait 12", "screen"));
-            foreach (string move in Round2) Link(move);
-            string result = Play("wait 9", "screen");
+            Assert.Contains(B + "UI/battleWave/wave: 2/2", PlayRound1());
+            Link("23 24 34 44 54");
+            string result = Play("wait 16", "screen");
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
             Assert.Contains(Page + "Exp: + 700", result);
             Assert.Contains(Page + "Rewards/ResultPage._itemIconPrefab(Clone)/Amount: 2", result);
@@ -79,10 +95,10 @@ namespace Game.Tests
         public void LosingTheTeamOffersARevivalThenShowsTheDefeat()
         {
             StrongEnemy();
+            ToLobby();
             Enter();
-            foreach (string move in Round1) Link(move);
-            string dead = Play("wait 6", "screen");
-            Assert.Contains(B + "UI/playerHpBar/label: 0/1997", dead);
+            string dead = PlayRound1();
+            Assert.Contains(B + "UI/playerHpBar/label: 0/4412", dead);
             Assert.Contains("UI Root/UIAlert/Message: 使用鑽石復活?\\ngem x50", dead);
             string result = Play("click " + Alert + "Btn_Cancel", "wait 6", "screen");
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
@@ -97,13 +113,99 @@ namespace Game.Tests
         public void RevivingForGemsBringsTheTeamBackForTheNextRound()
         {
             StrongEnemy();
+            ToLobby();
             Enter();
-            foreach (string move in Round1) Link(move);
-            string alive = Play("wait 6", "click " + Alert + "Btn_Confirm", "wait 5", "screen");
+            PlayRound1();
+            string alive = Play("click " + Alert + "Btn_Confirm", "wait 5", "screen");
             Assert.Contains("api/battle/revive battle_log_id=502", Requests());
-            Assert.Contains(B + "UI/playerHpBar/label: 1997/1997", alive);
+            Assert.Contains(B + "UI/playerHpBar/label: 4412/4412", alive);
             Assert.Contains(B + "UI/Moves: 3", alive);
             Assert.DoesNotContain("prefabLose", alive);
+        }
+
+        [Fact]
+        public void LinksOfThreeOrMoreOfOneColourAreMovesThatChargeThePetsOfThatColour()
+        {
+            ToLobby();
+            Enter();
+            string two = Link("10 11"); 
+            Assert.Contains(B + "UI/Moves: 3", two);
+            Assert.DoesNotContain("/Charge:", two);
+            string five = Link("10 11 21 31 32 00");
+            Assert.Contains(B + "UI/Moves: 2", five);
+            Assert.Contains(Icons + "1050/Charge: 811", five);
+            Assert.DoesNotContain(Icons + "1028/Charge", five);
+            Assert.Contains(Icons + "1045/Charge: 568", Link("20 21 32"));
+        }
+
+        [Fact]
+        public void APetSkillLaunchedFromItsIconStrikesEveryEnemy()
+        {
+            ToLobby();
+            Enter();
+            Assert.Contains(Icons + "1028/Skill/CD: 1", Screen());
+            Assert.Contains(Icons + "1028/Ready: skill_ready", PlayRound1());
+            string alert = Play("click " + Icons + "1028", "wait 1", "screen");
+            Assert.Contains(B + "SkillAlert/Text: Flame Burst\\nBurns every enemy for three times her attack.", alert);
+            Assert.Contains(B + "UI/CutScene: Annie", Play("click " + B + "SkillAlert/Launch", "wait 1", "screen"));
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", Play("wait 12", "screen"));
+        }
+
+        [Fact]
+        public void TheGodSkillChargesWithTheBlocksLinkedAndIsCastFromItsOrb()
+        {
+            ToLobby();
+            Enter();
+            Assert.DoesNotContain(B + "UI/God/Charged", Link(Round1[0]));
+            Assert.Contains(B + "UI/God/Charged: god_charged", Link(Round1[1], 2));
+            Assert.Contains(B + "UI/battleWave/wave: 2/2", Play("click " + B + "UI/God", "wait 5", "screen"));
+            Assert.Contains(B + "UI/Moves: 1", Screen());
+        }
+
+        [Fact]
+        public void BattleOptionsSetInTheSettingsSkipTheSkillCutIn()
+        {
+            ToLobby();
+            Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2", "click " + Settings + "Battle", "wait 2");
+            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/Off: OFF", Screen());
+            Play("click " + Settings + "BattleOptions(Clone)/Board/SkipGod", "wait 1", "click " + Settings + "BattleOptions(Clone)/Board/Close", "wait 2");
+            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/On: ON", Play("click " + Settings + "Battle", "wait 2", "screen"));
+            Enter();
+            PlayRound1();
+            string cast = Play("click " + Icons + "1028", "wait 1", "click " + B + "SkillAlert/Launch", "wait 1", "screen");
+            Assert.DoesNotContain("UI/CutScene", cast);
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", Play("wait 12", "screen"));
+        }
+
+        [Fact]
+        public void AutoBattleOpensOnceBattle1011IsClearedAndThenPlaysTheBattleToItsEnd()
+        {
+            ToLobby();
+            Enter();
+            Assert.Contains("UI Root/UIAlert/Message: 通關《斯萊恩村落》第7-2話後開放自動戰鬥", Play("click " + B + "UI/Auto", "wait 1", "screen"));
+            ChangePlayer(init => init["me"]["meta"]["completed_battle_id"]["1011"] = JsonNode.Parse("{\"completed\":true}"));
+            Start();
+            ToLobby();
+            Enter();
+            Assert.Contains(B + "UI/Auto: Auto_On", Play("click " + B + "UI/Auto", "wait 1", "screen"));
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", Play("wait 40", "screen"));
+        }
+
+        [Fact]
+        public void PausingShowsTheMissionsKeepsTheSoundSetAndQuittingLosesTheBattle()
+        {
+            ToLobby();
+            Enter();
+            string pause = Play("click " + B + "UI/Pause", "wait 1", "screen");
+            Assert.Contains(B + "Pause/stageName: 2-1. Cinder Gate", pause);
+            Assert.Contains(B + "Pause/missionDesc 1: Clear without reviving", pause);
+            Play("click " + B + "Pause/SoundButton", "wait 1", "type " + B + "Pause/Sound/Music 0.25", "click " + B + "Pause/Sound/OK", "wait 1",
+                 "click " + B + "Pause/Resume", "wait 1");
+            Assert.Contains(B + "UI/Moves: 2", Link(Round1[0]));
+            Assert.Contains(B + "Pause/Sound/Music: 0.25", Play("click " + B + "UI/Pause", "wait 1", "click " + B + "Pause/SoundButton", "wait 1", "screen"));
+            string result = Play("click " + B + "Pause/Quit", "wait 6", "screen");
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
+            Assert.Contains("\"is_win\":\"0\"", Report());
         }
     }
 }

@@ -157,12 +157,12 @@ public partial class CoreGameSystem : MonoBehaviour
 	#endregion
 
 	#region Waves
-	// once a wave's enemies are gone the team walks on to the next wave (the last wave's clear ends the battle elsewhere)
+	// once a wave's enemies are gone the team walks on to the next wave, or the battle is won after the last
 	protected void updateWorking()
 	{
 		if (_gameEnd || _gameState != GameState.GAME_WORK || coNextWave != null) return;
-		if (!isAllEnemyDead() || Mode.IsAllWaveClear()) return;
-		coNextWave = StartCoroutine(NextWave());
+		if (!isAllEnemyDead()) return;
+		coNextWave = StartCoroutine(Mode.IsAllWaveClear() ? GameClear() : NextWave());
 	}
 
 	protected virtual IEnumerator NextWave()
