@@ -23,10 +23,9 @@ namespace Game.Tests
 
         // From the lobby into battle 101 (2-1 Cinder Gate) as the stage pages do (BattleManager.PrepareBattle, MainGameController.initBattleScene);
         // the board is seeded through the battle's RandomTable before it fills.
-        string Enter()
+        string Enter(string stage = "3")
         {
-            object node = Game("SimpleJSON.JSON", "Stubs").GetMethod("Parse").Invoke(null,
-                new object[] { "{\"battle_id\":\"101\",\"battle_name\":\"Cinder Gate\",\"battle_number\":\"2-1\",\"chapter_id\":\"2\",\"stage_id\":\"3\"}" });
+            object node = Json("{\"battle_id\":\"101\",\"battle_name\":\"Cinder Gate\",\"battle_number\":\"2-1\",\"chapter_id\":\"2\",\"stage_id\":\"" + stage + "\"}");
             Game("GameEngine_Battle.BattleManager").GetMethod("PrepareBattle").Invoke(null,
                 new[] { Activator.CreateInstance(Game("GameEngine_Battle.BattleObject"), node), Enum.Parse(Game("RestorePageId"), "None"), null });
             Game("MainGameController").GetMethod("initBattleScene").Invoke(null, null);
@@ -36,6 +35,8 @@ namespace Game.Tests
             core._arcR.RenewTable("seed");
             return Play("wait 8", "screen");
         }
+
+        object Json(string text) { return Game("SimpleJSON.JSON", "Stubs").GetMethod("Parse").Invoke(null, new object[] { text }); }
 
         // Drags a finger across the board's cells ("xy": column, row), then waits for the move to end.
         string Link(string cells, float wait = 3) { return Play("drag " + string.Join(" ", cells.Split(' ').Select(c => B + "Board/Connects/" + c)), "wait " + wait, "screen"); }
@@ -50,6 +51,8 @@ namespace Game.Tests
 
         void Answer(string path, string json) { File.WriteAllText(Path.Combine(Data, path), json); }
 
+        void StartAnswer(string waves) { Answer("battle/101/start.json", "{\"e\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"battle_log_id\":\"502\"," + waves + "}")) + "\"}"); }
+
         void ChangePlayer(Action<JsonNode> change)
         {
             JsonNode init = JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "init.json")));
@@ -60,8 +63,7 @@ namespace Game.Tests
         // A lone enemy that takes no harm to speak of and strikes the whole team down when its turn comes (after the first round).
         void StrongEnemy()
         {
-            string start = "{\"battle_log_id\":\"502\",\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":1,\"current_hp\":99999,\"current_atk\":9000}]}]}";
-            Answer("battle/101/start.json", "{\"e\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(start)) + "\"}");
+            StartAnswer("\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":1,\"current_hp\":99999,\"current_atk\":9000}]}]");
             Answer("battle/101/end.json", "{\"exp\":0,\"coins\":0}");
         }
 
@@ -69,6 +71,8 @@ namespace Game.Tests
         public void WinningBothWavesReportsTheBattleShowsTheResultsAndGoesBackToTheLobby()
         {
             ToLobby();
+            dynamic game = Game("MainGameController").GetProperty("RunningGame").GetValue(null);
+            game.playerInfo.selectedTeamateData = (dynamic)Activator.CreateInstance(Game("TeamateData"), Json("{\"user_id\":\"10003\",\"display_name\":\"Wanderer\",\"is_fd\":false,\"leader_pet\":{\"pet_serial_id\":\"w1\",\"pet_id\":\"1050\",\"level\":9,\"star_id\":1}}"));
             string start = Enter();
             Assert.Contains(Requests(), r => r.StartsWith("api/battle/101/start e="));
             Assert.Contains(B + "UI/battleWave/wave: 1/2", start);
@@ -85,10 +89,35 @@ namespace Game.Tests
             string report = Report();
             Assert.Contains("\"is_win\":\"1\"", report);
             Assert.Contains("\"missions\":[\"m1\",\"m2\"]", report);
-            Play("click " + B + "DrawAfter/RankUp(Clone)/Close", "wait 1", "click " + Page + "Confirm", "wait 6");
+            Assert.Contains(B + "DrawAfter/AddFriend(Clone)/Board/Text: 是否對 \"Wanderer\" 發送交友申請?", Play("click " + B + "DrawAfter/RankUp(Clone)/Close", "wait 1", "screen"));
+            Play("click " + B + "DrawAfter/AddFriend(Clone)/Board/Confirm", "wait 2", "click " + Page + "Confirm", "wait 6");
+            Assert.Contains("api/user/send-fd-request user_id=10003", Requests());
             string lobby = Screen();
             Assert.Contains("UI Root/Camera/NavBar/TopBar/Rank: 13", lobby);
             Assert.Contains("UI Root/Camera/NavBar/TopBar/Coins: 5,300", lobby);
+        }
+
+        [Fact]
+        public void AGoldStageEndsAtItsRoundLimitAsAWinWithTheCoinsTheEnemyDropped()
+        {
+            StartAnswer("\"roundLimit\":1,\"max_coin_reward\":500,\"waves\":[{\"pets\":[{\"pet_id\":\"1045\",\"cd\":3,\"current_hp\":5000,\"current_atk\":10}]}]");
+            ToLobby();
+            Assert.Contains(B + "UI/roundLimit/label: 1/1", Enter("1003"));
+            string result = PlayRound1();
+            Assert.Contains(B + "UI/dropCoins/label: 196", result);
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
+            Assert.DoesNotContain("UI Root/UIAlert", result);
+            Assert.Contains("\"coins\":\"196\"", Report());
+        }
+
+        [Fact]
+        public void DamageFollowsTheColourCycleAndDarkIsWeakAgainstAll()
+        {
+            Assert.Equal(Config.DamageFactorInc, BlockFactor.DamageFactor(BlockType.COLOR_RED, BlockType.COLOR_GREEN));
+            Assert.Equal(Config.DamageFactorInc, BlockFactor.DamageFactor(BlockType.COLOR_BLUE, BlockType.COLOR_RED));
+            Assert.Equal(Config.DamageFactorDec, BlockFactor.DamageFactor(BlockType.COLOR_GREEN, BlockType.COLOR_RED));
+            Assert.Equal(Config.DamageFactorDec, BlockFactor.DamageFactor(BlockType.COLOR_DARK, BlockType.COLOR_YELLOW));
+            Assert.Equal(1f, BlockFactor.DamageFactor(BlockType.COLOR_YELLOW, BlockType.COLOR_DARK));
         }
 
         [Fact]

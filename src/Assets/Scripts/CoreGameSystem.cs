@@ -188,7 +188,7 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             if (Mode.LostIfOverRoundLimit())
             {
-                StartCoroutine(GameOver("Over Round Limit"));
+                StartCoroutine(GameOver("Over Round Limit", false));
             }
             else
             {
