@@ -111,7 +111,7 @@ namespace UnityEngine
             foreach (GameObject root in built) if (!root.destroyed) ActivationChanged(root, new List<Behaviour>());
         }
 
-        // The switch happens at the start of the next frame; the operation is done after it.
+        // The switch happens in the next frame, after the Start of the objects made before it; the operation is done after it.
         internal static AsyncOperation LoadSceneAsync(string name)
         {
             AsyncOperation op = new AsyncOperation();
@@ -317,6 +317,7 @@ namespace UnityEngine
             {
                 object o = Activator.CreateInstance(type, true);
                 foreach (JsonProperty member in v.EnumerateObject()) SetMember(o, member.Name, member.Value, context);
+                foreach (FieldInfo f in Cloner.SerializedFields(type)) if (f.GetValue(o) == null) f.SetValue(o, Blank(f.FieldType));
                 return o;
             }
             Debug.LogWarning("views: can't make a " + type.Name + " of " + v.GetRawText());

@@ -196,9 +196,9 @@ namespace Game.Tests
         {
             ToLobby();
             Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2", "click " + Settings + "Battle", "wait 2");
-            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/Off: OFF", Screen());
+            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/Off: off", Screen());
             Play("click " + Settings + "BattleOptions(Clone)/Board/SkipGod", "wait 1", "click " + Settings + "BattleOptions(Clone)/Board/Close", "wait 2");
-            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/On: ON", Play("click " + Settings + "Battle", "wait 2", "screen"));
+            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/On: on", Play("click " + Settings + "Battle", "wait 2", "screen"));
             Enter();
             PlayRound1();
             string cast = Play("click " + Icons + "1028", "wait 1", "click " + B + "SkillAlert/Launch", "wait 1", "screen");
@@ -231,7 +231,7 @@ namespace Game.Tests
             Play("click " + B + "Pause/SoundButton", "wait 1", "type " + B + "Pause/Sound/Music 0.25", "click " + B + "Pause/Sound/OK", "wait 1",
                  "click " + B + "Pause/Resume", "wait 1");
             Assert.Contains(B + "UI/Moves: 2", Link(Round1[0]));
-            Assert.Contains(B + "Pause/Sound/Music: 0.25", Play("click " + B + "UI/Pause", "wait 1", "click " + B + "Pause/SoundButton", "wait 1", "screen"));
+            Assert.Contains(B + "Pause/Sound/Music: slider 0.25", Play("click " + B + "UI/Pause", "wait 1", "click " + B + "Pause/SoundButton", "wait 1", "screen"));
             string result = Play("click " + B + "Pause/Quit", "wait 6", "screen");
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
             Assert.Contains("\"is_win\":\"0\"", Report());
