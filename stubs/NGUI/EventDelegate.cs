@@ -126,6 +126,7 @@ public class EventDelegate
             {
                 object v = given[i] != null ? given[i].value : null;
                 if (v == null && ps[i].ParameterType.IsValueType) v = Activator.CreateInstance(ps[i].ParameterType);
+                if (v is GameObject g && typeof(Component).IsAssignableFrom(ps[i].ParameterType)) v = g.GetComponent(ps[i].ParameterType);
                 args[i] = v;
             }
         }

@@ -168,6 +168,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALinkThroughASpecialBlockSetsItOffForACombo()
+        {
+            ToLobby();
+            Enter();
+            string combo = Link("11 21 22 32", 0.5f);
+            Assert.Contains(B + "UI/Combo: 2", combo);
+            Assert.Contains(B + "UI/Combo/Multiple: +10%", combo);
+        }
+
+        [Fact]
         public void APetSkillLaunchedFromItsIconStrikesEveryEnemy()
         {
             ToLobby();
