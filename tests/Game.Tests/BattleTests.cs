@@ -15,6 +15,9 @@ namespace Game.Tests
         const string Icons = B + "Board/PetIcons/", Settings = "UI Root/Camera/Controllers/Main/Settings(Clone)/";
         static readonly string[] Round1 = { "10 11 21 31 32", "20 21 32 33 42", "34 43 44" };
 
+        // Annie's Flame Burst is ready after one round here (Tester's has the cooldowns of its levels).
+        public BattleTests() { ChangePlayer(init => init["pet_list_v2"][0]["active_skills"][0]["cd"] = JsonNode.Parse("[1]")); }
+
         Type Game(string name, string assembly = "Assembly-CSharp")
         {
             object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
@@ -104,10 +107,10 @@ namespace Game.Tests
             ToLobby();
             Assert.Contains(B + "UI/roundLimit/label: 1/1", Enter("1003"));
             string result = PlayRound1();
-            Assert.Contains(B + "UI/dropCoins/label: 196", result);
+            Assert.Contains(B + "UI/dropCoins/label: 218", result);
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
             Assert.DoesNotContain("UI Root/UIAlert", result);
-            Assert.Contains("\"coins\":\"196\"", Report());
+            Assert.Contains("\"coins\":\"218\"", Report());
         }
 
         [Fact]
@@ -127,7 +130,7 @@ namespace Game.Tests
             ToLobby();
             Enter();
             string dead = PlayRound1();
-            Assert.Contains(B + "UI/playerHpBar/label: 0/4412", dead);
+            Assert.Contains(B + "UI/playerHpBar/label: 0/4940", dead);
             Assert.Contains("UI Root/UIAlert/Message: 使用鑽石復活?\\ngem x50", dead);
             string result = Play("click " + Alert + "Btn_Cancel", "wait 6", "screen");
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
@@ -147,7 +150,7 @@ namespace Game.Tests
             PlayRound1();
             string alive = Play("click " + Alert + "Btn_Confirm", "wait 5", "screen");
             Assert.Contains("api/battle/revive battle_log_id=502", Requests());
-            Assert.Contains(B + "UI/playerHpBar/label: 4412/4412", alive);
+            Assert.Contains(B + "UI/playerHpBar/label: 4940/4940", alive);
             Assert.Contains(B + "UI/Moves: 3", alive);
             Assert.DoesNotContain("prefabLose", alive);
         }
@@ -162,9 +165,9 @@ namespace Game.Tests
             Assert.DoesNotContain("/Charge:", two);
             string five = Link("10 11 21 31 32 00");
             Assert.Contains(B + "UI/Moves: 2", five);
-            Assert.Contains(Icons + "1050/Charge: 811", five);
+            Assert.Contains(Icons + "1050/Charge: 906", five);
             Assert.DoesNotContain(Icons + "1028/Charge", five);
-            Assert.Contains(Icons + "1045/Charge: 568", Link("20 21 32"));
+            Assert.Contains(Icons + "1045/Charge: 631", Link("20 21 32"));
         }
 
         [Fact]
@@ -185,7 +188,7 @@ namespace Game.Tests
             Assert.Contains(Icons + "1028/Skill/CD: 1", Screen());
             Assert.Contains(Icons + "1028/Ready: skill_ready", PlayRound1());
             string alert = Play("click " + Icons + "1028", "wait 1", "screen");
-            Assert.Contains(B + "SkillAlert/Text: Flame Burst\\nBurns every enemy for three times her attack.", alert);
+            Assert.Contains(B + "SkillAlert/Text: Flame Burst\\nDeals 120% fire damage to every enemy.", alert);
             Assert.Contains(B + "UI/CutScene: Annie", Play("click " + B + "SkillAlert/Launch", "wait 1", "screen"));
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", Play("wait 12", "screen"));
         }
@@ -194,11 +197,10 @@ namespace Game.Tests
         public void TheGodSkillChargesWithTheBlocksLinkedAndIsCastFromItsOrb()
         {
             ToLobby();
-            Enter();
-            Assert.DoesNotContain(B + "UI/God/Charged", Link(Round1[0]));
-            Assert.Contains(B + "UI/God/Charged: god_charged", Link(Round1[1], 2));
+            Assert.DoesNotContain(B + "UI/God/Charged", Enter());
+            Assert.Contains(B + "UI/God/Charged: god_charged", Link(Round1[0], 2));
             Assert.Contains(B + "UI/battleWave/wave: 2/2", Play("click " + B + "UI/God", "wait 5", "screen"));
-            Assert.Contains(B + "UI/Moves: 1", Screen());
+            Assert.Contains(B + "UI/Moves: 2", Screen());
         }
 
         [Fact]
