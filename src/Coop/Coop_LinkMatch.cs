@@ -107,6 +107,10 @@ public class Coop_LinkMatch : GameSystem_LinkMatch {
 			foreach (PetSerializedData_v2 pet in battle.coopPets) {
 				_myTeam.PetList.Add(pet);
 			}
+			// seats in turn order; members count as entered once they are heard from
+			coopQueue.Clear();
+			coopQueue.AddRange(battle.coopMembers);
+			foreach (string id in battle.coopMembers) coopMembers[id] = null;
 		}
 		base.loadBattleData();
 	}

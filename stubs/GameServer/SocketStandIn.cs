@@ -15,7 +15,7 @@ namespace GameServer
         public class Client
         {
             public string User = "", Name = "", Level = "", Pet = "", Room; // Room: null (the lobby), "lobby:<id>" or "battle:<battle_log_id>"
-            public bool Ready;
+            public bool Ready, Closed; // Closed: the server dropped the connection
             public JSONNode Team;
             // Events for the client, in order: name and JSON text.
             public readonly Queue<KeyValuePair<string, string>> Inbox = new Queue<KeyValuePair<string, string>>();
@@ -25,7 +25,7 @@ namespace GameServer
 
         readonly List<Client> clients = new List<Client>();
         readonly Dictionary<string, Lobby> lobbies = new Dictionary<string, Lobby>();
-        int lastId;
+        int lastId, battles; // coop battles have log ids 701, 702... and coop ids 801, 802...
 
         // Every event received, in order: name and JSON text.
         public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
@@ -52,6 +52,7 @@ namespace GameServer
 
         public void Disconnect(Client c)
         {
+            c.Closed = true;
             LeaveLobby(c);
             if (c.Room != null && c.Room.StartsWith("battle:"))
                 foreach (Client p in Peers(c)) if (p != c) Send(p, "user_leave_battle", new JSONClass { ["user_id"] = c.User, ["nickname"] = c.Name });
@@ -118,7 +119,8 @@ namespace GameServer
                 case "battle_enter":
                     if (lobby == null) break;
                     lobbies.Remove(lobby.Id);
-                    var entered = new JSONClass { ["battle_log_id"] = NewId(), ["battle_coop_id"] = NewId(), ["timestamp"] = Now() };
+                    battles++;
+                    var entered = new JSONClass { ["battle_log_id"] = (700 + battles).ToString(), ["battle_coop_id"] = (800 + battles).ToString(), ["timestamp"] = Now() };
                     foreach (Client p in Peers(c)) Send(p, "battle_enter_response", Ok(entered));
                     break;
                 case "leave_lobby_room":
@@ -134,7 +136,9 @@ namespace GameServer
                     c.Room = "battle:" + d["battle_log_id"].Value; c.Pet = d["pet_id"];
                     var users = new JSONClass();
                     foreach (Client p in Peers(c)) users[p.Name] = p.Pet;
-                    Send(c, "join_battle_response", Ok(new JSONClass { ["battle_user_list"] = users }));
+                    // a coop room's battle (log ids from battle_enter) is not answered: its client listens for the others' broadcasts only
+                    bool coopBattle = int.TryParse(d["battle_log_id"].Value, out int log) && log > 700 && log <= 700 + battles;
+                    if (!coopBattle) Send(c, "join_battle_response", Ok(new JSONClass { ["battle_user_list"] = users }));
                     foreach (Client p in Peers(c)) if (p != c) Send(p, "user_join_battle", new JSONClass { ["nickname"] = c.Name, ["pet_id"] = c.Pet });
                     break;
                 case "battle_round_end":

@@ -24,7 +24,7 @@ namespace SocketIO
         SocketStandIn server;
         SocketStandIn.Client client;
 
-        public bool IsConnected => client != null;
+        public bool IsConnected => client != null && !client.Closed;
 
         public void Connect()
         {
@@ -59,7 +59,7 @@ namespace SocketIO
         public void Emit(string ev, JSONNode data)
         {
             string json = data == null ? "{}" : data.ToString();
-            if (client != null) server.Emit(client, ev, json); else outbox.Add(new KeyValuePair<string, string>(ev, json));
+            if (IsConnected) server.Emit(client, ev, json); else outbox.Add(new KeyValuePair<string, string>(ev, json));
         }
 
         void Update()

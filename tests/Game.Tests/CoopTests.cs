@@ -132,6 +132,79 @@ namespace Game.Tests
             Assert.Contains(this.Received(), r => r.StartsWith("create_lobby_room {\"battle\":{\"battle_id\":\"3001\""));
         }
 
+        const string B = "UI Root/Camera/GameSystem/";
+
+        // Seeds the battle's board as the battle tests do, once the battle scene is up.
+        void SeedBoard()
+        {
+            object host = typeof(HostWorld).GetField("host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this);
+            AssemblyLoadContext context = AssemblyLoadContext.GetLoadContext(host.GetType().Assembly);
+            System.Type core = context.LoadFromAssemblyName(new AssemblyName("Assembly-CSharp")).GetType("CoreGameSystem");
+            MethodInfo find = context.LoadFromAssemblyName(new AssemblyName("Stubs")).GetType("UnityEngine.Object").GetMethod("FindObjectOfType", new[] { typeof(System.Type) });
+            dynamic game = null;
+            for (int i = 0; i < 100 && game == null; i++) { Play("wait 0.1"); game = find.Invoke(null, new object[] { core }); }
+            game._arcR.RenewTable("seed");
+        }
+
+        string Link(string cells) { return Play("drag " + string.Join(" ", cells.Split(' ').Select(c => B + "Board/Connects/" + c)), "wait 3", "screen"); }
+
+        [Fact]
+        public void TheHostPlaysTheCoopBattleToTheEndForAPartnerWhoNeverCame()
+        {
+            string battle = HostWithAnn();
+            Assert.Contains(Requests(), r => r.StartsWith("api/coop/battle/701/start e="));
+            Assert.Contains(B + "UI/CoopNotice/MyTurn: Your turn", battle);
+            Assert.Contains(B + "CoopPets/Seat1/1050/property: Icon_Earth", battle);
+            Assert.Contains(this.Received(), r => r.Contains("\"key\":\"kick\"") && r.Contains("\"who\":\"10009\",\"take\":\"10001\""));
+            foreach (string move in new[] { "10 11 21 31 32", "20 21 32 33 42", "34 43 44" }) Link(move);
+            string result = Play("wait 16", "screen");
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabResultPage(Clone)/Coins: 150", result);
+            Assert.Contains(Requests(), r => r.StartsWith("api/coop/battle/801/end battle_log_id=701"));
+            Assert.Contains("battle_end {\"player_count\":1}", this.Received());
+            Assert.Contains("UI Root/Camera/Controllers/Main/Coop/Label: Co-op", Play("click " + B + "DrawAfter/CoreGameSystem.prefabResultPage(Clone)/Confirm", "wait 8", "screen"));
+        }
+
+        [Fact]
+        public void AMemberTakesOverWhenTheHostLeavesTheBattle()
+        {
+            OpenLobby();
+            Play("click " + Rooms + "Cell 0/Join", "wait 3");
+            object mira = this.Member("10002");
+            this.Emit(mira, "battle_enter", "{}");
+            SeedBoard();
+            this.Emit(mira, "join_battle", "{\"pet_id\":\"1045\",\"battle_log_id\":\"701\"}");
+            Play("wait 1");
+            this.Server().Disconnect((dynamic)mira);
+            string battle = Play("wait 5", "screen");
+            Assert.Contains(B + "UI/CoopNotice/MyTurn: Your turn", battle);
+            Assert.Contains(this.Received(), r => r.StartsWith("test_socket") && r.Contains("\"key\":\"randTable\"") && r.Contains("\"u\":\"10001\""));
+            Assert.Contains(B + "UI/Moves: 2", Link("10 11 21 31 32"));
+        }
+
+        // Starts the battle of a room Tester holds with Ann, who never comes into the battle (she is dropped after 20 s).
+        string HostWithAnn()
+        {
+            OpenLobby();
+            Create("Board/All");
+            object ann = this.Mate("10009", "Ann", 12);
+            this.Emit(ann, "join_lobby_room", "{\"lobbyBattle_id\":\"5\",\"my_team\":{\"pet_serial_ids\":[\"a1\",\"a2\"],\"pets\":[{\"pet_serial_id\":\"a1\",\"pet_id\":\"1050\",\"level\":9,\"star_id\":1},{\"pet_serial_id\":\"a2\",\"pet_id\":\"1045\",\"level\":9,\"star_id\":1}]}}");
+            this.Emit(ann, "user_ready", "{\"is_ready\":true}");
+            Play("wait 1", "click " + Room + "Start");
+            SeedBoard();
+            return Play("wait 25", "screen");
+        }
+
+        [Fact]
+        public void AHostWhoseConnectionDropsPlaysOnAlone()
+        {
+            HostWithAnn();
+            this.Server().Disconnect((dynamic)this.Member("10001"));
+            Assert.Contains("UI Root/UIAlert/Message: 連線中斷，轉換單人模式。", Play("wait 1", "screen"));
+            Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 1");
+            Assert.Contains(B + "UI/Moves: 2", Link("10 11 21 31 32"));
+        }
+
         [Fact]
         public void MembersAreSentBackWhenTheOwnerCloses()
         {
