@@ -276,6 +276,7 @@ public class MainGameController
         GetUserEventShopData();
         GetUserPackageRecord();
         GetGuilldRaidSkillSetting();
+        GetPlayerLastPvpData();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 

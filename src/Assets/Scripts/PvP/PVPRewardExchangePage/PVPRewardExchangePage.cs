@@ -280,6 +280,7 @@ public class PVPRewardExchangePage : MonoBehaviour
 					_node["store_items"][i]["current_count"] =_node["store_items"][i]["current_count"].AsInt+node["amount"].AsInt+"";
 				}
 				int cost = _nodeData["exploits_cost"].AsInt * node["amount"].AsInt;
+				MainGameController.RunningGame.playerInfo.HonorCrystalAmout -= cost;
 				RefreshDisplayData();
 				onExchangeListLoaded(_node);
 				break;

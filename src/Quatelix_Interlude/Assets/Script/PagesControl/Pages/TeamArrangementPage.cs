@@ -220,6 +220,7 @@ public class TeamArrangementPage : PageControllerBase
                     if (mode == TeamArrangementPage.TeamPageMode.PVP_deff)
                     {
                         GA.View("PVP_DefChange");
+                        PlayerData.UploadPvpDefKizuna();
                     }
                     Utility.hideHalfLoadingIndicator();
                 }, delegate(WWW www, APIError apiError)
