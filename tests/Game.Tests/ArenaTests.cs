@@ -84,7 +84,7 @@ namespace Game.Tests
         {
             Change("init", "\"gems\":300", "\"gems\":10");
             Change("pvp/pvp_init", "\"pvp_last_used_time\":0", "\"pvp_last_used_time\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-            Assert.Contains("UI Root/UIAlert/Title: GemNoEnoughTitle", Arena("click " + Bt + "ClearCooldown", "wait 1"));
+            Assert.Contains("UI Root/UIAlert/Title: Not enough gems", Arena("click " + Bt + "ClearCooldown", "wait 1"));
             Assert.DoesNotContain(Requests(), r => r.StartsWith("api/pvp/clear"));
         }
 
@@ -101,7 +101,7 @@ namespace Game.Tests
         {
             string team = Arena("click " + Bt + "Defence", "wait 3");
             Assert.Contains(Team + "Team/Info/Name: Team 7", team);
-            Play("click " + Team + "Team/Info/Pets/Pet2", "wait 3", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 2", "wait 1",
+            Play("click " + Team + "Team/Info/Pets/Pet2", "wait 3", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 0", "wait 1",
                 "click UI Root/Camera/Controllers/Main/PetList(Clone)/Confirm", "wait 3", "click UI Root/Camera/NavBar/BackButton", "wait 3");
             Assert.Contains("api/me/pet-team/update pet_team[0]=s1&pet_team[1]=s3&team_id=7", Requests());
             Assert.Contains(Requests(), r => r.StartsWith("api/pvp/user/10001/update-skill-complement skill_complement_meta="));
