@@ -346,6 +346,7 @@ public class PVPBattlePage : MonoBehaviour
         BattleManager.PrepareBattle(new BattleObject
         {
             BattleName = "競技場戰鬥",
+            BattleId = Config.PVPBattleNumber,
             OpponentUserId = _opponentUserId,
             BattleNumber = Config.PVPBattleNumber,
             Meta = {
