@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace Game.Tests
@@ -61,6 +62,18 @@ namespace Game.Tests
             Assert.Contains("api/pvp/refresh_opponent", Requests());
             Assert.Contains(Bt + "Refresh/Cost/Value: 40", Play("click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "screen"));
             Assert.Contains(Bt + "Refresh/Cost/Value: 160", Play("click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "screen"));
+        }
+
+        [Fact]
+        public void ChallengeTakesTheAttackTeamIntoTheBattle()
+        {
+            Assert.Contains(Team + "Team/Info/Name: Team 6", Arena("click " + Bt + "Opponents/1/Challenge", "wait 3"));
+            Play("click " + Team + "Frame/Battle", "wait 3");
+            string start = Requests().Single(r => r.StartsWith("api/pvp/battle/PVP/start "));
+            string e = Encoding.UTF8.GetString(Convert.FromBase64String(start.Substring(start.IndexOf("e=") + 2)));
+            Assert.Contains("\"pet_serial_ids\":[\"s1\"]", e);
+            Assert.Contains("\"opponent_user_id\":\"10002\"", e);
+            Assert.Contains("\"my_team_skill_complement_meta\":", e);
         }
 
         [Fact]
