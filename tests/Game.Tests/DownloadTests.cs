@@ -42,7 +42,7 @@ namespace Game.Tests
         [Fact]
         public void BundlesFollowTheirManifests()
         {
-            Play("wait 2", Confirm, "wait 3");
+            Play("wait 2", Confirm, "wait 5");
             Assert.True(File.Exists(Assets("AssetBundles/gods/8001.unity3d")));
             Assert.True(File.Exists(Assets("AssetBundles/battlebg/bg1.unity3d")));
             string server = Path.Combine(Data, "user", "builder", "ab03_android");

@@ -138,7 +138,7 @@ namespace Game.Tests
         [Fact]
         public void WhereToGetListsTheSourcesOfAPetToSummon()
         {
-            OpenPet(0, false);
+            OpenPet(1, false);
             string screen = Play("click " + Detail + "GetWay", "wait 2", "screen");
             Assert.Contains(Requests(), r => r.StartsWith("api/system/get_item_sources"));
             const string Cells = Detail + "Redirect(Clone)/Board/View/Grid/";
