@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text;
 using Xunit;
 
@@ -64,16 +66,63 @@ namespace Game.Tests
             Assert.Contains(Bt + "Refresh/Cost/Value: 160", Play("click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "screen"));
         }
 
+        const string G = "UI Root/Camera/GameSystem/", R = G + "DrawAfter/CoreGameSystem.prefabResultPage(Clone)/";
+
+        string Scene()
+        {
+            object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+            return AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Stubs").GetType("UnityEngine.Engine").GetProperty("SceneName").GetValue(null).ToString();
+        }
+
+        string Report(string path)
+        {
+            string end = Requests().Single(r => r.StartsWith(path));
+            return Encoding.UTF8.GetString(Convert.FromBase64String(end.Substring(end.IndexOf("e=") + 2)));
+        }
+
         [Fact]
-        public void ChallengeTakesTheAttackTeamIntoTheBattle()
+        public void ChallengeIsFoughtInTurnsToAReportedWinAndBackToTheArena()
         {
             Assert.Contains(Team + "Team/Info/Name: Team 6", Arena("click " + Bt + "Opponents/1/Challenge", "wait 3"));
             Play("click " + Team + "Frame/Battle", "wait 3");
-            string start = Requests().Single(r => r.StartsWith("api/pvp/battle/PVP/start "));
-            string e = Encoding.UTF8.GetString(Convert.FromBase64String(start.Substring(start.IndexOf("e=") + 2)));
-            Assert.Contains("\"pet_serial_ids\":[\"s1\"]", e);
-            Assert.Contains("\"opponent_user_id\":\"10002\"", e);
-            Assert.Contains("\"my_team_skill_complement_meta\":", e);
+            Assert.Equal("Game_PVP", Scene());
+            string start = Report("api/pvp/battle/PVP/start ");
+            Assert.Contains("\"pet_serial_ids\":[\"s1\"]", start);
+            Assert.Contains("\"opponent_user_id\":\"10002\"", start);
+            Assert.Contains("\"my_team_skill_complement_meta\":", start);
+            string result = Play("wait 60", "screen");
+            Assert.Contains(G + "UI/enemyHpBar/label: 0/1543", result);
+            Assert.Contains(G + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
+            Assert.Contains(R + "PvP/Points: 1468/1600", result);
+            Assert.Contains(R + "PvP/Ranking: + 3", result);
+            Assert.Contains("\"is_win\":\"1\"", Report("api/pvp/battle/PVP/end battle_log_id=801&"));
+            Assert.Contains(Bt + "Opponents/1/Name: Mira", Play("click " + R + "Confirm", "wait 8", "screen"));
+        }
+
+        [Fact]
+        public void AStrongerOpponentWinsAndTheLossIsReported()
+        {
+            string file = Path.Combine(Data, "pvp/battle/PVP/start.json");
+            string e = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(file).Split('"')[3])).Replace("\"level\":1", "\"level\":6");
+            File.WriteAllText(file, "{\"e\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(e)) + "\"}");
+            File.WriteAllText(Path.Combine(Data, "pvp/battle/PVP/end.json"), "{\"pvp_score\":-12,\"pvp_ranking\":-2}");
+            string result = Arena("click " + Bt + "Opponents/1/Challenge", "wait 3", "click " + Team + "Frame/Battle", "wait 60");
+            Assert.Contains(G + "UI/playerHpBar/label: 0/1730", result);
+            Assert.Contains(G + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
+            Assert.Contains(R + "PvP/Score: - 12", result);
+            Assert.Contains(R + "PvP/Points: 1438/1600", result);
+            Assert.Contains("\"is_win\":\"0\"", Report("api/pvp/battle/PVP/end "));
+        }
+
+        [Fact]
+        public void ReplayPlaysARecordedBattleAndReportsNothing()
+        {
+            string replay = Arena("click " + Bt + "Records", "wait 2", "click " + A + "Records(Clone)/Board/View/Grid/Cell 0/Replay", "wait 60");
+            Assert.Contains(G + "UI/enemyHpBar/label: 0/794", replay);
+            Assert.Contains(G + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", replay);
+            Assert.Contains("api/pvp/get_pvp_replay battle_log_id=701", Requests());
+            Assert.DoesNotContain(Requests(), r => r.StartsWith("api/pvp/battle/"));
+            Assert.Contains(Bt + "Records/Label", Play("click " + R + "Confirm", "wait 8", "screen"));
         }
 
         [Fact]

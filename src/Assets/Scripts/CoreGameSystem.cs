@@ -220,6 +220,7 @@ public partial class CoreGameSystem : MonoBehaviour
         {
             modePVP.PlayerEndTurn();
             modePVP.EnemyEndTurn();
+            StartCoroutine(OnFinishedChargingPlayerPetsAttack(0.5f, (int)Mode.round));
         }
         else
         {

@@ -22,6 +22,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	// drops the blocks into the holes of each column and fills the top with new ones
 	protected IEnumerator updateEmptyFill(bool notify)
 	{
+		if (_tiles.Length == 0) yield break;
 		refillingBlocks = true;
 		int w = _tiles.GetLength(0), h = _tiles.GetLength(1);
 		for (int x = 0; x < w; x++)
@@ -124,6 +125,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	// player aims at, else on their own pick; then the enemies whose turn has come hit back and the round ends
 	protected void petsAttack(int roundNumber)
 	{
+		if (IsPVPBattle) { pvpAttack(roundNumber); return; }
 		if (MoveGetRemain() > 0) { moveEnd(); return; }
 		List<Pet> enemies = new List<Pet>(GetEnemyTeam(true));
 		foreach (Pet pet in GetPlayerTeam(true))
@@ -138,6 +140,21 @@ public partial class CoreGameSystem : MonoBehaviour
 			return;
 		}
 		StartCoroutine(enemiesAttack(roundNumber));
+	}
+
+	// in the arena the sides hit in turn: the player's pet in turn, then the opponent's pet in turn (with its skill when ready)
+	void pvpAttack(int roundNumber)
+	{
+		List<Pet> mine = new List<Pet>(GetPlayerTeam(true)), theirs = new List<Pet>(GetEnemyTeam(true));
+		if (mine.Count == 0 || theirs.Count == 0) return;
+		bool playerTurn = !mine.Exists(p => p.AttackFinished);
+		Pet pet = playerTurn ? mine[modePVP.pIndex % mine.Count] : theirs[modePVP.eIndex % theirs.Count];
+		List<Pet> targets = playerTurn ? theirs : mine;
+		if (!playerTurn && pet.runtimeSkill.HasSkill && pet.GetSkillCD() <= 0) { StartCoroutine(checkEnemySkillPlay(roundNumber, pet)); return; }
+		pet.attackTargets.Clear();
+		pet.attackTargets.Add(targets[pet.enSide.Find(i => i < targets.Count) % targets.Count]);
+		changeGameState(GameState.GAME_ATTACKING);
+		pet.AttackPlay();
 	}
 
 	IEnumerator enemiesAttack(int roundNumber)
@@ -179,9 +196,10 @@ public partial class CoreGameSystem : MonoBehaviour
 	#endregion
 
 	#region Battle end
-	// reports the battle to the server, then hands its answer on (null if the report failed)
+	// reports the battle to the server, then hands its answer on (null if the report failed; a replay reports nothing)
 	protected virtual void battleEnd(Action<JSONNode> callback)
 	{
+		if (IsPVPReplay) { if (callback != null) callback(null); return; }
 		bool isWin = callback != null && callback.Equals((Action<JSONNode>)afterBattleWin);
 		BattleObject battle = _currentBattle;
 		string path;
