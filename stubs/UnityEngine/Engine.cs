@@ -63,8 +63,7 @@ namespace UnityEngine
             frameCount++;
             time += FrameTime * timeScale;
             realTime += FrameTime;
-            foreach (Behaviour b in behaviours.ToArray())
-                if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
+            RunStarts();
             LoadPendingScenes();
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "FixedUpdate");
             foreach (Action action in input.ToArray())
@@ -81,10 +80,18 @@ namespace UnityEngine
                 if (inv.repeat >= 0f) inv.due += Math.Max(inv.repeat, FrameTime); else invokes.Remove(inv);
                 if (Object.IsAlive(inv.owner)) Call(inv.owner, inv.method);
             }
+            RunStarts();
             foreach (Behaviour b in behaviours.ToArray()) if (b.started && !b.destroyed && b.isActiveAndEnabled) Call(b, "LateUpdate");
             ResumeRoutines(true);
             foreach (var pending in pendingDestroys.ToArray())
                 if (pending.Value <= time) { pendingDestroys.Remove(pending); if (Object.IsAlive(pending.Key)) pending.Key.DestroyNow(); }
+        }
+
+        // Start for each behaviour made or enabled since; besides the frame's start, a pass before LateUpdate starts what this frame made.
+        static void RunStarts()
+        {
+            foreach (Behaviour b in behaviours.ToArray())
+                if (!b.started && b.awoken && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start"); }
         }
 
         internal static void ScheduleDestroy(Object obj, float delay) { pendingDestroys.Add(new KeyValuePair<Object, float>(obj, time + Math.Max(0f, delay))); }
