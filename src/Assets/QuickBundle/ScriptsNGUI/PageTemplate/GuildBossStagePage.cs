@@ -362,7 +362,7 @@ public class GuildBossStagePage : MonoBehaviour {
 
 			}
 			pet.SkeletonAnim.transform.localScale = new Vector3(-65, 65, 0);
-			pet.SetupSkill();
+			pet.SetupSkill(false);
 			int petIndex = petData.IsBoss ? 5 : (petData.standPositionIndex - 1);
 			if (petIndex < 0) {
 				petIndex = 0;
