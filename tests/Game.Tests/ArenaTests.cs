@@ -11,7 +11,7 @@ namespace Game.Tests
     public class ArenaTests : HostWorld
     {
         const string A = "UI Root/Camera/Controllers/Main/Arena(Clone)/", Bt = A + "Battle/", Team = "UI Root/Camera/Controllers/Main/TeamEditor(Clone)/",
-            Confirm = "click UI Root/UIAlert/UIGrid/Btn_Confirm";
+            Confirm = "click UI Root/UIAlert/UIGrid/Btn_Confirm", G = "UI Root/Camera/GameSystem/", R = G + "DrawAfter/CoreGameSystem.prefabResultPage(Clone)/";
 
         string Arena(params string[] lines)
         {
@@ -24,6 +24,18 @@ namespace Game.Tests
         {
             string file = Path.Combine(Data, path + ".json");
             File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
+        }
+
+        string Scene()
+        {
+            object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+            return AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Stubs").GetType("UnityEngine.Engine").GetProperty("SceneName").GetValue(null).ToString();
+        }
+
+        string Report(string path)
+        {
+            string end = Requests().Single(r => r.StartsWith(path));
+            return Encoding.UTF8.GetString(Convert.FromBase64String(end.Substring(end.IndexOf("e=") + 2)));
         }
 
         [Fact]
@@ -66,20 +78,6 @@ namespace Game.Tests
             Assert.Contains(Bt + "Refresh/Cost/Value: 160", Play("click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "click " + Bt + "Refresh", "wait 2", "screen"));
         }
 
-        const string G = "UI Root/Camera/GameSystem/", R = G + "DrawAfter/CoreGameSystem.prefabResultPage(Clone)/";
-
-        string Scene()
-        {
-            object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
-            return AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).Assemblies.First(a => a.GetName().Name == "Stubs").GetType("UnityEngine.Engine").GetProperty("SceneName").GetValue(null).ToString();
-        }
-
-        string Report(string path)
-        {
-            string end = Requests().Single(r => r.StartsWith(path));
-            return Encoding.UTF8.GetString(Convert.FromBase64String(end.Substring(end.IndexOf("e=") + 2)));
-        }
-
         [Fact]
         public void ChallengeIsFoughtInTurnsToAReportedWinAndBackToTheArena()
         {
@@ -103,7 +101,7 @@ namespace Game.Tests
         public void AStrongerOpponentWinsAndTheLossIsReported()
         {
             string file = Path.Combine(Data, "pvp/battle/PVP/start.json");
-            string e = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(file).Split('"')[3])).Replace("\"level\":1", "\"level\":6");
+            string e = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(file).Split('"')[3])).Replace("\"level\":14", "\"level\":60").Replace("\"level\":12", "\"level\":60");
             File.WriteAllText(file, "{\"e\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes(e)) + "\"}");
             File.WriteAllText(Path.Combine(Data, "pvp/battle/PVP/end.json"), "{\"pvp_score\":-12,\"pvp_ranking\":-2}");
             string result = Arena("click " + Bt + "Opponents/1/Challenge", "wait 3", "click " + Team + "Frame/Battle", "wait 60");
@@ -128,7 +126,7 @@ namespace Game.Tests
         [Fact]
         public void RefillFillsTheTicketsAndTheCooldownIsClearedForGems()
         {
-            Change("pvp/pvp_init", "\"pvp_last_used_time\":0", "\"pvp_last_used_time\":" + DateTimeOffset.UtcNow.AddMinutes(-1).ToUnixTimeSeconds());
+            Change("pvp/pvp_init", "\"pvp_last_used_time\":0", "\"pvp_last_used_time\":" + DateTimeOffset.UtcNow.AddSeconds(-90).ToUnixTimeSeconds());
             string arena = Arena("click " + Bt + "Opponents/1/Challenge", "wait 1");
             Assert.Contains(Bt + "Status: challengeCoolDown:[FF2B00]08:", arena);
             Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]challengeInCooldown[-]", arena);
