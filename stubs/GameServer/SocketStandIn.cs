@@ -1,6 +1,7 @@
 // Stands in for the game's socket.io server: keeps connected clients, coop lobby rooms and battle rooms in process, and answers each event the client emits with the one it listens for.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using SimpleJSON;
 
@@ -25,6 +26,9 @@ namespace GameServer
         readonly List<Client> clients = new List<Client>();
         readonly Dictionary<string, Lobby> lobbies = new Dictionary<string, Lobby>();
         int lastId;
+
+        // The data folder: socket/join_battle.json holds what each join_battle answer adds (a guild boss's current waves).
+        public string Data = "";
 
         // Every event received, in order: name and JSON text.
         public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
@@ -108,10 +112,17 @@ namespace GameServer
                     c.Room = "battle:" + d["battle_log_id"].Value; c.Pet = d["pet_id"];
                     var users = new JSONClass();
                     foreach (Client p in Peers(c)) users[p.Name] = p.Pet;
-                    Send(c, "join_battle_response", Ok(new JSONClass { ["battle_user_list"] = users }));
+                    var joined = new JSONClass { ["battle_user_list"] = users };
+                    string more = Path.Combine(Data, "socket", "join_battle.json");
+                    if (File.Exists(more)) { JSONNode m = JSON.Parse(File.ReadAllText(more)); foreach (string k in m.Keys) joined[k] = m[k]; }
+                    Send(c, "join_battle_response", Ok(joined));
                     foreach (Client p in Peers(c)) if (p != c) Send(p, "user_join_battle", new JSONClass { ["nickname"] = c.Name, ["pet_id"] = c.Pet });
                     break;
                 case "battle_round_end":
+                    // a guild boss's fighters see each other's damage
+                    foreach (Client p in Peers(c)) if (p != c)
+                        Send(p, "battle_status", new JSONClass { ["user_id"] = c.User, ["nickname"] = c.Name, ["wave_id"] = d["wave_id"], ["waves"] = d["wave"] });
+                    goto case "battle_end";
                 case "battle_end":
                     Send(c, ev + "_response", Ok(new JSONClass()));
                     break;

@@ -43,6 +43,7 @@ namespace GameServer
         public StandInServer(string dataFolder, int port = 0)
         {
             DataFolder = Path.GetFullPath(dataFolder);
+            SocketStandIn.Shared.Data = DataFolder;
             Port = port != 0 ? port : FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
             listener.Start();

@@ -82,15 +82,11 @@ public abstract class BattleMode : MonoBehaviour
 
 	public virtual void StepRound()
 	{
-		if (moveTotal <= 0 && wave <= 1)
+		if (moveTotal <= 0)
 		{
 			core.StepFirstRound();
 			round++;
 			roundTotal++;
-			NextMove();
-		}
-		else if (moveTotal <= 0)
-		{
 			NextMove();
 		}
 		else
