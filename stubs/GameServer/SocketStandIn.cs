@@ -15,17 +15,17 @@ namespace GameServer
         public class Client
         {
             public string User = "", Name = "", Level = "", Pet = "", Room; // Room: null (the lobby), "lobby:<id>" or "battle:<battle_log_id>"
-            public bool Ready;
+            public bool Ready, Closed; // Closed: the server dropped the connection
             public JSONNode Team;
             // Events for the client, in order: name and JSON text.
             public readonly Queue<KeyValuePair<string, string>> Inbox = new Queue<KeyValuePair<string, string>>();
         }
 
-        class Lobby { public string Id, Pass, Message = ""; public Client Owner; public JSONNode Battle; public bool Hidden; }
+        class Lobby { public string Id, Pass, Message = ""; public Client Owner; public JSONNode Battle; public bool Hidden, Near, Invite; }
 
         readonly List<Client> clients = new List<Client>();
         readonly Dictionary<string, Lobby> lobbies = new Dictionary<string, Lobby>();
-        int lastId;
+        int lastId, battles; // coop battles have log ids 701, 702... and coop ids 801, 802...
 
         // The data folder: socket/join_battle.json holds what each join_battle answer adds (a guild boss's current waves).
         public string Data = "";
@@ -33,10 +33,29 @@ namespace GameServer
         // Every event received, in order: name and JSON text.
         public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
 
+        public IEnumerable<Client> Clients => clients;
+
         public Client Connect() { var c = new Client(); clients.Add(c); return c; }
+
+        // Rooms other players hold from the start: [{"owner":{"u","n","lv"},"battle","room_id","hidden","message","my_team","invite"}];
+        // an "invite" room's owner invites each player who comes online.
+        public void Seed(string file)
+        {
+            if (!File.Exists(file)) return;
+            foreach (JSONNode r in JSON.Parse(File.ReadAllText(file)).AsArray)
+            {
+                Client owner = Connect();
+                Emit(owner, "register", r["owner"].ToString());
+                Emit(owner, "create_lobby_room", r.ToString());
+                Emit(owner, "join_lobby_room", new JSONClass { ["lobbyBattle_id"] = lastId.ToString(), ["my_team"] = r["my_team"] }.ToString());
+                Emit(owner, "update_lobby_message", r.ToString());
+                lobbies[lastId.ToString()].Invite = r["invite"].AsBool;
+            }
+        }
 
         public void Disconnect(Client c)
         {
+            c.Closed = true;
             LeaveLobby(c);
             if (c.Room != null && c.Room.StartsWith("battle:"))
                 foreach (Client p in Peers(c)) if (p != c) Send(p, "user_leave_battle", new JSONClass { ["user_id"] = c.User, ["nickname"] = c.Name });
@@ -53,6 +72,9 @@ namespace GameServer
                 case "register":
                     c.User = d["u"]; c.Name = d["n"]; c.Level = d["lv"];
                     Send(c, "register_response", Ok(new JSONClass()));
+                    foreach (Lobby l in lobbies.Values.Where(l => l.Invite && l.Owner != c))
+                        Send(c, "invite_friend_response", Ok(new JSONClass { ["lobby_id"] = l.Id, ["param"] = new JSONClass {
+                            ["battle_id"] = l.Battle["battle_id"], ["battle_number"] = l.Battle["battle_number"], ["name"] = l.Battle["battle_name"] }.ToString() }));
                     break;
                 case "test_socket":
                     foreach (Client p in Peers(c)) Send(p, "test_socket_response", Ok(new JSONClass { ["test"] = d }));
@@ -62,7 +84,7 @@ namespace GameServer
                     foreach (Client p in Peers(c)) Send(p, "lobby_room_chat_response", Ok(said));
                     break;
                 case "create_lobby_room":
-                    var made = new Lobby { Id = NewId(), Owner = c, Battle = d["battle"], Pass = d["room_id"], Hidden = d["is_tutor"].AsBool };
+                    var made = new Lobby { Id = NewId(), Owner = c, Battle = d["battle"], Pass = d["room_id"], Hidden = d["is_tutor"].AsBool, Near = d["hidden"].AsBool };
                     lobbies[made.Id] = made;
                     Send(c, "create_room_response", Ok(new JSONClass { ["battle"] = made.Battle, ["lobbyBattle_id"] = made.Id, ["message"] = "" }));
                     break;
@@ -76,8 +98,12 @@ namespace GameServer
                 case "get_lobby_rooms":
                     var rooms = new JSONClass();
                     foreach (Lobby l in lobbies.Values.Where(l => !l.Hidden))
+                    {
                         rooms[l.Id] = new JSONClass { ["battle"] = l.Battle, ["message"] = l.Message, ["amount"] = new JSONData(Members(l).Count()),
-                            ["room_id"] = l.Pass, ["lv"] = l.Owner.Level, ["host_username"] = l.Owner.Name };
+                            ["room_id"] = l.Pass, ["host_username"] = l.Owner.Name };
+                        // only a room kept to players near the owner's rank tells the rank
+                        if (l.Near) rooms[l.Id]["lv"] = l.Owner.Level;
+                    }
                     Send(c, "get_rooms_response", Ok(new JSONClass { ["rooms"] = rooms }));
                     break;
                 case "get_coop_room_count":
@@ -96,7 +122,8 @@ namespace GameServer
                 case "battle_enter":
                     if (lobby == null) break;
                     lobbies.Remove(lobby.Id);
-                    var entered = new JSONClass { ["battle_log_id"] = NewId(), ["battle_coop_id"] = NewId(), ["timestamp"] = Now() };
+                    battles++;
+                    var entered = new JSONClass { ["battle_log_id"] = (700 + battles).ToString(), ["battle_coop_id"] = (800 + battles).ToString(), ["timestamp"] = Now() };
                     foreach (Client p in Peers(c)) Send(p, "battle_enter_response", Ok(entered));
                     break;
                 case "leave_lobby_room":
@@ -112,10 +139,12 @@ namespace GameServer
                     c.Room = "battle:" + d["battle_log_id"].Value; c.Pet = d["pet_id"];
                     var users = new JSONClass();
                     foreach (Client p in Peers(c)) users[p.Name] = p.Pet;
+                    // a coop room's battle (log ids from battle_enter) is not answered: its client listens for the others' broadcasts only
+                    bool coopBattle = int.TryParse(d["battle_log_id"].Value, out int log) && log > 700 && log <= 700 + battles;
                     var joined = new JSONClass { ["battle_user_list"] = users };
                     string more = Path.Combine(Data, "socket", "join_battle.json");
                     if (File.Exists(more)) { JSONNode m = JSON.Parse(File.ReadAllText(more)); foreach (string k in m.Keys) joined[k] = m[k]; }
-                    Send(c, "join_battle_response", Ok(joined));
+                    if (!coopBattle) Send(c, "join_battle_response", Ok(joined));
                     foreach (Client p in Peers(c)) if (p != c) Send(p, "user_join_battle", new JSONClass { ["nickname"] = c.Name, ["pet_id"] = c.Pet });
                     break;
                 case "battle_round_end":

@@ -277,6 +277,7 @@ public class MainGameController
         GetUserEventShopData();
         GetUserPackageRecord();
         GetGuilldRaidSkillSetting();
+        GetPlayerLastPvpData();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 
