@@ -169,7 +169,6 @@ namespace SimpleJSON
         public JSONData(long n) : this(n.ToString(CultureInfo.InvariantCulture), false) { }
         // NaN and infinities have no JSON number: they are kept as strings.
         public JSONData(float n) : this(n.ToString("R", CultureInfo.InvariantCulture), !float.IsFinite(n)) { }
-        public JSONData(double n) : this(n.ToString("R", CultureInfo.InvariantCulture), !double.IsFinite(n)) { }
 
         public override string Value => value;
 
