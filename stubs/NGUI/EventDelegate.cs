@@ -19,7 +19,6 @@ public class EventDelegate
         [NonSerialized] object mValue;
 
         public Parameter() { }
-        public Parameter(Object obj, string field) { this.obj = obj; this.field = field; }
         public Parameter(object val) { if (val is Object o) obj = o; else mValue = val; }
 
         // The value passed to the method: the given value, else the named field or property of obj, else obj itself.
@@ -49,9 +48,6 @@ public class EventDelegate
     public EventDelegate() { }
     public EventDelegate(Callback call) { Set(call); }
     public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
-
-    public MonoBehaviour target { get { return mTarget; } }
-    public string methodName { get { return mMethodName; } }
 
     // One entry per parameter of the target method, to be filled by the caller.
     public Parameter[] parameters
@@ -163,12 +159,6 @@ public class EventDelegate
         list.Add(ed);
         return ed;
     }
-    public static void Set(List<EventDelegate> list, EventDelegate del)
-    {
-        if (list == null) return;
-        list.Clear();
-        list.Add(del);
-    }
 
     // Adds the callback unless an equal one is there.
     public static EventDelegate Add(List<EventDelegate> list, Callback callback)
@@ -186,14 +176,6 @@ public class EventDelegate
         list.Add(del);
     }
 
-    public static bool Remove(List<EventDelegate> list, Callback callback)
-    {
-        if (list == null) return false;
-        int i = list.FindIndex(ed => ed != null && ed.Equals(callback));
-        if (i < 0) return false;
-        list.RemoveAt(i);
-        return true;
-    }
     public static bool Remove(List<EventDelegate> list, EventDelegate del)
     {
         if (list == null || del == null) return false;

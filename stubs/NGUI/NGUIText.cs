@@ -3,7 +3,7 @@ using UnityEngine;
 
 public static class NGUIText
 {
-    public enum Alignment { Automatic, Left, Center, Right, Justified }
+    public enum Alignment { Automatic, Left, Center, Right }
 
     // The font and size of the label processed last.
     public static Font dynamicFont;

@@ -94,9 +94,4 @@ public static class NGUITools
             SetChildLayer(child, layer);
         }
     }
-
-    public static void SetActive(GameObject go, bool state)
-    {
-        if (go != null) go.SetActive(state);
-    }
 }

@@ -4,8 +4,8 @@ using UnityEngine;
 
 public abstract class UIBasicSprite : UIWidget
 {
-    public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
-    public enum Flip { Nothing, Horizontally, Vertically, Both }
+    public enum Type { Simple, Filled }
+    public enum Flip { Nothing, Horizontally }
 
     [SerializeField] protected Type mType = Type.Simple;
     [SerializeField] protected Flip mFlip = Flip.Nothing;
@@ -84,7 +84,7 @@ public class UITexture : UIBasicSprite
 public class UISpriteData
 {
     public string name = "Sprite";
-    public int x, y, width, height;
+    public int width, height;
 }
 
 public class UIAtlas : MonoBehaviour

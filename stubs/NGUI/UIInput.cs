@@ -4,8 +4,8 @@ using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
-    public enum InputType { Standard, AutoCorrect, Password }
-    public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum InputType { Standard, Password }
+    public enum KeyboardType { Default }
 
     // The input whose onChange or onSubmit is being called; the selected input.
     public static UIInput current;

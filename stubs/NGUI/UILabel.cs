@@ -5,8 +5,8 @@ using UnityEngine;
 
 public class UILabel : UIWidget
 {
-    public enum Effect { None, Shadow, Outline, Outline8 }
-    public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+    public enum Effect { None, Outline, Outline8 }
+    public enum Overflow { ShrinkContent, ResizeFreely, ResizeHeight }
 
     [SerializeField] protected string mText = "";
     [SerializeField] int mFontSize = 16;

@@ -74,6 +74,6 @@ public class UIPanel : UIRect
 
 public class UIDrawCall : MonoBehaviour
 {
-    public enum Clipping { None = 0, TextureMask = 1, SoftClip = 3, ConstrainButDontClip = 4 }
+    public enum Clipping { None = 0, SoftClip = 3, ConstrainButDontClip = 4 }
     public delegate void OnRenderCallback(Material mat);
 }

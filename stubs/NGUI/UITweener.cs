@@ -22,9 +22,6 @@ public abstract class UITweener : MonoBehaviour
     float mFactor;
     float mDirection = 1f;
 
-    // How far along the tween is, from 0 (from) to 1 (to).
-    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); Sample(mFactor, false); } }
-
     float amountPerDelta { get { return (duration > 0f ? 1f / duration : 1000f) * mDirection; } }
 
     protected void Update()
@@ -88,7 +85,6 @@ public abstract class UITweener : MonoBehaviour
     }
 
     public void SetOnFinished(EventDelegate.Callback del) { EventDelegate.Set(onFinished, del); }
-    public void SetOnFinished(EventDelegate del) { EventDelegate.Set(onFinished, del); }
     public void AddOnFinished(EventDelegate.Callback del) { EventDelegate.Add(onFinished, del); }
     public void AddOnFinished(EventDelegate del) { EventDelegate.Add(onFinished, del); }
     public void RemoveOnFinished(EventDelegate del) { EventDelegate.Remove(onFinished, del); }
