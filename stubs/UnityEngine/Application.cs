@@ -32,8 +32,6 @@ namespace UnityEngine
         public static void Quit() { Engine.QuitRequested = true; }
 
         public static void LoadLevel(int index) { Engine.LoadScene(Engine.SceneNameAt(index)); }
-        public static void LoadLevel(string name) { Engine.LoadScene(name); }
-        public static AsyncOperation LoadLevelAsync(int index) { return Engine.LoadSceneAsync(Engine.SceneNameAt(index)); }
         public static AsyncOperation LoadLevelAsync(string name) { return Engine.LoadSceneAsync(name); }
     }
 
@@ -82,7 +80,7 @@ namespace UnityEngine
         }
     }
 
-    public enum DeviceType { Unknown = 0, Handheld = 1 }
+    public enum DeviceType { Handheld = 1 }
 
     // No touches and no keys; the mouse's left button is down while the host holds it (Held) at mousePosition.
     public static class Input

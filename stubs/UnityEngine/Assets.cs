@@ -105,7 +105,6 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(data, bom, data.Length - bom);
             }
         }
-        public byte[] bytes { get { return data; } }
         public override string ToString() { return text; }
     }
 
@@ -116,9 +115,9 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object { }
 
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum FontStyle { Normal = 0 }
+    public enum FilterMode { Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
     public enum TextureFormat { ARGB32 = 5 }
-    public enum AudioType { UNKNOWN = 0, MPEG = 13, WAV = 20 }
+    public enum AudioType { MPEG = 13, WAV = 20 }
 }

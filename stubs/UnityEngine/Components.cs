@@ -23,8 +23,8 @@ namespace UnityEngine
         public void Rewind() { }
     }
 
-    public enum WrapMode { Default = 0, Loop = 2 }
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+    public enum WrapMode { Loop = 2 }
+    public enum PlayMode { StopAll = 4 }
 
     public class Animator : Behaviour
     {

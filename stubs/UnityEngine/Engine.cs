@@ -46,13 +46,6 @@ namespace UnityEngine
         public static void Step(int frames = 1) { for (int i = 0; i < frames; i++) Frame(); }
         // Runs frames until the given game time has passed.
         public static void Run(float seconds) { Step(Math.Max(1, (int)Math.Ceiling(seconds / FrameTime - 0.001f))); }
-        // Runs frames until the condition holds or the time is up; true when it held.
-        public static bool RunUntil(Func<bool> condition, float maxSeconds)
-        {
-            float end = time + maxSeconds;
-            while (!condition()) { if (time >= end) return false; Frame(); }
-            return true;
-        }
 
         static readonly List<Action> input = new List<Action>();
         // Runs the action in the next frame where Unity handles input: after Start, beside the Updates.
@@ -159,17 +152,6 @@ namespace UnityEngine
                 behaviours.Remove(b);
             }
             c.destroyed = true;
-        }
-
-        // Sends a message (OnApplicationFocus, OnApplicationPause, OnApplicationQuit...) to every live MonoBehaviour.
-        public static void Broadcast(string message, object value)
-        {
-            foreach (Behaviour b in behaviours.ToArray())
-                if (b is MonoBehaviour && !b.destroyed && b.gameObject.activeInHierarchy)
-                {
-                    MethodInfo m = FindMethod(b.GetType(), message, value);
-                    if (m != null) Invoke(b, m, m.GetParameters().Length == 0 ? null : new[] { value });
-                }
         }
 
         // ---- reflection ----
@@ -291,11 +273,6 @@ namespace UnityEngine
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine c)
         {
             if (c != null && c.routine != null && c.routine.owner == owner) Finish(c.routine);
-        }
-        internal static void StopCoroutine(MonoBehaviour owner, string methodName)
-        {
-            foreach (Routine r in routines.ToArray())
-                if (r.owner == owner && r.root.GetType().Name.StartsWith("<" + methodName + ">")) Finish(r);
         }
         internal static void StopAllCoroutines(Behaviour owner)
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public static Object Load(string path) { return Engine.LoadResource(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Engine.LoadResource(path, typeof(T)) as T; }
-        public static Object Load(string path, Type systemTypeInstance) { return Engine.LoadResource(path, systemTypeInstance); }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true, progress = 1f }; }
     }
 

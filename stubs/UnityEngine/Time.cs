@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get { return deltaTime; } set { } }
         public static float timeScale { get { return Engine.timeScale; } set { Engine.timeScale = value; } }
         public static float realtimeSinceStartup { get { return Engine.realTime; } }
-        public static float unscaledTime { get { return Engine.realTime; } }
         public static float timeSinceLevelLoad { get { return Engine.time - Engine.levelLoadTime; } }
         public static int frameCount { get { return Engine.frameCount; } }
     }
@@ -21,20 +20,9 @@ namespace UnityEngine
     {
         public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Write("", message); }
-        public static void Log(object message, Object context) { Write("", message); }
         public static void LogWarning(object message) { Write("warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("warning: ", message); }
         public static void LogError(object message) { Engine.Errors.Add(Convert.ToString(message)); Write("error: ", message); }
-        public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception e) { Engine.Errors.Add(e.ToString()); Write("exception: ", e); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void Break() { }
 
         static void Write(string level, object message) { Console.Error.WriteLine(level + message); }
     }

@@ -165,5 +165,5 @@ namespace UnityEngine
         }
     }
 
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum ThreadPriority { Normal = 2 }
 }
