@@ -68,7 +68,9 @@ public class BlockBalancer : MonoBehaviour
 			this.pcent += (diff - dropHeal) * (healChance / 100f);
 			if (healExtraChance.CompareTo (1) > 0)
 				this.pcent *= healExtraChance;
-			return ((rand.Next (0, 10000, string.Empty) / 10000f).CompareTo (pcent) < 0);
+			bool heal = (rand.Next (0, 10000, string.Empty) / 10000f).CompareTo (pcent) < 0;
+			if (heal) dropHeal++;
+			return heal;
 		}
 		return false;
 	}

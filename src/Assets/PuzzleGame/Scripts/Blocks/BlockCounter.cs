@@ -182,7 +182,7 @@ public class BlockCounter : MonoBehaviour
 	internal CountSet SumLast (int n)
 	{
 		CountSet cs = new CountSet ();
-		for (int i = records.Count - 1; i > 0 && n > 0; i--, n--) {
+		for (int i = records.Count - 1; i >= 0 && n > 0; i--, n--) {
 			cs.Add (records [i]);
 		}
 		return cs;
@@ -192,7 +192,7 @@ public class BlockCounter : MonoBehaviour
 	internal int SumLast (int n, Func<CountSet,int> fn)
 	{
 		int ret = 0;
-		for (int i = records.Count - 1; i > 0 && n > 0; i--, n--) {
+		for (int i = records.Count - 1; i >= 0 && n > 0; i--, n--) {
 			ret += fn.Invoke (records [i]);
 		}
 		return ret;

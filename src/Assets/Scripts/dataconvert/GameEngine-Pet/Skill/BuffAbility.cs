@@ -78,7 +78,7 @@ namespace GameEngine_Pet.Skill
 
 		public override float GetAttack(float atk, BlockType blk = BlockType.ANY_COLOR)
 		{
-			var re= base.GetAttack(atk, blk);
+			var re = 0f;
 			if (block == BlockType.ANY_COLOR || block == blk)
 				re = CalcVU(v, u, atk);
 			return re;
