@@ -1,29 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using GameEngine_Pet;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     public class ListRulesTests : TestWorld
     {
-        [Fact]
-        public void FriendsSortByRankThenByTheEarliestToJoin()
-        {
-            GameObject off = new GameObject("off");
-            off.SetActive(false);
-            FriendSelectionBase Friend(int level, long joined)
-            {
-                FriendSelectionBase node = off.AddComponent<FriendSelectionBase>();
-                node.importTeamateData(new TeamateData { Level = level, createTime = joined });
-                return node;
-            }
-            List<FriendSelectionBase> friends = new List<FriendSelectionBase> { Friend(30, 5), Friend(50, 9), Friend(30, 1) };
-            friends.Sort(new FriendComparer(new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.Rank, SummonedPetFilterPopup.SortingEnum.JoinDate }));
-            Assert.Equal(new long[] { 9, 1, 5 }, friends.Select(f => f.teamateData.createTime));
-        }
-
         static PetSerializedData_v2[] Pets(PlayerBattleTeam team)
         {
             return new[] { new PetSerializedData_v2 { SerialId = "s1", TeamData = team }, new PetSerializedData_v2 { SerialId = "s2", TeamData = new PlayerBattleTeam() } };

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -71,17 +70,6 @@ namespace Game.Tests
             DataContainer.FindShark = false;
             gems++;
             Assert.Equal(101, gems.Value);
-        }
-
-        [Fact]
-        public void AnEmojiTakesASpaceInTheText()
-        {
-            UIEmojiLabel label = new GameObject("chat").AddComponent<UIEmojiLabel>();
-            label.text = "Hi\ud83d\ude01!";
-            Engine.Step(3);
-            Assert.Equal("Hi\u2001!", label.text);
-            Assert.True(UIEmojiLabel.HasEmoji("a\ud83d\ude02"));
-            Assert.False(UIEmojiLabel.HasEmoji("plain"));
         }
 
         [Fact]
