@@ -27,6 +27,9 @@ namespace GameServer
         readonly Dictionary<string, Lobby> lobbies = new Dictionary<string, Lobby>();
         int lastId, battles; // coop battles have log ids 701, 702... and coop ids 801, 802...
 
+        // The data folder: socket/join_battle.json holds what each join_battle answer adds (a guild boss's current waves).
+        public string Data = "";
+
         // Every event received, in order: name and JSON text.
         public readonly List<KeyValuePair<string, string>> Received = new List<KeyValuePair<string, string>>();
 
@@ -138,10 +141,17 @@ namespace GameServer
                     foreach (Client p in Peers(c)) users[p.Name] = p.Pet;
                     // a coop room's battle (log ids from battle_enter) is not answered: its client listens for the others' broadcasts only
                     bool coopBattle = int.TryParse(d["battle_log_id"].Value, out int log) && log > 700 && log <= 700 + battles;
-                    if (!coopBattle) Send(c, "join_battle_response", Ok(new JSONClass { ["battle_user_list"] = users }));
+                    var joined = new JSONClass { ["battle_user_list"] = users };
+                    string more = Path.Combine(Data, "socket", "join_battle.json");
+                    if (File.Exists(more)) { JSONNode m = JSON.Parse(File.ReadAllText(more)); foreach (string k in m.Keys) joined[k] = m[k]; }
+                    if (!coopBattle) Send(c, "join_battle_response", Ok(joined));
                     foreach (Client p in Peers(c)) if (p != c) Send(p, "user_join_battle", new JSONClass { ["nickname"] = c.Name, ["pet_id"] = c.Pet });
                     break;
                 case "battle_round_end":
+                    // a guild boss's fighters see each other's damage
+                    foreach (Client p in Peers(c)) if (p != c)
+                        Send(p, "battle_status", new JSONClass { ["user_id"] = c.User, ["nickname"] = c.Name, ["wave_id"] = d["wave_id"], ["waves"] = d["wave"] });
+                    goto case "battle_end";
                 case "battle_end":
                     Send(c, ev + "_response", Ok(new JSONClass()));
                     break;
