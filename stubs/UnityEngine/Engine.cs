@@ -46,6 +46,13 @@ namespace UnityEngine
         public static void Step(int frames = 1) { for (int i = 0; i < frames; i++) Frame(); }
         // Runs frames until the given game time has passed.
         public static void Run(float seconds) { Step(Math.Max(1, (int)Math.Ceiling(seconds / FrameTime - 0.001f))); }
+        // Runs frames until the condition holds or the time is up; true when it held.
+        public static bool RunUntil(Func<bool> condition, float maxSeconds)
+        {
+            float end = time + maxSeconds;
+            while (!condition()) { if (time >= end) return false; Frame(); }
+            return true;
+        }
 
         static readonly List<Action> input = new List<Action>();
         // Runs the action in the next frame where Unity handles input: after Start, beside the Updates.
