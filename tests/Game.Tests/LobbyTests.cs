@@ -90,12 +90,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RefillingAPOffersAPotionFirst()
+        public void RefillingAPOffersAPotionFirstThenGemsUpToTheDailyLimit()
         {
             Assert.Contains("UI Root/UIAlert/Message: Confirm使用?\\nAP Potion x1", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
             Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
             Assert.Equal("api/user/use_item amount=1&itemID=9001001", Requests().Last());
             Assert.Contains("TopBar/AP: [00ff00]70[-]/60", Screen());
+            Assert.Contains("UI Root/UIAlert/Message: Confirmpurchase?\\ngem x50\\nBuy 60 AP", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
+            string answer = System.IO.Path.Combine(Data, "user/purchase_ap.json");
+            System.IO.File.WriteAllText(answer, System.IO.File.ReadAllText(answer).Replace("\"purchase_ap_count\":1", "\"purchase_ap_count\":3"));
+            Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
+            Assert.Equal("api/user/purchase_ap", Requests().Last());
+            Assert.Contains("TopBar/Gems: 250", Screen());
+            Assert.Contains("UI Root/UIAlert/Message: 每日次數用完不能購買", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
         }
     }
 }
