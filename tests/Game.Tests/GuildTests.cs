@@ -44,10 +44,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AcceptedApplicantJoinsTheMembers()
+        public void ApplicantIsRejectedOrAcceptedIntoTheMembers()
         {
-            string screen = Guild("click " + Home + "Lobby", "wait 3", "click " + Lobby + "Tabs/Applicants", "wait 3", "click " + Lobby + "Applicants/View/Grid/Cell 0", "wait 2",
-                "click " + Detail + "Menu/GuildAction(Clone)", "wait 2", "click " + Lobby + "Tabs/Members", "wait 2");
+            string screen = Guild("click " + Home + "Lobby", "wait 3", "click " + Lobby + "Tabs/Applicants", "wait 3", "click " + Lobby + "Applicants/View/Grid/Cell 1", "wait 2",
+                "click " + Detail + "Menu/GuildAction(Clone)#2", "wait 3");
+            Assert.Contains("api/guild/guild_reject guild_id=g1&request_user_id=10005", Requests());
+            Assert.DoesNotContain("FDDetailPanel", screen);
+            screen = Play("click " + Lobby + "Applicants/View/Grid/Cell 0", "wait 2",
+                "click " + Detail + "Menu/GuildAction(Clone)", "wait 2", "click " + Lobby + "Tabs/Members", "wait 2", "screen");
             Assert.Contains("api/guild/guild_accept guild_id=g1&request_user_id=10004", Requests());
             Assert.Contains(Lobby + "Members/Count: 4/30", screen);
             Assert.Contains(Lobby + "Members/View/Grid/Cell 2/Name: Cleo", screen);
@@ -86,6 +90,23 @@ namespace Game.Tests
             string screen = Play("wait 12", "screen");
             Assert.Contains("UI Root/UIAlert/Message: removedFromGuild", screen);
             Assert.Contains("CreateGuild(Clone)/Guilds/Guild(Clone)/Name: Moonfall", screen);
+        }
+
+        [Fact]
+        public void MemberQuitsAfterConfirmingAndCanFoundAGuild()
+        {
+            Change("init", "\"position_id\":1", "\"position_id\":5");
+            var me = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "init.json")))["me"].AsObject();
+            me.Remove("guild_info");
+            Answer("guild/quit_guild", "{\"me\":" + me.ToJsonString() + "}");
+            string screen = Guild("click " + Home + "Lobby", "wait 3", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1", Confirm, "wait 2");
+            Assert.Contains("api/guild/quit_guild", Requests());
+            Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [ff0000]guildQuited[-]", screen);
+            const string Page = "UI Root/Camera/Controllers/CreateGuild(Clone)/";
+            screen = Play("type " + Page + "Name Moon", "click " + Page + "Search", "wait 2", "click " + Page + "Create", "wait 2", "click " + Page + "GuildIcons(Clone)/Icons/2", "wait 3", "screen");
+            Assert.Contains("api/guild/find_guild guild_name=Moon", Requests());
+            Assert.Contains("api/guild/create_guild guild_name=Moon&icon_id=2", Requests());
+            Assert.Contains(Home + "Name: Starlight", screen);
         }
 
         [Fact]
