@@ -71,8 +71,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SweepingAClearedBattleSpendsATicketAndTenNeedTen()
+        public void SweepingAClearedBattleSpendsATicketOrTenAndTenNeedTen()
         {
+            File.WriteAllText(Path.Combine(Data, "init.json"), File.ReadAllText(Path.Combine(Data, "init.json")).Replace("\"ap\":40", "\"ap\":60").Replace("\"9004004\":5", "\"9004004\":11"));
             ToLobby();
             const string Layer1 = "UI Root/Camera/Controllers/Chapter1(Clone)/StageSelectionLayer(Clone)/";
             Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "WorldMap", "wait 3", "click UI Root/Camera/Controllers/WorldMap(Clone)/World/1", "wait 3",
@@ -82,9 +83,12 @@ namespace Game.Tests
             Assert.Contains("api/battle/battle_sweep battle_id=1&multi=0", Requests());
             Assert.Contains(Layer1 + "RaidResult(Clone)/Board/Exp: +120", result);
             Assert.Contains(Layer1 + "RaidResult(Clone)/Board/Rewards/RewardIcon_0/Amount: 500", result);
-            Assert.Contains(Layer1 + "Container/Tickets/Count: 4", result);
+            Assert.Contains(Layer1 + "Container/Tickets/Count: 10", result);
+            Play("click " + Layer1 + "RaidResult(Clone)/Board/Close", "wait 1", "click " + Layer1 + "Container/Battles/battle0/Sweep10", "wait 1", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
+            Assert.Equal("api/battle/battle_sweep battle_id=1&multi=1", Requests().Last());
+            Assert.Contains(Layer1 + "Container/Tickets/Count: 0", Screen());
             Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]Clear every mission", Play("click " + Layer1 + "Container/Battles/battle0/Sweep10", "wait 1", "screen"));
-            Assert.Single(Requests(), r => r.StartsWith("api/battle/battle_sweep"));
+            Assert.Equal(2, Requests().Count(r => r.StartsWith("api/battle/battle_sweep")));
         }
 
         [Fact]
