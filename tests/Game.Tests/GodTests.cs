@@ -63,12 +63,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BoardsLastPointOfAnAreaIsABattle()
+        public void BoardsLastPointOfAnAreaIsABattleEnteredWithAHelper()
         {
             string screen = OpenBoard(9);
             Assert.Contains("api/battle/get_battle battle_id=910", Requests());
             Assert.Contains(Board + "Confirm/Label: 挑戰", screen);
             Assert.Contains(Board + "Battle/Mission0: Win within 5 turns.", screen);
+            screen = Play("click " + Board + "Confirm", "wait 3", "click " + Team + "FriendSelection(Clone)/Box/List/Table/Friend_1", "wait 3", "click " + Team + "TeamEditor(Clone)/Frame/Battle", "wait 3", "screen");
+            Assert.Contains(Requests(), r => r.StartsWith("api/battle/910/start e="));
+            Assert.Contains("UI Root/Camera/GameSystem/UI/battleWave/wave: 1/1", screen);
         }
     
 
