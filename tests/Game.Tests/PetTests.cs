@@ -136,7 +136,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WhereToGetListsTheSourcesOfAPetToSummon()
+        public void WhereToGetListsTheSourcesOfAPetToSummonAndEntersItsBattle()
         {
             OpenPet(1, false);
             string screen = Play("click " + Detail + "GetWay", "wait 2", "screen");
@@ -144,6 +144,11 @@ namespace Game.Tests
             const string Cells = Detail + "Redirect(Clone)/Board/View/Grid/";
             Assert.Contains(Cells + "0.BATTLE Wolf Den/Battle/Chapter: Forest 1-3", screen);
             Assert.Contains(Cells + "1.Summon /Battle/Name: Summon to get it", screen);
+            Play("click " + Cells + "0.BATTLE Wolf Den", "wait 3", "click " + Detail + "RedirectBattle(Clone)/Board/BattleCell(Clone)/Battle", "wait 3",
+                 "click " + Team + "FriendSelection(Clone)/Box/List/Table/Friend_1", "wait 3", "click " + Team + "TeamEditor(Clone)/Frame/Battle", "wait 3");
+            Assert.Contains("api/battle/get_battle battle_id=3", Requests());
+            Assert.Contains(Requests(), r => r.StartsWith("api/battle/910/start e="));
+            Assert.Contains("UI Root/Camera/GameSystem/UI/battleWave/wave: 1/1", Screen());
         }
 
         [Fact]
