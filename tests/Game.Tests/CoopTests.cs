@@ -44,7 +44,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APrivateRoomIsFoundByItsCodeAndAWrongCodeFindsNone()
+        public void APrivateRoomIsFoundAndJoinedByItsCodeAndAWrongCodeFindsNone()
         {
             OpenLobby();
             string found = Code("1234");
@@ -52,6 +52,11 @@ namespace Game.Tests
             Assert.DoesNotContain(Rooms + "Cell 1/", found);
             Play("click UI Root/Camera/NavBar/TitleBar/searchBtn", "wait 1");
             Assert.DoesNotContain(Rooms + "Cell 0/", Code("0001"));
+            Play("click UI Root/Camera/NavBar/TitleBar/searchBtn", "wait 1");
+            Assert.Contains(Rooms + "Cell 0/Info/Owner: Host：Tess", Code("0009")); // taps turn the digits on from 1235 to 1234
+            string room = Play("click " + Rooms + "Cell 0/Join", "wait 3", "screen");
+            Assert.Contains(Room + "Members/M0/Name: Tess", room);
+            Assert.Contains(Room + "Members/M1/Name: Tester", room);
         }
 
         [Fact]
