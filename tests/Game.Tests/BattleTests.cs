@@ -32,12 +32,13 @@ namespace Game.Tests
             Game("GameEngine_Battle.BattleManager").GetMethod("PrepareBattle").Invoke(null,
                 new[] { Activator.CreateInstance(Game("GameEngine_Battle.BattleObject"), node), Enum.Parse(Game("RestorePageId"), "None"), null });
             Game("MainGameController").GetMethod("initBattleScene").Invoke(null, null);
-            MethodInfo find = Game("UnityEngine.Object", "Stubs").GetMethod("FindObjectOfType", new[] { typeof(Type) });
             dynamic core = null;
-            for (int i = 0; i < 100 && core == null; i++) { Play("wait 0.1"); core = find.Invoke(null, new object[] { Game("CoreGameSystem") }); }
+            for (int i = 0; i < 100 && core == null; i++) { Play("wait 0.1"); core = Core(); }
             core._arcR.RenewTable("seed");
             return Play("wait 8", "screen");
         }
+
+        dynamic Core() { return Game("UnityEngine.Object", "Stubs").GetMethod("FindObjectOfType", new[] { typeof(Type) }).Invoke(null, new object[] { Game("CoreGameSystem") }); }
 
         object Json(string text) { return Game("SimpleJSON.JSON", "Stubs").GetMethod("Parse").Invoke(null, new object[] { text }); }
 
@@ -111,6 +112,72 @@ namespace Game.Tests
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
             Assert.DoesNotContain("UI Root/UIAlert", result);
             Assert.Contains("\"coins\":\"218\"", Report());
+        }
+
+        // Gives a pet of Tester's team one active skill of the given affects.
+        void Skill(int pet, string affects, string cd)
+        {
+            ChangePlayer(init => init["pet_list_v2"][pet]["active_skills"] = JsonNode.Parse("[{\"id\":105,\"skill_name\":\"S\",\"level_limit\":1,\"cd\":" + cd +
+                ",\"property\":[{\"conditions\":[],\"affects\":[" + affects.Replace('\'', '"') + "]}],\"final_description\":[\"S\"],\"icon_id\":\"105\"}]"));
+        }
+
+        string Cast(string pet) { return Play("click " + Icons + pet, "wait 1", "click " + B + "SkillAlert/Launch", "wait 3", "screen"); }
+
+        [Fact]
+        public void ABombSetsOffTheLineBesideItAndTheirBlastsTakeBlocksOfColoursNotLinked()
+        {
+            ToLobby();
+            Enter();
+            Assert.Contains(B + "UI/Combo: 3", Link("02 03 13", 2));
+            string after = Play("wait 4", "screen");
+            Assert.Contains(Icons + "1028/Charge: 800", after);
+            Assert.Contains(Icons + "1045/Charge: 504", after);
+        }
+
+        [Fact]
+        public void DeathImmunityLeavesTheTeamOneHPAndAHealSkillRestoresIt()
+        {
+            StartAnswer("\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":2,\"current_hp\":99999,\"current_atk\":9000}]}]");
+            Skill(0, "{'skill_type_id':'9999','affect_factions':[1],'affect_characteristics':[2],'affect_values':[0,1],'affect_units':[0,2],'affect_buffs':[54]}", "[1]");
+            Skill(1, "{'skill_type_id':'50','affect_factions':[1],'affect_characteristics':[2],'affect_ability_values':[1],'affect_values':[1000],'affect_units':[3]}", "[2]");
+            ToLobby();
+            Enter();
+            PlayRound1();
+            Cast("1028");
+            foreach (string move in new[] { "23 24 34", "10 20 21", "20 30 31" }) Link(move, 5);
+            Assert.Contains(B + "UI/playerHpBar/label: 1/4940", Play("wait 12", "screen"));
+            Assert.Contains(B + "UI/playerHpBar/label: 3001/4940", Cast("1045"));
+        }
+
+        [Fact]
+        public void ABlockChangingSkillMakesAThunderAndHealBlocksAndALinkThroughThemHealsTheTeam()
+        {
+            StartAnswer("\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":1,\"current_hp\":99999,\"current_atk\":1000}]}]");
+            Skill(0, "{'skill_type_id':'30','affect_player_actions':[2],'affect_values':[1],'affect_units':[0],'affect_runes':[3,15]},{'skill_type_id':'2012','affect_runes':[4,9]}", "[1]");
+            ToLobby();
+            Enter();
+            string round = PlayRound1(), cast = Cast("1028");
+            Assert.Contains(B + "UI/playerHpBar/label: 3940/4940", round);
+            Assert.Equal(new[] { 1, 0 }, new[] { "bolt_1", "heal_1" }.Select(b => round.Split(b).Length - 1));
+            Assert.Equal(new[] { 2, 13 }, new[] { "bolt_1", "heal_1" }.Select(b => cast.Split(b).Length - 1));
+            string link = Link("20 21 32", 5);
+            Assert.Contains(B + "UI/playerHpBar/label: 4940/4940", link);
+            Assert.Contains(Icons + "1028/Charge: 1,500", link);
+        }
+
+        [Fact]
+        public void ABoardWithNoMoveLeftGetsTwoBonusSpecialBlocks()
+        {
+            ToLobby();
+            Enter();
+            dynamic core = Core();
+            for (int x = 0; x < 7; x++) for (int y = 0; y < 5; y++) core._tiles[x, y]._type = (y + x % 2) % 3 + 1; // no two neighbours of one colour
+            Game("GameSystem_LinkMatch").GetMethod("CheckNoMoreMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(core, null);
+            Assert.Contains("UI Root/UIAlert/Message: No moves left: 2 bonus blocks", Play("wait 2", "screen"));
+            Play("wait 4");
+            int specials = 0;
+            foreach (dynamic b in core._tiles) if (b._type > 200) specials++;
+            Assert.Equal(2, specials);
         }
 
         [Fact]

@@ -1049,9 +1049,10 @@ public partial class CoreGameSystem : MonoBehaviour
             return;
         }
 
-        GameObject skillHealEff = GameObject.Instantiate(AssetsManager.LoadLSkillEffectAssetWithName("SkillHeal"));
+        GameObject skillHealEff = AssetsManager.LoadLSkillEffectAssetWithName("SkillHeal");
         if (skillHealEff != null)
         {
+            skillHealEff = GameObject.Instantiate(skillHealEff);
             skillHealEff.transform.parent = pet.gameObject.transform;
             skillHealEff.transform.localPosition = new Vector3(0f, 0f, -10f);
             skillHealEff.transform.localScale = Vector3.one;
