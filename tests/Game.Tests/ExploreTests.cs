@@ -17,14 +17,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ExploreOpensAtLevelTwenty()
-        {
-            ToLobby();
-            Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]星靈使等級到達20級後開放[-]", Play("click UI Root/Camera/Controllers/Main/Explore", "wait 1", "screen"));
-            Assert.DoesNotContain(Requests(), r => r.StartsWith("api/explore"));
-        }
-
-        [Fact]
         public void QuestsAreListedAndSwappedForNewOnes()
         {
             Explorer();

@@ -275,6 +275,7 @@ public class MainGameController
         UpdatePlayerChapterRewardStatus();
         GetUserEventShopData();
         GetUserPackageRecord();
+        GetBattleBannerSetting();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 
