@@ -21,6 +21,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GuildOpensWithAGuideAndAnUnlockPopup()
+        {
+            string init = Path.Combine(Data, "init.json");
+            File.WriteAllText(init, File.ReadAllText(init).Replace("\"1012\":{", "\"1013\":{\"completed\":true},\"1012\":{")
+                .Replace("\\\"UnlockGuild\\\": \\\"True\\\", ", "").Replace("\\\"GuildIntro\\\": \\\"True\\\", ", ""));
+            ToLobby();
+            string lobby = Screen();
+            Assert.Contains("Main/Coop/LvUp(Clone): spine play", lobby);
+            Assert.Contains("UI Root/GuideDialog/UILabel: Guilds are open", lobby);
+            Assert.Contains("UI Root/SystemUnlockedPopup/UILabel: New: Guild", Play("click UI Root/GuideDialog", "screen"));
+            Assert.DoesNotContain(Requests(), r => r.StartsWith("api/user/update_user_meta"));
+            string after = Play("click UI Root/SystemUnlockedPopup", "wait 1", "screen");
+            Assert.Contains(Requests(), r => r.StartsWith("api/user/update_user_meta key=tutorial_step") && r.Contains("\"UnlockGuild\":\"True\""));
+            Assert.Contains("TutorialLayer/Finger: finger", after);
+            Assert.DoesNotContain("SystemUnlockedPopup", after);
+        }
+
+        [Fact]
         public void SkippedIntroLeadsToTheFirstGuideBattle()
         {
             NewPlayer();
