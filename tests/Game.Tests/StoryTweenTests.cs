@@ -1,0 +1,64 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StoryTweenTests : TestWorld
+    {
+        [Fact]
+        public void MoveWaitsItsDelayThenRunsForwardAndBack()
+        {
+            StoryMove move = new GameObject("Move").AddComponent<StoryMove>();
+            move.to = new Vector2(100f, 0f);
+            move.duration = 1f;
+            move.delay = 0.5f;
+            Engine.Run(0.4f);
+            Assert.Equal(0f, move.transform.localPosition.x);
+            Engine.Run(0.6f);
+            Assert.InRange(move.transform.localPosition.x, 40f, 60f);
+            Engine.Run(0.6f);
+            Assert.Equal(100f, move.transform.localPosition.x);
+            move.PlayBackward();
+            Engine.Run(1.6f);
+            Assert.Equal(0f, move.transform.localPosition.x);
+        }
+
+        [Fact]
+        public void MessageBoxRidesOnlyAMessageEffect()
+        {
+            GameObject story = new GameObject("Story");
+            StoryMsgBox box = new GameObject("Box").AddComponent<StoryMsgBox>();
+            box.transform.SetParent(story.transform, false);
+            UILabel text = new GameObject("Text").AddComponent<UILabel>();
+            text.transform.SetParent(box.transform, false);
+            text.gameObject.AddComponent<StoryMessage>().message = text;
+            Assert.Null(box.RideEffect(new GameObject("NotAnEffect")));
+            MessageFade fade = new GameObject("Fade").AddComponent<MessageFade>();
+            fade.duration = 1f;
+            StoryTween ridden = box.RideEffect(fade.gameObject);
+            Assert.Same(story.transform, ridden.transform.parent);
+            Assert.Same(ridden.transform, box.transform.parent);
+            Engine.Run(0.5f);
+            Assert.InRange(text.alpha, 0.4f, 0.6f);
+            Engine.Run(0.6f);
+            Assert.Equal(1f, text.alpha);
+        }
+
+        [Fact]
+        public void ColourScreenShowsForTheFadeUnlessKeptActive()
+        {
+            UISprite screen = new GameObject("Screen").AddComponent<UISprite>();
+            screen.gameObject.SetActive(false);
+            colorScreenFade fade = new GameObject("Flash").AddComponent<colorScreenFade>();
+            fade.screen = screen;
+            fade.color = Color.white;
+            fade.scaleTo = new Vector3(3f, 3f, 1f);
+            Engine.Step();
+            Assert.True(screen.gameObject.activeSelf);
+            Engine.Run(0.3f);
+            Assert.InRange(screen.transform.localScale.x, 2f, 3f);
+            Engine.Run(0.3f);
+            Assert.False(screen.gameObject.activeSelf);
+        }
+    }
+}
