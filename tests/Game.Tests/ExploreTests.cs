@@ -25,7 +25,7 @@ namespace Game.Tests
             Assert.Contains(Page + "View/Grid/Cell 0/Default/Duration: 1h 30min", list);
             Assert.Contains(Page + "View/Grid/Cell 1/Type: Icon_Exploring", list);
             Assert.Contains(Page + "View/Grid/Cell 2/Type: Icon_Reward", list);
-            Assert.Contains(Page + "Count: 2/1", list);
+            Assert.Contains(Page + "Count: 3/1", list);
             Assert.Contains("Cell 0/Rewards/Grid/RewardIcon_1/Icon: UI_PVP_Diamond", Play("click " + Page + "Bottom/Switch", "screen"));
             Assert.Contains("UIAlert/Message: ConfirmRefresh?", Play("click " + Page + "Bottom/Refresh", "wait 1", "screen"));
             string swapped = Play(Confirm, "wait 1", "screen");
@@ -77,6 +77,27 @@ namespace Game.Tests
             Assert.Contains("api/explore/claim quest_id=q3", Requests());
             Assert.Contains("ExploreReward(Clone)/Board/Success: success", reward);
             Assert.Contains("ExploreReward(Clone)/Board/Rewards/Grid/RewardIcon_0/Amount: 500", reward);
+        }
+
+        const string Great = "UI Root/Camera/Controllers/ExploreBattle(Clone)/Board/";
+
+        [Fact]
+        public void GreatSuccessRewardIsClaimedWithoutTheBattle()
+        {
+            Explorer();
+            Assert.Contains(Great + "Team/Info/Icons/0/Level: 12", Play("click UI Root/Camera/Controllers/Main/Explore", "wait 2", "click " + Page + "View/Grid/Cell 3", "wait 1", "screen"));
+            string reward = Play("click " + Great + "GiveUp", "wait 1", "screen");
+            Assert.Contains("api/explore/claim quest_id=q7", Requests());
+            Assert.Contains("ExploreReward(Clone)/Board/Rewards/Grid/RewardIcon_0/Amount: 800", reward);
+        }
+
+        [Fact]
+        public void GreatSuccessBattleStartsTheQuestsBattle()
+        {
+            Explorer();
+            Play("click UI Root/Camera/Controllers/Main/Explore", "wait 2", "click " + Page + "View/Grid/Cell 3", "wait 1", "click " + Great + "Battle", "wait 1");
+            Assert.Contains("api/battle/get_battle battle_id=101", Requests());
+            Assert.Contains(Requests(), r => r.StartsWith("api/battle/101/start"));
         }
 
         [Fact]
