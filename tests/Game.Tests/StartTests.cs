@@ -70,7 +70,7 @@ namespace Game.Tests
             Assert.Contains("UI Root/Camera/Intro/Intro(Clone)/Story: spine intro", Screen());
             string skipped = Play("click UI Root/Camera/Intro/Skip", "wait 0.5", "screen");
             Assert.DoesNotContain("Story: spine intro", skipped);
-            Assert.Contains("Scene Loading/tips:", skipped);
+            Assert.Contains("UI Root/Camera/Map/Stages/990", skipped);
         }
 
         [Fact]
