@@ -276,6 +276,7 @@ public class MainGameController
         GetUserEventShopData();
         GetUserPackageRecord();
         GetBattleBannerSetting();
+        GetGuilldRaidSkillSetting();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 
