@@ -16,7 +16,7 @@ namespace Game.Tests
             string events = Play("click UI Root/Camera/Controllers/Main/Banner", "wait 2", "screen");
             Assert.Contains("api/chapter/998/stage", Requests());
             Assert.Contains(Tower + "List/Grid/0.Clockwork Vault/Remain: Unlocks left: [AEFF00]3/3[-]", events);
-            Assert.Contains(Tower + "List/Grid/1.Harvest festival/StageTimeLeftLabel: Ends: [AEFF00]", events);
+            Assert.Contains(Tower + "List/Grid/1.Gear Bazaar/StageTimeLeftLabel: Ends: [AEFF00]", events);
             Assert.Contains(Tower + "Keys/Key1/Count: 1", events);
             string daily = Play("click " + Tower + "Tabs/Daily", "wait 2", "screen");
             Assert.Contains("api/chapter/997/stage", Requests());

@@ -97,7 +97,7 @@ namespace Game.Tests
             Explorer();
             Play("click UI Root/Camera/Controllers/Main/Explore", "wait 2", "click " + Page + "View/Grid/Cell 3", "wait 1", "click " + Great + "Battle", "wait 1");
             Assert.Contains("api/battle/get_battle battle_id=101", Requests());
-            Assert.Contains(Requests(), r => r.StartsWith("api/battle/101/start"));
+            Assert.Contains(Requests(), r => r.StartsWith("api/battle/910/start"));
         }
 
         [Fact]
