@@ -44,6 +44,16 @@ namespace Host
                     GameObject target = Find(rest, output);
                     if (!InFrame(() => NGUIScreen.Click(target))) output.WriteLine("cannot click " + rest);
                     break;
+                case "drag":
+                    for (string left = rest; left.Length > 0; Engine.Step())
+                    {
+                        int end = FindPathEnd(left);
+                        NGUIScreen.Hold(Find(left.Substring(0, end), output));
+                        left = left.Substring(end).TrimStart();
+                    }
+                    NGUIScreen.Hold(null);
+                    Engine.Step();
+                    break;
                 case "type":
                     int space = FindPathEnd(rest);
                     GameObject input = Find(rest.Substring(0, space), output);
