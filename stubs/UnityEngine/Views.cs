@@ -2,6 +2,7 @@
 //
 // views.json (src/Resources/views.json, copied next to the game's assembly):
 //   {"scenes": {"GameLogin": [<object>, ...], "Intro": [...], ...},            scenes in build order (index 0 first)
+//     a scene given as a string ("Copy": "Other") is built from the view of the scene it names
 //    "prefabs": {"Prefabs/Common/PopupAlert": <object>, "MainSceneController.prefabTeamEditor": <object>, ...}}
 //   <object> = {"name": "UI Root", "active": true, "layer": 0, "position": [x, y, z], "components": [<component>, ...], "children": [<object>, ...]}
 //     every key but "name" may be left out ("active" is true, "position" is the local position; a prefab's name defaults to its key's last part)
@@ -95,6 +96,7 @@ namespace UnityEngine
             EnsureViews();
             if (name == null) return;
             if (!sceneViews.TryGetValue(name, out JsonElement view)) { Debug.LogError("Scene '" + name + "' couldn't be loaded: it is not in views.json"); return; }
+            if (view.ValueKind == JsonValueKind.String) view = sceneViews[view.GetString()];
             foreach (GameObject root in Roots()) if (!root.keepOnLoad) root.DestroyNow();
             SceneName = sceneNames.First(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase));
             levelLoadTime = time;

@@ -1,11 +1,15 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
 using Xunit;
 
 namespace Game.Tests
 {
     public class GuideTests : HostWorld
     {
-        const string Map = "UI Root/Camera/Map/";
+        const string Map = "UI Root/Camera/Map/", B = "UI Root/Camera/GameSystem/", Guide = "click UI Root/GuideDialog";
 
         // The player who has not played logs in with an account; finished is the guide battles his device has seen him win.
         void NewPlayer(int finished = 0)
@@ -38,11 +42,59 @@ namespace Game.Tests
             Assert.DoesNotContain("SystemUnlockedPopup", after);
         }
 
+        // Drags a finger across the board's cells ("xy": column, row), then waits for the move to end.
+        string Link(string cells) { return Play("drag " + string.Join(" ", cells.Split(' ').Select(c => B + "Board/Connects/" + c)), "wait 3", "screen"); }
+
         [Fact]
-        public void SkippedIntroLeadsToTheFirstGuideBattle()
+        public void FirstGuideBattleLeadsThroughScriptedLinks()
         {
             NewPlayer();
             Assert.Contains("BlackMask/BattleName: 序章1 不安的線索", Play("wait 1", "screen"));
+            string battle = Play("wait 9", "screen");
+            Assert.Contains(Requests(), r => r.StartsWith("api/system/pet_test") && r.Contains("battle_id=990"));
+            Assert.Contains("UI Root/GuideDialog/UILabel: Your pets fight for you", battle);
+            Assert.Contains("TipsPanel_Userguide(Clone)/Tips: Link three", Play(Guide, "screen"));
+            Assert.Contains(B + "DrawAfter/Prefabs._guideFinger(Clone): finger", Play(Guide, Guide, Guide, "screen"));
+            Assert.Contains(B + "UI/Moves: 2", Link("01 11 20"));
+            string charged = Link("51 52 42 43");
+            Assert.Contains("UI Root/GuideDialog/UILabel: Linked blocks charge", charged);
+        }
+
+        [Fact]
+        public void GameExplanationPagesTurnFromThePauseButton()
+        {
+            string pages = Path.Combine(Device, "persistent", "Assets", "battle", "explain");
+            Directory.CreateDirectory(pages);
+            foreach (string page in new[] { "tutor_p1.png", "tutor_p2.png" }) File.Copy(Path.Combine(Data, "assets", "battle", "bg1", "bg_a.png"), Path.Combine(pages, page));
+            NewPlayer();
+            Play("wait 10", Guide, Guide, Guide, Guide, "click " + B + "UI/Pause", "wait 1");
+            const string Page = B + "DrawAfter/GameExplain(Clone)/Board/";
+            Assert.Contains(Page + "Page: image 1x1", Screen());
+            Assert.Contains("cannot click", Play("click " + Page + "Prev"));
+            Assert.Contains("cannot click", Play("click " + Page + "Next", "click " + Page + "Next"));
+            Assert.Equal("", Play("click " + Page + "Prev"));
+            Assert.DoesNotContain("GameExplain", Play("click " + Page + "Close", "wait 1", "screen"));
+        }
+
+        [Fact]
+        public void WonGuideBattleIsCountedAndTheMapOpensTheNext()
+        {
+            NewPlayer(2);
+            Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/992");
+            object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+            Func<string, string, Type> game = (name, assembly) => AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).LoadFromAssemblyName(new AssemblyName(assembly)).GetType(name);
+            MethodInfo find = game("UnityEngine.Object", "Stubs").GetMethod("FindObjectOfType", new[] { typeof(Type) });
+            dynamic core = null;
+            for (int i = 0; i < 200 && core == null; i++) { Play("wait 0.1"); core = find.Invoke(null, new object[] { game("CoreGameSystem", "Assembly-CSharp") }); }
+            core._arcR.RenewTable("seed");
+            Assert.Contains("UI Root/GuideDialog/UILabel: Defeat the enemy", Play("wait 8", "screen"));
+            Play(Guide, "wait 1");
+            foreach (string move in new[] { "10 11 21 31 32", "20 21 32 33 42", "34 43 44" }) Link(move);
+            string map = Play("wait 12", "screen");
+            Assert.Contains(Map + "Story/Message/Text: Their leader waits at the old tower.", map);
+            Assert.Contains(Map + "Stages/993/Finger: finger", map);
+            Assert.DoesNotContain(Requests(), r => r.StartsWith("api/battle/992/end"));
+            Assert.Contains("\"TutorialStoryStage\":\"3\"", File.ReadAllText(Path.Combine(Device, "persistent", "userdata.json")));
         }
 
         [Fact]

@@ -91,6 +91,13 @@ public static class Config
 		}
 	}
 
+	public static void saveCurrentUserData()
+	{
+		JSONClass node = new JSONClass();
+		foreach (DictionaryEntry e in CurrentUserData) node[(string)e.Key] = e.Value as string;
+		File.WriteAllText(UserDataPath, node.ToString());
+	}
+
 	static bool Get(string key, bool byDefault) { JSONNode n = CurrentSetting[key]; return n == null ? byDefault : n.AsBool; }
 	static void Set(string key, bool value) { CurrentSetting[key] = new JSONData(value); }
 

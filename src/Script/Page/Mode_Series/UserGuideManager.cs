@@ -12,4 +12,12 @@ public class UserGuideManager
     }
 
     public int FinishedBattleCount;
+
+    // A prologue battle won: the device counts it (the story stage the intro and the map read) and the map opens the next.
+    public void BattleWon()
+    {
+        Config.CurrentUserData[ConfigKey.kTutorialStoryStage] = (++FinishedBattleCount).ToString();
+        Config.saveCurrentUserData();
+        MainGameController.RunningGame.SwitchToLevelAsyncly(GameSceneLevel.MainGame_UserGuideScene);
+    }
 }

@@ -183,6 +183,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	protected virtual void battleEnd(Action<JSONNode> callback)
 	{
 		bool isWin = callback != null && callback.Equals((Action<JSONNode>)afterBattleWin);
+		if (isGuide) { if (isWin) UserGuideManager.CurrentGuideManager.BattleWon(); return; }
 		BattleObject battle = _currentBattle;
 		string path;
 		if (IsPVPBattle) path = APIPath.PVP_BattleEnd.Replace("%BATTLE_ID%", battle.BattleId);
