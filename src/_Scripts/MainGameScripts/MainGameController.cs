@@ -278,6 +278,7 @@ public class MainGameController
         GetUserPackageRecord();
         GetBattleBannerSetting();
         GetGuilldRaidSkillSetting();
+        GetPlayerLastPvpData();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;
         SceneLoading.Show();
 
