@@ -22,7 +22,7 @@ namespace Game.Tests
             Explorer();
             string list = Play("click UI Root/Camera/Controllers/Main/Explore", "wait 2", "screen");
             Assert.Contains(Page + "View/Grid/Cell 0/Type: Icon_Acpeting", list);
-            Assert.Contains(Page + "View/Grid/Cell 0/Default/Duration: 1h 30 minutes", list);
+            Assert.Contains(Page + "View/Grid/Cell 0/Default/Duration: 1hour30 minutes", list);
             Assert.Contains(Page + "View/Grid/Cell 1/Type: Icon_Exploring", list);
             Assert.Contains(Page + "View/Grid/Cell 2/Type: Icon_Reward", list);
             Assert.Contains(Page + "Count: 3/1", list);
