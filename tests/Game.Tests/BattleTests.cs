@@ -101,6 +101,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheBattlesStoryIsToldBeforeItAndAfterTheWin()
+        {
+            StartAnswer("\"pre_story\":{\"messages\":[{\"character\":{\"name\":\"Elder\"},\"message\":\"The gate burns.\"}]},\"post_story\":{\"messages\":[{\"character\":{\"name\":\"$name\"},\"message\":\"It is out.\"}]},\"waves\":[{\"pets\":[{\"pet_id\":\"1045\",\"cd\":3,\"current_hp\":1,\"current_atk\":10}]}]");
+            ToLobby();
+            Assert.Contains(B + "UI/Story/Message/Text: The gate burns.", Enter());
+            Play("click " + B + "UI/Story", "wait 3");
+            string after = PlayRound1();
+            Assert.Contains(B + "UI/Story/Name: Tester", after);
+            Assert.DoesNotContain("prefabWin", after);
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", Play("click " + B + "UI/Story", "wait 6", "screen"));
+        }
+
+        [Fact]
         public void AGoldStageEndsAtItsRoundLimitAsAWinWithTheCoinsTheEnemyDropped()
         {
             StartAnswer("\"roundLimit\":1,\"max_coin_reward\":500,\"waves\":[{\"pets\":[{\"pet_id\":\"1045\",\"cd\":3,\"current_hp\":5000,\"current_atk\":10}]}]");

@@ -60,5 +60,25 @@ namespace Game.Tests
             Engine.Run(0.3f);
             Assert.False(screen.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void ShakeComesToRestAtItsEndUnlessKeptShaking()
+        {
+            Shaker shaker = new GameObject("Background").AddComponent<Shaker>();
+            Vector3 rest = new Vector3(5f, 5f, 0f);
+            shaker.transform.localPosition = rest;
+            StoryShake shake = new GameObject("Shake").AddComponent<StoryShake>();
+            shake.shaker = shaker;
+            shake.duration = 0.5f;
+            Engine.Run(0.3f);
+            Assert.NotEqual(rest, shaker.transform.localPosition);
+            Engine.Run(0.3f);
+            Assert.Equal(rest, shaker.transform.localPosition);
+            shake.keepItShake = true;
+            shake.frequently = 0.1f;
+            shake.PlayBackward();
+            Engine.Run(1f);
+            Assert.NotEqual(rest, shaker.transform.localPosition);
+        }
     }
 }
