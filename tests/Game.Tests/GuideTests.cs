@@ -98,6 +98,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LastGuideBattleFetchesItsStoriesAndOpensWithItsGuide()
+        {
+            NewPlayer(3);
+            string battle = Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/993", "wait 12", "screen");
+            foreach (string id in new[] { "53", "57", "52" }) Assert.Contains("api/story/" + id, Requests());
+            Assert.Contains("UI Root/GuideDialog/UILabel: The last trial", battle);
+        }
+
+        [Fact]
         public void GuideMapTellsTheStoryThenOnlyTheNextBattleOpens()
         {
             NewPlayer(1);
