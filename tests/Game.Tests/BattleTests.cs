@@ -101,9 +101,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheBattlesStoryIsToldBeforeItAndAfterTheWin()
+        public void TheBattlesStoriesAreToldBeforeItAfterTheWinAndOnTheMap()
         {
-            StartAnswer("\"pre_story\":{\"messages\":[{\"character\":{\"name\":\"Elder\"},\"message\":\"The gate burns.\"}]},\"post_story\":{\"messages\":[{\"character\":{\"name\":\"$name\"},\"message\":\"It is out.\"}]},\"waves\":[{\"pets\":[{\"pet_id\":\"1045\",\"cd\":3,\"current_hp\":1,\"current_atk\":10}]}]");
+            StartAnswer("\"pre_story\":{\"messages\":[{\"character\":{\"name\":\"Elder\"},\"message\":\"The gate burns.\"}]},\"post_story\":{\"messages\":[{\"character\":{\"name\":\"$name\"},\"message\":\"It is out.\"}]},\"post_settlement_story\":{\"messages\":[{\"character\":{\"name\":\"Elder\"},\"message\":\"The road north is open.\"}]},\"waves\":[{\"pets\":[{\"pet_id\":\"1045\",\"cd\":3,\"current_hp\":1,\"current_atk\":10}]}]");
             ToLobby();
             Assert.Contains(B + "UI/Story/Message/Text: The gate burns.", Enter());
             Play("click " + B + "UI/Story", "wait 3");
@@ -111,6 +111,8 @@ namespace Game.Tests
             Assert.Contains(B + "UI/Story/Name: Tester", after);
             Assert.DoesNotContain("prefabWin", after);
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", Play("click " + B + "UI/Story", "wait 6", "screen"));
+            Play("wait 10", "click " + B + "DrawAfter/RankUp(Clone)/Close", "wait 2", "click " + Page + "Confirm", "wait 6");
+            Assert.Contains("UI Root/Camera/Story/Message/Text: The road north is open.", Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "screen"));
         }
 
         [Fact]
