@@ -276,6 +276,7 @@ public class MainGameController
         GetEventShopSettings();
         GetUserEventShopData();
         GetUserPackageRecord();
+        GetBattleBannerSetting();
         GetGuilldRaidSkillSetting();
         GetPlayerLastPvpData();
         MainGameController._changeSceneAfterAPI = changeSceneAfterApi;

@@ -201,6 +201,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	{
 		if (IsPVPReplay) { if (callback != null) callback(null); return; }
 		bool isWin = callback != null && callback.Equals((Action<JSONNode>)afterBattleWin);
+		if (isGuide) { if (isWin) UserGuideManager.CurrentGuideManager.BattleWon(); return; }
 		BattleObject battle = _currentBattle;
 		string path;
 		if (IsPVPBattle) path = APIPath.PVP_BattleEnd.Replace("%BATTLE_ID%", battle.BattleId);
