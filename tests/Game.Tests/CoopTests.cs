@@ -187,6 +187,26 @@ namespace Game.Tests
             Assert.Contains(B + "UI/Moves: 2", Link("10 11 21 31 32"));
         }
 
+        [Fact]
+        public void AMemberFollowsTheHostsMoveAndPlaysWhenTheTurnPasses()
+        {
+            OpenLobby();
+            Play("click " + Rooms + "Cell 0/Join", "wait 3");
+            object mira = this.Member("10002");
+            this.Emit(mira, "battle_enter", "{}");
+            SeedBoard();
+            this.Emit(mira, "join_battle", "{\"pet_id\":\"1045\",\"battle_log_id\":\"701\"}");
+            string Say(string more) { this.Emit(mira, "test_socket", "{\"u\":\"10002\"," + more + "}"); return Play("wait 3", "screen"); }
+            Say("\"key\":\"randTable\",\"r\":\"c2VlZA==\",\"i\":\"1\"");
+            Assert.Contains(B + "UI/CoopNotice/MemberTurn/Turns: 1", Say("\"key\":\"playturn\",\"idx\":\"0\",\"nxt\":\"10002\",\"rou\":\"1\",\"i\":\"2\""));
+            Assert.Contains(B + "UI/Moves: 2", Say("\"key\":\"destroy\",\"d\":[\"10\",\"11\",\"21\",\"31\",\"32\"],\"i\":\"3\""));
+            Say("\"key\":\"hostDone\",\"i\":\"4\"");
+            Assert.Contains(this.Received(), r => r.Contains("\"key\":\"clientDone\"") && r.Contains("\"u\":\"10001\""));
+            Assert.Contains(B + "UI/CoopNotice/MyTurn: Your turn", Say("\"key\":\"playturn\",\"idx\":\"1\",\"nxt\":\"10001\",\"rou\":\"2\",\"i\":\"5\""));
+            Assert.Contains(B + "UI/Moves: 1", Link("20 21 32 33 42"));
+            Assert.Contains(this.Received(), r => r.Contains("\"key\":\"destroy\"") && r.Contains("\"u\":\"10001\"") && r.Contains("\"d\":[\"20\",\"21\",\"32\",\"33\",\"42\"]"));
+        }
+
         // Starts the battle of a room Tester holds with Ann, who never comes into the battle (she is dropped after 20 s).
         string HostWithAnn()
         {
