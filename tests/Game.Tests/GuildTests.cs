@@ -162,7 +162,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ChatShowsTheHistoryAndSendsOverHttp()
+        public void ChatShowsTheHistorySendsOverHttpAndPollsForNewMessages()
         {
             const string Chat = Home + "GuildChat(Clone)/";
             string screen = Guild("click UI Root/Camera/NavBar/Chat", "wait 3");
@@ -171,6 +171,12 @@ namespace Game.Tests
             screen = Play("type " + Chat + "Messager/Input/Text Yes, at nine.", "wait 2", "screen");
             Assert.Contains("api/guild/create_guild_message log_id=2&message=Yes, at nine.", Requests());
             Assert.Contains(Chat + "List/Table/Bubble(Clone)/Message: Yes, at nine.", screen);
+            Answer("guild/get_guild_message_count", "{\"count\":1}");
+            Answer("guild/get_guild_message", "{\"join_date\":1700000000,\"message\":[{\"log_id\":4,\"action_id\":9,\"log_date\":1764554400,\"sender_name\":\"Aria\",\"message\":\"Bring potions.\"}]}");
+            screen = Play("wait 16", "screen");
+            Assert.Contains(Chat + "List/Table/Bubble(Clone)/Message: Bring potions.", screen);
+            Assert.Contains("UI Root/Camera/NavBar/Chat/Alert: red_dot", screen);
+            Assert.Contains("api/guild/get_guild_message log_id=3", Requests());
         }
 
         [Fact]
