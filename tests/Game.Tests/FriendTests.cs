@@ -49,6 +49,7 @@ namespace Game.Tests
             Assert.Contains(Detail + "Menu/Action(Clone)/Label: acceptFrd", screen);
             Assert.DoesNotContain("FDDetailPanel", Play("click " + Detail + "Menu/Action(Clone)", "wait 2", "screen"));
             Assert.Contains("api/user/accept-fd-request user_id=10005", Requests());
+            Assert.Contains("add_friend {\"user_id\":\"10001\",\"friend_id\":\"10005\"}", this.Received());
         }
 
         [Fact]
@@ -84,6 +85,7 @@ namespace Game.Tests
             File.WriteAllText(list, text.Substring(0, text.IndexOf(",\n {\"user_id\":\"10004\"")) + "]}");
             Play("click " + Detail + "Menu/Action(Clone)", "wait 2");
             Assert.Contains("api/me/remove-fd user_id=10004", Requests());
+            Assert.Contains("remove_friend {\"user_id\":\"10001\",\"friend_id\":\"10004\"}", this.Received());
             Assert.DoesNotContain(List + "View/Grid/Cell 1/", Screen());
         }
 
