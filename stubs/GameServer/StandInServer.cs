@@ -27,6 +27,9 @@ namespace GameServer
         private readonly List<RecordedRequest> requests = new List<RecordedRequest>();
         private readonly Thread thread;
 
+        // Seconds the server's clock runs ahead of this machine's (a test moves it to the next day).
+        public long Clock;
+
         public string DataFolder { get; }
         public int Port { get; }
 
@@ -114,7 +117,7 @@ namespace GameServer
         // Always HTTP 200: the client reads success/error_code only from a 200 answer (an HTTP error makes it retry).
         private void AnswerApi(HttpListenerResponse response, string apiPath, string user)
         {
-            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + Clock;
             string file = (string.IsNullOrEmpty(user) ? null : FindFile(apiPath + "." + user + ".json")) ?? FindFile(apiPath + ".json");
             string answer = file != null ? File.ReadAllText(file).Replace("{{server}}", Address).Replace("{{today}}", DateTime.Now.ToString("yyyy-MM-dd")) : null;
             string json = answer != null && JsonNode.Parse(answer) is JsonObject error && error.ContainsKey("error_code")

@@ -74,6 +74,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANewDayOnTheServersClockLogsInAgainByItself()
+        {
+            ToLobby();
+            ((dynamic)typeof(HostWorld).GetField("host", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(this)).Server.Clock = 86400;
+            string screen = Play("wait 12", "screen");
+            Assert.Contains("api/auth/login/game-account game_account=ga-10001&password=pw-10001", Requests());
+            Assert.Contains("UI Root/Camera/NavBar/TopBar/Name: Tester", screen);
+            Assert.DoesNotContain("Login/Buttons", screen);
+        }
+
+        [Fact]
         public void EndedSessionLogsInAgain()
         {
             File.WriteAllText(Path.Combine(Data, "user", "use_item.json"), "{\"error_code\":11020,\"error_message\":\"RESTART_APP\"}");
