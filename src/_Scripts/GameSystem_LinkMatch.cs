@@ -846,6 +846,7 @@ public class GameSystem_LinkMatch : CoreGameSystem
 			}
 			else
 			{
+				_isTouchTerminated = false;
 				if (_gameState != GameState.GAME_PLAYING)
 				{
 					return;

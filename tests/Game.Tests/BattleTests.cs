@@ -330,5 +330,71 @@ namespace Game.Tests
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
             Assert.Contains("\"is_win\":\"0\"", Report());
         }
+
+        static readonly string[][] Rounds = { new[] { "23 24 34", "10 20 21", "20 30 31" }, new[] { "41 42 52", "20 30 40", "10 20 21" }, new[] { "43 42 52", "20 30 40", "33 43 42" } };
+
+        float EnemyHP() { return (float)Core()._enemyPets[0].GetHP(); }
+
+        // The round's damage to the enemy in rounds 3 and 4 when a skill cast before round 3 raises the team's attack by v% for one round.
+        float[] AttackRaised(int v)
+        {
+            StartAnswer("\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":9,\"current_hp\":99999,\"current_atk\":10}]}]");
+            Skill(0, "{'skill_type_id':'10','affect_factions':[1],'affect_characteristics':[2],'affect_properties':[0],'affect_values':[0," + v + ",1],'affect_units':[0,1,2],'affect_buffs':[9]}", "[2]");
+            Start();
+            ToLobby();
+            Enter();
+            PlayRound1();
+            float[] hp = new float[4];
+            for (int r = 0; r < 3; r++)
+            {
+                if (r == 1) Cast("1028");
+                hp[r] = EnemyHP();
+                foreach (string move in Rounds[r]) Link(move, 5);
+                Play("wait 12");
+            }
+            hp[3] = EnemyHP();
+            return new[] { hp[1] - hp[2], hp[2] - hp[3] };
+        }
+
+        [Fact]
+        public void AnAttackBuffDoublesTheTeamsDamageForItsRoundAndThenRunsOut()
+        {
+            Assert.Equal(new[] { 1604f, 1631f }, AttackRaised(0));
+            Assert.Equal(new[] { 3209f, 1631f }, AttackRaised(100));
+        }
+
+        [Fact]
+        public void ASwapSkillWaitsForThePlayerToPickBlocksOfItsColourAndTurnsThemToThunder()
+        {
+            Skill(0, "{'skill_type_id':'30','affect_player_actions':[1],'affect_values':[2],'affect_units':[0],'affect_runes':[3,15]}", "[1]");
+            ToLobby();
+            Enter();
+            PlayRound1();
+            Assert.Contains(B + "DrawAfter/SwapTip(Clone)/Count: 2", Cast("1028"));
+            Func<string, string> tap = cell => Play("drag " + B + "Board/Connects/" + cell, "wait 2", "screen");
+            Assert.Contains(B + "DrawAfter/SwapTip(Clone)/Count: 2", tap("00"));
+            Assert.Contains(B + "DrawAfter/SwapTip(Clone)/Count: 1", tap("03"));
+            string done = tap("10");
+            Assert.DoesNotContain("SwapTip", done);
+            Assert.Equal(3, done.Split("bolt_1").Length - 1);
+            Assert.Contains(B + "UI/Moves: 2", Link("23 24 34"));
+        }
+
+        [Fact]
+        public void AnEnemyCastsItsSkillOnItsTurnOnceItsCooldownRunsOut()
+        {
+            StartAnswer("\"waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"cd\":9,\"current_hp\":99999,\"current_atk\":100,\"active_skills\":[{\"id\":106,\"skill_name\":\"Quake\",\"level_limit\":1,\"cd\":[2]," +
+                "\"property\":[{\"conditions\":[],\"affects\":[{\"skill_type_id\":\"1\",\"affect_factions\":[2,1],\"affect_characteristics\":[2],\"affect_ability_values\":[1],\"affect_values\":[300],\"affect_units\":[1]}]}]}]}]}]");
+            ToLobby();
+            const string Turn = B + "Pets/PetHoldEnemys/pet1050.prefab(Clone)/PetBody/PetHP(Clone)/SkillTurnSprite/SkillTurn: ";
+            Assert.Contains(Turn + "2", Enter());
+            string round1 = PlayRound1();
+            Assert.Contains(Turn + "1", round1);
+            Assert.Contains(B + "UI/playerHpBar/label: 4940/4940", round1);
+            foreach (string move in Rounds[0]) Link(move, 5);
+            string round2 = Play("wait 12", "screen");
+            Assert.Contains(Turn + "2", round2);
+            Assert.Contains(B + "UI/playerHpBar/label: 4190/4940", round2);
+        }
     }
 }

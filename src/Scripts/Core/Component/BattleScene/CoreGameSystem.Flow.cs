@@ -169,7 +169,7 @@ public partial class CoreGameSystem : MonoBehaviour
 			if (Mode.IsPlayerDead) yield break;
 		}
 		updateTurnUI();
-		StartCoroutine(checkEnemyAttack(roundNumber));
+		StartCoroutine(_enemyPets.Exists(p => p != null && p.IsAlive() && p.runtimeSkill.HasSkill && p.GetSkillCD() <= 0) ? checkEnemySkillPlay(roundNumber) : checkEnemyAttack(roundNumber));
 	}
 	#endregion
 
