@@ -39,6 +39,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TeamTabMarksPetsAndGodsThatCanGrow()
+        {
+            const string Team = "UI Root/Camera/Controllers/Team/";
+            string Marks(string button, string screen) => string.Join(",", Regex.Matches(screen, Team + button + "/Prompt/promptTable/Prompt\\(Clone\\): (\\w+)").Select(m => m.Groups[1].Value));
+            string screen = Play("click UI Root/Camera/NavBar/BottomBar/Team", "wait 2", "screen");
+            Assert.Equal("Alert_Red,Alert_Green,Alert_Yellow", Marks("Gods", screen));
+            Assert.Equal("Alert_Red,Alert_Green", Marks("Summoned", screen));
+            string init = System.IO.Path.Combine(Data, "init.json");
+            System.IO.File.WriteAllText(init, System.IO.File.ReadAllText(init).Replace("\"201\":5,\"301\":3", "\"201\":0,\"301\":1").Replace("\"star_spirit\":12", "\"star_spirit\":9").Replace("\"star_spirit\":15", "\"star_spirit\":9"));
+            Start();
+            ToLobby();
+            screen = Play("click UI Root/Camera/NavBar/BottomBar/Team", "wait 2", "screen");
+            Assert.Equal("Alert_Yellow", Marks("Gods", screen));
+            Assert.Equal("", Marks("Summoned", screen));
+        }
+
+        [Fact]
         public void LockedSystemTellsTheLevelThatOpensIt()
         {
             Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [eb3b1e]星靈使等級到達20級後開放[-]", Play("click " + Main + "Explore", "wait 1", "screen"));
