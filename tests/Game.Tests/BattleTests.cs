@@ -301,6 +301,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StoryOptionOffSkipsTheStoriesOfAClearedBattle()
+        {
+            ChangePlayer(init => init["me"]["meta"]["completed_battle_id"]["101"] = JsonNode.Parse("{\"completed\":true}"));
+            StartAnswer("\"pre_story\":{\"messages\":[{\"character\":{\"name\":\"Elder\"},\"message\":\"The gate burns.\"}]},\"waves\":[{\"pets\":[{\"pet_id\":\"1045\",\"cd\":3,\"current_hp\":1,\"current_atk\":10}]}]");
+            ToLobby();
+            Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2", "click " + Settings + "Battle", "wait 2", "click " + Settings + "BattleOptions(Clone)/Board/Story", "wait 1", "click " + Settings + "BattleOptions(Clone)/Board/Close", "wait 2");
+            string screen = Enter();
+            Assert.DoesNotContain("The gate burns.", screen);
+            Assert.Contains(B + "UI/battleWave/wave: 1/1", screen);
+        }
+
+        [Fact]
         public void AutoBattleOpensOnceBattle1011IsClearedAndThenPlaysTheBattleToItsEnd()
         {
             ToLobby();

@@ -1265,7 +1265,7 @@ public class MainGameController
 			battle.preBossStory = null;
 			battle.postStoryNode = null;
 			battle.postBattleStory = null;
-			if (!Config.Notification_PLAY_STORY || !playerInfo.IsCompleteBattle(battle.BattleId)) {
+			if (Config.Notification_PLAY_STORY || !playerInfo.IsCompleteBattle(battle.BattleId)) {
 				if(battle.preStoryNode == null && battleObject["pre_story"] != null)
 				{
 					battle.preStoryNode = battleObject["pre_story"];
