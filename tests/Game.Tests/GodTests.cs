@@ -39,6 +39,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GodPackListsSummonedGodsBeforeUnsummonedOnes()
+        {
+            EditInit("(\"pet_god_id\":\\s*\"8001\"[^}]*?\"star_id\":\\s*)1", "${1}-1");
+            EditInit("(\"pet_god_id\":\\s*\"8002\"[^}]*?\"star_id\":\\s*)-1", "${1}0");
+            string screen = OpenGods();
+            Assert.Contains(Grid + "Cell 0/lb_name: Moon God", screen);
+            Assert.Contains(Grid + "Cell 1/lb_name: Sun God", screen);
+        }
+
+        [Fact]
         public void GodDetailStarsUpAndShowsTheSkillGain()
         {
             OpenGods();

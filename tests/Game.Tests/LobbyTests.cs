@@ -80,6 +80,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RenameIsRefusedWithFewerGemsThanItCosts()
+        {
+            string init = System.IO.Path.Combine(Data, "init.json");
+            System.IO.File.WriteAllText(init, System.IO.File.ReadAllText(init).Replace("\"gems\":300", "\"gems\":99"));
+            Start();
+            ToLobby();
+            Play("click UI Root/Camera/NavBar/TopBar/Name", "wait 2", "click " + Profile + "Info/Rename", "wait 2", "click " + Profile + "Rename/Form/Random", "wait 1", "click " + Profile + "Rename/Form/OK", "wait 1");
+            string screen = Screen();
+            Assert.Contains("UI Root/UIAlert/Message: You need more gems. Buy some?", screen);
+            Assert.DoesNotContain(Profile + "Rename/Confirm", screen);
+        }
+
+        [Fact]
         public void ProfileChangesTheLeaderPet()
         {
             Play("click UI Root/Camera/NavBar/TopBar/Name", "wait 2", "click " + Profile + "Info/ChangeLeader", "wait 3",
