@@ -80,5 +80,51 @@ namespace Game.Tests
             Engine.Run(1f);
             Assert.NotEqual(rest, shaker.transform.localPosition);
         }
+
+        [Fact]
+        public void MessageSizeWaitsItsDelayButReturnsAtOnceAndCenterPlacesTheMessage()
+        {
+            StoryMessage msg = new GameObject("Message").AddComponent<StoryMessage>();
+            msg.message = new GameObject("Text").AddComponent<UILabel>();
+            msg.message.text = "Hello";
+            msg.msgPanel = new GameObject("Panel").AddComponent<UIPanel>();
+            msg.msgPanel.baseClipRegion = new Vector4(10f, 20f, 300f, 100f);
+            MessageSize size = new GameObject("Size").AddComponent<MessageSize>();
+            size.scale = 2f;
+            size.delay = 0.5f;
+            size.SetMessage(msg);
+            MessageCenter center = new GameObject("Center").AddComponent<MessageCenter>();
+            center.transform.localPosition = new Vector3(50f, 50f, 0f);
+            center.SetMessage(msg);
+            Engine.Run(0.3f);
+            Assert.Equal(Vector3.one, size.transform.localScale);
+            Assert.Equal(Vector3.zero, center.transform.localPosition);
+            Engine.Run(0.3f);
+            Assert.Equal(Vector3.one * 2f, size.transform.localScale);
+            size.PlayBackward();
+            center.PlayBackward();
+            Assert.Equal(Vector3.one, size.transform.localScale);
+            Vector2 printed = msg.message.printedSize;
+            Assert.Equal(new Vector3(10f - printed.x / 2f, 20f + printed.y, 0f), center.transform.localPosition);
+        }
+
+        [Fact]
+        public void ZoomAndScrollRunToTheirEndsAndBack()
+        {
+            StoryZoom zoom = new GameObject("Zoom").AddComponent<StoryZoom>();
+            zoom.to = 2f;
+            StoryMessage msg = new GameObject("Message").AddComponent<StoryMessage>();
+            msg.msgScroll = msg.gameObject.AddComponent<UIScrollBar>();
+            MessageScroll scroll = new GameObject("Scroll").AddComponent<MessageScroll>();
+            scroll.SetMessage(msg);
+            Engine.Run(0.6f);
+            Assert.Equal(2f, zoom.transform.localScale.y);
+            Assert.Equal(1f, msg.msgScroll.value);
+            zoom.PlayBackward();
+            scroll.PlayBackward();
+            Engine.Run(0.6f);
+            Assert.Equal(0f, zoom.transform.localScale.x);
+            Assert.Equal(0f, msg.msgScroll.value);
+        }
     }
 }

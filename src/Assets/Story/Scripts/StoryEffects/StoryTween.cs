@@ -1,7 +1,7 @@
 using UnityEngine;
 
 // A story effect: from its start (or by PlayBackward) it runs t from 0 to 1 (backward: 1 to 0) over duration seconds after
-// delay, calling StartTween first, Lerp each frame and EndTween at the end. target names the story element it rides.
+// delay, calling StartTween when it starts, Lerp each frame and EndTween at the end. target names the story element it rides.
 public class StoryTween : MonoBehaviour
 {
     public enum Target { MessageBox }
@@ -29,7 +29,7 @@ public class StoryTween : MonoBehaviour
         _forward = forward;
         _time = -delay;
         _playing = true;
-        StartTween(forward);
+        if (delay <= 0f) StartTween(forward);
     }
 
     protected virtual void StartTween(bool forward)
@@ -58,8 +58,10 @@ public class StoryTween : MonoBehaviour
     private void Update()
     {
         if (!_playing) return;
+        float before = _time;
         _time += Time.deltaTime;
         if (_time < 0f) return;
+        if (before < 0f) StartTween(_forward);
         float p = duration > 0f ? Mathf.Clamp01(_time / duration) : 1f;
         Lerp(_forward ? p : 1f - p);
         if (p < 1f) return;
