@@ -98,12 +98,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LastGuideBattleFetchesItsStoriesAndOpensWithItsGuide()
+        public void LastGuideBattleOpensWithItsGuideAndItsBossTellsItsStory()
         {
+            string test = Path.Combine(Data, "system", "pet_test.json");
+            File.WriteAllText(test, File.ReadAllText(test).Replace("{\"pets\":[{\"pet_id\":\"1050\"", "{\"setting\":{\"is_boss_wave\":true},\"pets\":[{\"is_boss\":true,\"pet_id\":\"1050\""));
             NewPlayer(3);
-            string battle = Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/993", "wait 12", "screen");
+            string battle = Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/993", "wait 17", "screen");
             foreach (string id in new[] { "53", "57", "52" }) Assert.Contains("api/story/" + id, Requests());
             Assert.Contains("UI Root/GuideDialog/UILabel: The last trial", battle);
+            Assert.Contains(B + "UI/Story/Message/Text: So you are the one the village sent.", battle);
+            Assert.Contains("UI Root/GuideDialog/UILabel: Their leader is here.", Play("click " + B + "UI/Story", "wait 1", "screen"));
         }
 
         [Fact]
