@@ -621,7 +621,7 @@ public class PlayerData : PlayerBasicInfo
     }
     
     // the god in the team's one god slot (a PvP opponent's list holds its team's god)
-    public GodSerializedData GodSolt1st { get { foreach (GodSerializedData god in GodPetList.Values) return god; return null; } }
+    public GodSerializedData GodSolt1st { get { return GodPetList.FirstValue(); } }
 
     public bool HasGodPetSummonRecord()
     {
