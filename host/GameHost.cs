@@ -1,5 +1,5 @@
 // The host example: plays the engine's and the device's part. It starts the game-server stand-in, points GAME_SERVER at it,
-// loads the first scene and runs the frame loop, driven by text commands (click, type, wait, screen, quit).
+// loads the first scene and runs the frame loop, driven by text commands (click, type, drag, wait, back, away, screen, quit).
 using System;
 using System.IO;
 using System.Linq;
@@ -34,6 +34,17 @@ namespace Host
                 case "quit": return false;
                 case "wait":
                     Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+                case "back":
+                    Input.Pressed = KeyCode.Escape;
+                    Engine.Step();
+                    Input.Pressed = null;
+                    break;
+                case "away":
+                    long away = long.Parse(rest);
+                    // the machine's clock cannot move: the server's and the server time the game keeps move on as the device's would
+                    Engine.Away(away, () => { Server.Clock += away; GameTime.ServerUnix += away; });
+                    Engine.Step();
                     break;
                 case "screen":
                     output.WriteLine(NGUIScreen.Describe());

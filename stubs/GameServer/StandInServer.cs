@@ -1,5 +1,6 @@
 // Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.<user>.json (the X-SYMENIA-USER header) or <data>/<path>.json
-// ({{server}} there reads as its own host:port, {{today}} as the date; a file holding "error_code" is answered as that failure) and serves download files from <data>.
+// ({{server}} there reads as its own host:port, {{today}} as the date, {{now-N}} as its unix time in seconds N seconds before the answer; a file holding
+// "error_code" is answered as that failure) and serves download files from <data>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 
@@ -120,6 +122,7 @@ namespace GameServer
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + Clock;
             string file = (string.IsNullOrEmpty(user) ? null : FindFile(apiPath + "." + user + ".json")) ?? FindFile(apiPath + ".json");
             string answer = file != null ? File.ReadAllText(file).Replace("{{server}}", Address).Replace("{{today}}", DateTime.Now.ToString("yyyy-MM-dd")) : null;
+            if (answer != null) answer = Regex.Replace(answer, @"\{\{now-(\d+)\}\}", m => (now - long.Parse(m.Groups[1].Value)).ToString());
             string json = answer != null && JsonNode.Parse(answer) is JsonObject error && error.ContainsKey("error_code")
                 ? "{\"success\":false,\"server_time\":" + now + "," + answer.Trim().Substring(1)
                 : answer != null

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Application, Screen, SystemInfo, Input, QualitySettings and Network: a fixed Android phone, folders under Engine.DataFolder, nothing pressed.
+// Stand-in for UnityEngine.Application, Screen, SystemInfo, Input, QualitySettings and Network: a fixed Android phone, folders under Engine.DataFolder,
+// the mouse and the keys the host presses.
 using System.IO;
 
 namespace UnityEngine
@@ -82,15 +83,16 @@ namespace UnityEngine
 
     public enum DeviceType { Handheld = 1 }
 
-    // No touches and no keys; the mouse's left button is down while the host holds it (Held) at mousePosition.
+    // No touches; the mouse's left button is down while the host holds it (Held) at mousePosition, a key for the frame the host presses it (Pressed).
     public static class Input
     {
         public static Vector3 mousePosition { get; set; }
         public static bool Held { get; set; }
+        public static KeyCode? Pressed { get; set; }
         public static int touchCount { get { return 0; } }
         public static bool GetMouseButton(int button) { return button == 0 && Held; }
         public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return Pressed == key; }
     }
 
     public enum KeyCode { Escape = 27, KeypadEnter = 271 }

@@ -58,6 +58,25 @@ namespace UnityEngine
         // Runs the action in the next frame where Unity handles input: after Start, beside the Updates.
         public static void InFrame(Action action) { input.Add(action); }
 
+        // The device sends the app to the background for the given seconds and back. Between frames, as Unity does, every active MonoBehaviour
+        // is told OnApplicationPause(true) and OnApplicationFocus(false), one more frame runs; the real clock runs on (game time stands still),
+        // moveClocks moves the clocks outside the engine; then OnApplicationFocus(true) and OnApplicationPause(false).
+        public static void Away(float seconds, Action moveClocks)
+        {
+            Tell("OnApplicationPause", true); Tell("OnApplicationFocus", false);
+            Frame();
+            realTime += seconds;
+            moveClocks();
+            Tell("OnApplicationFocus", true); Tell("OnApplicationPause", false);
+        }
+
+        static void Tell(string message, bool value)
+        {
+            foreach (Behaviour b in behaviours.ToArray())
+                if (b is MonoBehaviour && !b.destroyed && b.isActiveAndEnabled && FindMethod(b.GetType(), message, value) is MethodInfo m)
+                    Invoke(b, m, m.GetParameters().Length == 0 ? null : new object[] { value });
+        }
+
         static void Frame()
         {
             frameCount++;

@@ -30,6 +30,14 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BackKeyClosesThePageThenAsksToLeaveTheGame()
+        {
+            Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2");
+            Assert.DoesNotContain("Settings(Clone)", Play("back", "wait 1", "screen"));
+            Assert.Contains("UI Root/UIAlert/Message: 是否要離開遊戲?", Play("back", "wait 1", "screen"));
+        }
+
+        [Fact]
         public void RedDotsMarkWhatCanBeClaimed()
         {
             string screen = Screen();

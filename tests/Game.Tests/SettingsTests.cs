@@ -52,14 +52,16 @@ namespace Game.Tests
         [Fact]
         public void RemindersFallOnTheApTickThatFillsApAndAtFixedHours()
         {
-            long last = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 100;
+            long before = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             string init = Path.Combine(Data, "init.json");
-            File.WriteAllText(init, File.ReadAllText(init).Replace("\"ap_last_used_time\":0", "\"ap_last_used_time\":" + last).Replace("\"sys_ap_restore_unit\":1", "\"sys_ap_restore_unit\":3"));
+            File.WriteAllText(init, File.ReadAllText(init).Replace("\"sys_ap_restore_unit\":1", "\"sys_ap_restore_unit\":3"));
             ToLobby();
+            long after = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             string screen = Screen();
-            // 20 AP missing at 3 per 300 s: full at the 7th tick after the last use
+            Assert.Contains("TopBar/AP: [00ff00]40[-]/60", screen);
+            // 20 AP missing at 3 per 300 s: full at the 7th tick after the last use, 180 s before init was answered
             DateTime ap = DateTime.ParseExact(Regex.Match(screen, "notification 1: (.{19})").Groups[1].Value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-            Assert.InRange((ap - DateTimeOffset.FromUnixTimeSeconds(last + 2100).LocalDateTime).TotalSeconds, -3, 3);
+            Assert.InRange(ap, DateTimeOffset.FromUnixTimeSeconds(before - 180 + 2100 - 1).LocalDateTime, DateTimeOffset.FromUnixTimeSeconds(after - 180 + 2100 + 1).LocalDateTime);
             Assert.Matches("notification 1[1-7]: .{10} 12:00:00 DailyNotificationTitle", screen);
             Assert.Matches("notification 2[1-7]: .{10} 21:00:00 BossNotificationTitle", screen);
             Assert.Matches("notification 5: .{10} 15:00:00 FreeDrawNotificationTitle", screen);

@@ -85,6 +85,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ElevenMinutesAwayGoBackToTheLoginScene()
+        {
+            ToLobby();
+            Assert.Contains("TopBar/Name: Tester", Play("away 300", "wait 1", "screen"));
+            string screen = Play("away 660", "wait 2", "screen");
+            Assert.Contains("Login/Buttons/Start/Label: Start", screen);
+            Assert.DoesNotContain("TopBar/Name", screen);
+        }
+
+        [Fact]
         public void EndedSessionLogsInAgain()
         {
             File.WriteAllText(Path.Combine(Data, "user", "use_item.json"), "{\"error_code\":11020,\"error_message\":\"RESTART_APP\"}");
