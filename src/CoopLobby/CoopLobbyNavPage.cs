@@ -327,7 +327,8 @@ public class CoopLobbyNavPage : PageControllerBase
         } else {
             cp.CheckAP(requireAp, () =>
                 {
-                    CallSocketJoinRoom(battleNode, isCreateRoom, sender.roomPass);
+                    if (me.APAmount >= requireAp)
+                        CallSocketJoinRoom(battleNode, isCreateRoom, sender.roomPass);
                 });
         }
     }

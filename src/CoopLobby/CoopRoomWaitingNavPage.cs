@@ -54,6 +54,9 @@ public class CoopRoomWaitingNavPage : PageControllerBase
         GlobalSocket.Instance.onBoardcast = OnBoardcast;
         backButtonHandler = OnClick_Leave;
         Title = battleName.text = CoopBattle.BattleName;
+        // the room's battle, as an invite hands it on (the invite banner reads its name)
+        room.battleNode = CoopBattle.JsonData;
+        room.battleNode["name"] = CoopBattle.BattleName;
         btnStart.gameObject.SetActive(_isRoomOwner);
         btnReady.gameObject.SetActive(!_isRoomOwner);
         ShowRoom(battleNode);
@@ -192,6 +195,7 @@ public class CoopRoomWaitingNavPage : PageControllerBase
         room.onRoomStatus = room.onRoomMessage = room.onEnterBattle = room.onOwnerQuit = null;
         if (GlobalSocket.Instance.onBoardcast == (System.Action<SocketIOEvent>)OnBoardcast) GlobalSocket.Instance.onBoardcast = null;
         backButtonHandler = null;
+        NavBar.shardedNavBar.navTopBar.disableClick = false;
     }
 
     // the room's members and their pets become the coop battle's, seat by seat: seat i goes to member i % count

@@ -84,17 +84,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMemberJoinsGetsReadyAndChangesPets()
+        public void AMemberJoinsWhenAPAllowsGetsReadyInvitesAndChangesPets()
         {
+            File.WriteAllText(Path.Combine(Data, "init.json"), File.ReadAllText(Path.Combine(Data, "init.json")).Replace("\"ap\":40", "\"ap\":3"));
             OpenLobby();
-            string room = Play("click " + Rooms + "Cell 0/Join", "wait 3", "screen");
+            Assert.DoesNotContain("CoopRoom(Clone)", Play("click " + Rooms + "Cell 0/Join", "wait 2", "click UI Root/UIAlert/UIGrid/Btn_Cancel", "wait 3", "screen"));
+            string room = Play("click " + Rooms + "Cell 0/Join", "wait 2", "click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 3", "screen");
             Assert.Contains(Room + "Members/M0/Name: Mira", room);
             Assert.Contains(Room + "Members/M1/Name: Tester", room);
             Assert.Contains(Room + "Message: Need a healer", room);
             Assert.DoesNotContain(Room + "Members/M1/Ready", room);
             SocketPlayers.Inbox(this.Member("10002"));
-            Assert.Contains(Room + "Members/M1/Ready: ready", Play("click " + Room + "Ready", "wait 1", "screen"));
-            Assert.Contains(SocketPlayers.Inbox(this.Member("10002")), m => m.StartsWith("room_status_response") && m.Contains("\"10001\":{\"name\":\"Tester\",\"lv\":\"12\",\"is_ready\":true"));
+            Assert.Contains(Room + "Members/M1/Ready: ready", Play("click " + Room + "Ready", "click " + Room + "Invite", "wait 1", "screen"));
+            List<string> seen = SocketPlayers.Inbox(this.Member("10002"));
+            Assert.Contains(seen, m => m.StartsWith("room_status_response") && m.Contains("\"10001\":{\"name\":\"Tester\",\"lv\":\"12\",\"is_ready\":true"));
+            Assert.Contains(seen, m => m.StartsWith("invite_friend_response") && m.Contains("\\\"name\\\":\\\"Fire Drake\\\""));
             Play("click " + Room + "Pets", "wait 2", "click UI Root/Camera/Controllers/Main/PetList(Clone)/List/View/Grid/Cell 0", "wait 2");
             Assert.Contains("edit_pet {\"my_team\":{\"pet_serial_ids\":[\"s1\",\"s3\"],\"pet_god_id\":\"8001\"}}", this.Received());
             Assert.Contains(Room + "Members/M0/Name: Mira", Screen());
@@ -231,7 +235,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MembersAreSentBackWhenTheOwnerCloses()
+        public void MembersAreSentBackWhenTheOwnerClosesAndTheTopBarAnswersAgain()
         {
             OpenLobby();
             Play("click " + Rooms + "Cell 0/Join", "wait 3");
@@ -239,6 +243,7 @@ namespace Game.Tests
             string screen = Play("wait 1", "screen");
             Assert.Contains("UI Root/UIAlert/Message: The host closed the room.", screen);
             Assert.DoesNotContain("CoopRoom(Clone)", screen);
+            Assert.Contains("Settings(Clone)/Title: Settings", Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "click UI Root/Camera/NavBar/TopBar/Settings", "wait 1", "screen"));
         }
 
         [Fact]
