@@ -98,6 +98,7 @@ namespace Game.Tests
             string friends = Play("click " + Layer + "Battles/battle0/Battle", "wait 3", "screen");
             Assert.Contains("FriendSelection(Clone)/Box/List/Table/Friend_1/Name: Mira", friends);
             Assert.Contains("FriendSelection(Clone)/Box/List/Table/Friend_2/Name: Wanderer", friends);
+            Assert.Equal(friends.IndexOf("Friend_1/Name"), friends.LastIndexOf("Friend_1/Name"));
             Assert.Contains(Ch + "TeamEditor(Clone)/Team/Info/Pets/Helper/Level: 9", Play("click " + Ch + "FriendSelection(Clone)/Box/List/Table/Friend_2", "wait 3", "screen"));
             Play("click " + Ch + "TeamEditor(Clone)/Frame/Battle", "wait 3");
             Assert.Equal("{\"pet_serial_ids\":[\"s1\",\"s2\",\"s3\"],\"pet_god_id\":\"8001\",\"helper\":\"10003\",\"is_guild_battle\":\"0\"}", BattleStart());

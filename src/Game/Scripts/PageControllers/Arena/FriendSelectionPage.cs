@@ -372,6 +372,7 @@ public class FriendSelectionPage : PageControllerBase
 	
 	IEnumerator CreateCells ()
 	{
+		isCreatedCells = true;
 		yield return new WaitForEndOfFrame ();
 		
 		List<TeamateData> datasource = new List<TeamateData> ();
@@ -442,7 +443,6 @@ public class FriendSelectionPage : PageControllerBase
 			}
 		}
 		
-		isCreatedCells = true;
 		this.fdListTable.Reposition ();
 	}
 	
