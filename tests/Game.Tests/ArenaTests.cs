@@ -91,6 +91,7 @@ namespace Game.Tests
             string result = Play("wait 60", "screen");
             Assert.Contains(G + "UI/enemyHpBar/label: 0/1543", result);
             Assert.Contains(G + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
+            Assert.Contains(R + "PvP/Score: + 18", result);
             Assert.Contains(R + "PvP/Points: 1468/1600", result);
             Assert.Contains(R + "PvP/Ranking: + 3", result);
             Assert.Contains("\"is_win\":\"1\"", Report("api/pvp/battle/PVP/end battle_log_id=801&"));
