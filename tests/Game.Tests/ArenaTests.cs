@@ -195,6 +195,8 @@ namespace Game.Tests
             ranking = Play("click " + R + "Switch", "wait 1", "screen");
             Assert.Contains(R + "View/Grid/Cell 0/Name: Mira", ranking);
             Assert.DoesNotContain(R + "View/Grid/Cell 1/Name", ranking);
+            int days = (DateTime.UtcNow - new DateTime(2026, 12, 1, 8, 0, 0)).Days;
+            Assert.Contains(A + "FDDetailPanel(Clone)/Board/Login: " + days + "天前", Play("click " + R + "View/Grid/Cell 0", "wait 2", "screen"));
         }
 
         [Fact]
