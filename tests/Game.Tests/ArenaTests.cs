@@ -91,6 +91,7 @@ namespace Game.Tests
             string result = Play("wait 60", "screen");
             Assert.Contains(G + "UI/enemyHpBar/label: 0/1543", result);
             Assert.Contains(G + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
+            Assert.Contains(R + "PvP/Score: + 18", result);
             Assert.Contains(R + "PvP/Points: 1468/1600", result);
             Assert.Contains(R + "PvP/Ranking: + 3", result);
             Assert.Contains("\"is_win\":\"1\"", Report("api/pvp/battle/PVP/end battle_log_id=801&"));
@@ -194,6 +195,8 @@ namespace Game.Tests
             ranking = Play("click " + R + "Switch", "wait 1", "screen");
             Assert.Contains(R + "View/Grid/Cell 0/Name: Mira", ranking);
             Assert.DoesNotContain(R + "View/Grid/Cell 1/Name", ranking);
+            int days = (DateTime.UtcNow - new DateTime(2026, 12, 1, 8, 0, 0)).Days;
+            Assert.Contains(A + "FDDetailPanel(Clone)/Board/Login: " + days + "天前", Play("click " + R + "View/Grid/Cell 0", "wait 2", "screen"));
         }
 
         [Fact]
