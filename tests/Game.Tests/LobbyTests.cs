@@ -117,6 +117,7 @@ namespace Game.Tests
             string screen = Screen();
             Assert.Contains(Main + "Items(Clone)/Usable/Grid/Cell 0/Count: 2", screen);
             Assert.Contains("TopBar/AP: [00ff00]70[-]/60", screen);
+            Assert.Contains(Main + "Items(Clone)/Materials/Grid/Cell 0/Count: 5", Play("click " + Main + "Items(Clone)/Tabs/Materials", "wait 1", "screen"));
         }
 
         [Fact]
