@@ -51,7 +51,8 @@ namespace Game.Tests
             Assert.Contains(Detail + "Bottom/Info/hp: 749", screen);
             Assert.Contains(Detail + "Bottom/PvE/desc: Deals 120% fire damage to every enemy.", screen);
             Assert.Contains(Detail + "Bottom/PvP/name: Fire Wall", screen);
-            Assert.Contains(Detail + "Story/storyText: Annie guards the eastern gate.\\nShe never sleeps.", Play("click " + Detail + "StoryButton", "wait 1", "screen"));
+            Assert.DoesNotContain(Detail + "Story/", Play("click " + Detail + "StoryButton", "wait 1", "click " + Detail + "Story/Panel/Close", "wait 1", "screen"));
+            Assert.Contains(Detail + "Story/Panel/storyText: Annie guards the eastern gate.\\nShe never sleeps.", Play("click " + Detail + "StoryButton", "wait 1", "screen"));
             Assert.Contains("PopupAlert(Clone)/Text: [ff0000]Opens at rank 20.[-]", Play("click " + Detail + "Bonds", "wait 0.5", "screen"));
         }
 
