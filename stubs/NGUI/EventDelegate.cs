@@ -30,10 +30,14 @@ public class EventDelegate
                 string member = this.field;
                 if (!obj || string.IsNullOrEmpty(member)) return obj ? obj : null;
                 const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-                FieldInfo f = obj.GetType().GetField(member, flags);
-                if (f != null) return f.GetValue(obj);
-                PropertyInfo p = obj.GetType().GetProperty(member, flags);
-                return p != null ? p.GetValue(obj) : null;
+                Object target = obj;
+                if (obj is GameObject go) // a view names the object: the member is its component's, as NGUI's inspector picks it
+                    foreach (Component c in go.GetComponents<Component>())
+                        if (c.GetType().GetField(member, flags) != null || c.GetType().GetProperty(member, flags) != null) { target = c; break; }
+                FieldInfo f = target.GetType().GetField(member, flags);
+                if (f != null) return f.GetValue(target);
+                PropertyInfo p = target.GetType().GetProperty(member, flags);
+                return p != null ? p.GetValue(target) : null;
             }
             set { mValue = value; }
         }

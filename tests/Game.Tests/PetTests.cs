@@ -124,9 +124,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AwakenShowsThePassivesAndRerollsOne()
+        public void AwakenRerollsAPassiveAndPotentialChecksTheStones()
         {
             OpenPet(2);
+            string potential = Play("click " + Detail + "Evolve/Potential", "wait 1", "screen");
+            Assert.Contains(Detail + "Potential/Board/Stones: 0", potential);
+            Assert.Contains(Detail + "Potential/Board/Skills/Solid/lb_replaceWhole: [FF0000FF]8[-]", potential);
             const string Panel = Detail + "Awaken(Clone)/";
             string screen = Play("click " + Detail + "Evolve/Awaken", "wait 1", "screen");
             Assert.Contains(Panel + "Cell0/Name: [ff3600]天賦: Ember Heart[-]", screen);
