@@ -38,13 +38,15 @@ namespace Game.Tests
         [Fact]
         public void TenDrawRevealsTheResultsThenRedraws()
         {
-            File.WriteAllText(Path.Combine(Data, "gachapon", "draw.json"), "{\"cost\":[{\"asset_type\":2,\"value\":250}],\"rewards\":[{\"asset_type\":3,\"asset_id\":\"1028\",\"value\":5},{\"asset_type\":5,\"asset_id\":\"9001001\",\"value\":2}]}");
+            File.WriteAllText(Path.Combine(Data, "gachapon", "draw.json"), "{\"cost\":[{\"asset_type\":2,\"value\":250}],\"rewards\":[{\"asset_type\":4,\"asset_id\":\"1045\",\"value\":1},{\"asset_type\":7,\"asset_id\":\"8001\",\"value\":1},{\"asset_type\":3,\"asset_id\":\"1028\",\"value\":5}]}");
             ToSummon();
             string covered = Play("click " + Page + "Multi", "wait 1", Yes, "wait 3", "screen");
             Assert.Contains(Multi + "Row1/Result(Clone)/Name: Annie(碎片)", covered);
             Assert.Contains(Multi + "Row1/Result(Clone)/Cover: Summon_Card_N", covered);
             Assert.DoesNotContain(Multi + "Redraw", covered);
-            string revealed = Play("click " + Page + "MultiSummonResult(Clone)", "wait 5", "screen");
+            Assert.Contains(Page + "PetDetail(Clone)/nameLabel: Balin", Play("click " + Page + "MultiSummonResult(Clone)", "wait 5", "click " + Page + "PetDetail(Clone)/FullView", "wait 2", "screen"));
+            Assert.Contains(Page + "GodDetail(Clone)/Bottom/lb_name: Sun God", Play("click " + Page + "PetDetail(Clone)/FullView", "wait 5", "screen"));
+            string revealed = Play("click " + Page + "GodDetail(Clone)/FullView", "wait 5", "screen");
             Assert.DoesNotContain("Cover", revealed);
             Assert.Contains(Multi + "Redraw/Label: redraw", revealed);
             Play("click " + Multi + "Redraw", "wait 1", Yes, "wait 4");

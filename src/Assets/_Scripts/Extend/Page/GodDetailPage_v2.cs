@@ -484,6 +484,7 @@ public class GodDetailPage_v2 : PageControllerBase {
 
     public void ImportSummonGodData(GodBaseInfo godData, int godFragments = 0)
     {
+        changeMode(DisplayMode.Summoning);
         importData(godData);
         cover.color = Color.white;
     }
