@@ -112,8 +112,10 @@ namespace Game.Tests
         [Fact]
         public void AltarDonationAddsPointsAndReachedRewardIsClaimedOnce()
         {
-            string screen = Guild("click " + Home + "Altar", "wait 3", "click " + Altar + "Altar/Basic/Donate", "wait 1", Confirm, "wait 3",
-                "click " + Altar + "Progress/Boxes/Box1", "wait 1", "click " + Altar + "DonateReward(Clone)/Board/Claim", "wait 2");
+            Change("init", "\"gems\":300", "\"gems\":20");
+            Assert.DoesNotContain("UIAlert", Guild("click " + Home + "Altar", "wait 3"));
+            string screen = Play("click " + Altar + "Altar/Basic/Donate", "wait 1", Confirm, "wait 3",
+                "click " + Altar + "Progress/Boxes/Box1", "wait 1", "click " + Altar + "DonateReward(Clone)/Board/Claim", "wait 2", "screen");
             Assert.Contains("api/guild/oblation oblation_id=1", Requests());
             Assert.Contains(Altar + "Progress/Points: 50", screen);
             Assert.Contains(Altar + "Altar/Basic/Mask: mask", screen);

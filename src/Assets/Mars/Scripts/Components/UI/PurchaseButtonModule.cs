@@ -35,10 +35,11 @@ public class PurchaseButtonModule : UIButtonModule
         return MainGameController.RunningGame.playerInfo.HasEnoughAsset(AssetType, AssetID, m_Value);
     }
 
-    // The price shows red when the player can't pay it.
+    // The price shows red when the player can't pay it; gems are compared here, as HasEnoughAsset asks to buy them.
     public void UpdateBtnStatus()
     {
-        m_LabCost.color = HasEnoughAsset() ? Color.white : Color.red;
+        PlayerData player = MainGameController.RunningGame.playerInfo;
+        m_LabCost.color = (AssetType == RewardType.Gem ? player.GemsAmount >= m_Value : HasEnoughAsset()) ? Color.white : Color.red;
     }
 
     public void ActivateUIElements(bool active)
