@@ -69,6 +69,7 @@ namespace Game.Tests
             Assert.Contains("api/pet/level_up coins_used=1700&exp_add=1700&pet_serial_id=s2&target_level=10&total_exp=4500", Requests());
             Assert.Contains(Detail + "Bottom/Info/levelCur: 10", screen);
             Assert.Contains(Detail + "Bottom/Info/atk: 281", screen);
+            Assert.Contains(Grid + "Cell 1/Level: 10", Play("click " + Popup + "Close", "wait 1", "click UI Root/Camera/NavBar/BackButton", "wait 2", "screen"));
         }
 
         [Fact]

@@ -147,6 +147,13 @@ public class CharacterBackpackPage : PageControllerBase
 		myDragScroll.resizeCollisionBox();
 	}
 
+	// back from a pet's detail: its level, stars or summoning show in the list
+	public override void WillBeBack()
+	{
+		base.WillBeBack();
+		_petScrollModule.SetDataList(petDataList());
+	}
+
 	protected void scrollingUpdate_PetCell(GameObject go, object data)
 	{
 		CharacterBaseInfo_v2 pet = (CharacterBaseInfo_v2)data;
