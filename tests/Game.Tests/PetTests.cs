@@ -140,7 +140,9 @@ namespace Game.Tests
         public void WhereToGetListsTheSourcesOfAPetToSummonAndEntersItsBattle()
         {
             OpenPet(1, false);
-            string screen = Play("click " + Detail + "GetWay", "wait 2", "screen");
+            Assert.DoesNotContain(Detail, Play("click " + Detail + "GetWay", "wait 2", "click " + Detail + "Redirect(Clone)/Board/Close", "wait 1",
+                                               "click UI Root/Camera/NavBar/BackButton", "wait 2", "screen"));
+            string screen = Play("click " + Grid + "Cell 1", "wait 2", "click " + Detail + "GetWay", "wait 2", "screen");
             Assert.Contains(Requests(), r => r.StartsWith("api/system/get_item_sources"));
             const string Cells = Detail + "Redirect(Clone)/Board/View/Grid/";
             Assert.Contains(Cells + "0.BATTLE Wolf Den/Battle/Chapter: Forest 1-3", screen);

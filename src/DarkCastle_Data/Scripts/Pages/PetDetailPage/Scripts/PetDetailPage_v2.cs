@@ -916,7 +916,7 @@ public class PetDetailPage_v2 : PageControllerBase
 	bool isStarUpFinish = false;
 	void tutorialCheck ()
 	{
-		if (!MainGameController.RunningGame.playerInfo.PetList.ContainsKey (MyPetData.SerialPetData.SerialId))
+		if (MyPetData.SerialPetData == null || !MainGameController.RunningGame.playerInfo.PetList.ContainsKey (MyPetData.SerialPetData.SerialId))
 			return;
 
         if (mode != DisplayMode.Summoning)
