@@ -153,9 +153,10 @@ namespace Game.Tests
         [Fact]
         public void ShopSellsWithinTheLimitAtTheFloatingCostAndResets()
         {
-            string screen = Guild("click " + Home + "Shop", "wait 3");
-            Assert.Contains(Shop + "Items/View/Grid/Cell 1/Cost: 70", screen);
-            screen = Play("click " + Shop + "Items/View/Grid/Cell 0", "wait 2", "click " + Shop + "MultiPurchase(Clone)/OK", "wait 3", "screen");
+            string screen = Guild("click " + Home + "Shop", "wait 3", "click " + Shop + "Items/View/Grid/Cell 1", "wait 2", "click " + Shop + "MultiPurchase(Clone)/More");
+            Assert.Contains(Shop + "Items/View/Grid/Cell 1/Cost: 150", screen);
+            Assert.Contains(Shop + "MultiPurchase(Clone)/Price: [FFFFFFFF]350[-]", screen);
+            screen = Play("click " + Shop + "MultiPurchase(Clone)/Cancel", "wait 1", "click " + Shop + "Items/View/Grid/Cell 0", "wait 2", "click " + Shop + "MultiPurchase(Clone)/OK", "wait 3", "screen");
             Assert.Contains("api/guild/purchase_gift amount=1&gift_id=1", Requests());
             Assert.Contains(Shop + "Items/View/Grid/Cell 0/Left: [4E3D33]2/3[-]", screen);
             screen = Play("click " + Shop + "Reset", "wait 1", Confirm, "wait 3", "screen");
