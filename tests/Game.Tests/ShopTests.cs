@@ -69,7 +69,8 @@ namespace Game.Tests
         {
             JsonNode settings = Read("system/get_item_settings.json");
             settings["item_setting"]["mall_package_settings"] = JsonNode.Parse("{\"1\":{\"id\":1,\"price\":1},\"2\":{\"id\":2,\"price\":2,\"level_requirement\":20},"
-                + "\"3\":{\"id\":3,\"price\":3,\"unlocked_by\":1},\"4\":{\"id\":4,\"price\":4,\"end_time\":1000},\"5\":{\"id\":5,\"price\":5}}");
+                + "\"3\":{\"id\":3,\"price\":3,\"unlocked_by\":1},\"4\":{\"id\":4,\"price\":4,\"end_time\":1000},\"5\":{\"id\":5,\"price\":5,\"end_time\":"
+                + (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 19800) + "}}");
             Write("system/get_item_settings.json", settings);
             string list = Shop + "PackageList(Clone)/View/Grid/";
             string[] packages = { "click UI Root/Camera/NavBar/BottomBar/Shop", "wait 2", "click " + Shop + "Packages", "wait 2" };
@@ -77,7 +78,9 @@ namespace Game.Tests
             Assert.Contains(Main + "TopLeft/1.First Pay", Screen());
             Assert.Contains("Cell 1: package_banner", Play(packages.Append("screen").ToArray()));
             Assert.DoesNotContain("Cell 2: package_banner", Screen());
-            Assert.Contains("Buy/Price: ¥5.00", Play("click " + list + "Cell 1", "wait 2", "screen"));
+            string detail = Play("click " + list + "Cell 1", "wait 2", "screen");
+            Assert.Contains("Buy/Price: ¥5.00", detail);
+            Assert.Contains("timeLeftLabel: Time left: [EC2E0E]05:29:", detail);
 
             Write("mall/get_user_package_record.json", "{\"purchased_package_id_0\":1}");
             Start();

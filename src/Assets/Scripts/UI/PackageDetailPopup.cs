@@ -87,7 +87,7 @@ public class PackageDetailPopup : PopupPageContainer
     {
         if (_package != null)
         {
-            timeLeftLabel.text = Localization.Get("purchasTimeLeft").Replace("@time", "[EC2E0E]" + Utility.TimeString(_package.endTime, _package.startTime, false) + "[-]");
+            timeLeftLabel.text = Localization.Get("purchasTimeLeft").Replace("@time", "[EC2E0E]" + Utility.TimeString(_package.endTime, Utility.CurrentUnixTime(false, true), false) + "[-]");
         }
     }
 
