@@ -1,5 +1,6 @@
 // Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.<user>.json (the X-SYMENIA-USER header) or <data>/<path>.json
-// ({{server}} there reads as its own host:port, {{today}} as the date; a file holding "error_code" is answered as that failure) and serves download files from <data>.
+// ({{server}} there reads as its own host:port, {{today}} as the date, {{<field>}} as the request's field; a file holding "error_code" is answered as that failure)
+// and serves download files from <data>.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,7 +94,7 @@ namespace GameServer
                 lock (requests) requests.Add(new RecordedRequest { Method = request.HttpMethod, Path = path, Fields = fields });
 
                 if (path.StartsWith("api/", StringComparison.OrdinalIgnoreCase))
-                    AnswerApi(context.Response, path.Substring(4), request.Headers["X-SYMENIA-USER"]);
+                    AnswerApi(context.Response, path.Substring(4), request.Headers["X-SYMENIA-USER"], fields);
                 else
                     AnswerFile(context.Response, path);
             }
@@ -115,11 +116,13 @@ namespace GameServer
         }
 
         // Always HTTP 200: the client reads success/error_code only from a 200 answer (an HTTP error makes it retry).
-        private void AnswerApi(HttpListenerResponse response, string apiPath, string user)
+        private void AnswerApi(HttpListenerResponse response, string apiPath, string user, Dictionary<string, string> fields)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + Clock;
             string file = (string.IsNullOrEmpty(user) ? null : FindFile(apiPath + "." + user + ".json")) ?? FindFile(apiPath + ".json");
             string answer = file != null ? File.ReadAllText(file).Replace("{{server}}", Address).Replace("{{today}}", DateTime.Now.ToString("yyyy-MM-dd")) : null;
+            foreach (var field in fields)
+                answer = answer?.Replace("{{" + field.Key + "}}", JsonSerializer.Serialize(field.Value)[1..^1]);
             string json = answer != null && JsonNode.Parse(answer) is JsonObject error && error.ContainsKey("error_code")
                 ? "{\"success\":false,\"server_time\":" + now + "," + answer.Trim().Substring(1)
                 : answer != null

@@ -76,7 +76,9 @@ namespace Game.Tests
             Assert.NotEqual("", name);
             Play("click " + Profile + "Rename/Form/OK", "wait 1", "click " + Profile + "Rename/Confirm/Yes", "wait 2");
             Assert.Contains(Requests(), r => r.StartsWith("api/user/change_name") && r.Contains("=" + name));
-            Assert.Contains("TopBar/Name: " + name, Screen());
+            string screen = Play("click " + Profile + "Info/Close", "wait 2", "click UI Root/Camera/NavBar/TopBar/Name", "wait 2", "screen");
+            Assert.Contains("TopBar/Name: " + name, screen);
+            Assert.Contains(Profile + "Info/Name: " + name, screen);
         }
 
         [Fact]
