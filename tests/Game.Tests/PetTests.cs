@@ -70,6 +70,7 @@ namespace Game.Tests
             Assert.Contains("api/pet/level_up coins_used=1700&exp_add=1700&pet_serial_id=s2&target_level=10&total_exp=4500", Requests());
             Assert.Contains(Detail + "Bottom/Info/levelCur: 10", screen);
             Assert.Contains(Detail + "Bottom/Info/atk: 281", screen);
+            Assert.Contains(Grid + "Cell 1/Level: 10", Play("click " + Popup + "Close", "wait 1", "click UI Root/Camera/NavBar/BackButton", "wait 2", "screen"));
         }
 
         [Fact]
@@ -143,7 +144,9 @@ namespace Game.Tests
         public void WhereToGetListsTheSourcesOfAPetToSummonAndEntersItsBattle()
         {
             OpenPet(1, false);
-            string screen = Play("click " + Detail + "GetWay", "wait 2", "screen");
+            Assert.DoesNotContain(Detail, Play("click " + Detail + "GetWay", "wait 2", "click " + Detail + "Redirect(Clone)/Board/Close", "wait 1",
+                                               "click UI Root/Camera/NavBar/BackButton", "wait 2", "screen"));
+            string screen = Play("click " + Grid + "Cell 1", "wait 2", "click " + Detail + "GetWay", "wait 2", "screen");
             Assert.Contains(Requests(), r => r.StartsWith("api/system/get_item_sources"));
             const string Cells = Detail + "Redirect(Clone)/Board/View/Grid/";
             Assert.Contains(Cells + "0.BATTLE Wolf Den/Battle/Chapter: Forest 1-3", screen);
