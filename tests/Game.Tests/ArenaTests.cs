@@ -214,9 +214,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HonourBuysGoodsUpToTheirLimit()
+        public void HonourBuysGoodsUpToTheirLimitAndTheFilterKeepsTheKindsPicked()
         {
-            string E = A + "Exchange/", M = A + "MultiPurchase(Clone)/";
+            Change("pvp/get_store_list", "]}", ",{\"gift_id\":4,\"sort\":4,\"asset_type\":5,\"asset_id\":\"201\",\"value\":2,\"exploits_cost\":50,\"qty_limit\":-1,\"expiry_time\":2000000000}]}");
+            string E = A + "Exchange/", M = A + "MultiPurchase(Clone)/", F = A + "ItemFilter(Clone)/Board/";
             string shop = Arena("click " + A + "Tabs/Exchange", "wait 3");
             Assert.Contains(E + "Honour: 800", shop);
             Assert.Contains(E + "Items/View/Grid/Cell 0/Name: gem", shop);
@@ -227,6 +228,9 @@ namespace Game.Tests
             Assert.Contains(E + "Honour: 500", shop);
             Assert.Contains(E + "Items/View/Grid/Cell 0/Left: [4E3D33]1/2[-]", shop);
             Assert.Equal(new[] { "api/pvp/purchase_gift amount=1&gift_id=2" }, Requests().Where(r => r.StartsWith("api/pvp/purchase_gift")));
+            shop = Play("click UI Root/Camera/NavBar/TitleBar/sortBtn", "wait 1", "click " + F + "Controller/Fragment", "click " + F + "OK", "wait 1", "screen");
+            Assert.Contains(E + "Items/View/Grid/Cell 0/Name: Dragon Scale", shop);
+            Assert.DoesNotContain(E + "Items/View/Grid/Cell 1/", shop);
         }
     }
 }

@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -90,19 +88,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FriendOrderFallsToTheNextKeyOnATie()
+        public void HelpersSortByThePickedKey()
         {
-            List<FriendSelectionBase> friends = new List<FriendSelectionBase>();
-            foreach (int[] f in new[] { new[] { 20, 5, 3 }, new[] { 30, 1, 2 }, new[] { 20, 9, 1 } })
-            {
-                FriendSelectionBase cell = new GameObject().AddComponent<FriendSelectionBase>();
-                cell.importTeamateData(new TeamateData { Level = f[0], CoopContribution = f[1], createTime = f[2] });
-                friends.Add(cell);
-            }
-            friends.Sort(new FriendComparer(new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.Rank, SummonedPetFilterPopup.SortingEnum.BossRaid }));
-            Assert.Equal(new long[] { 2, 1, 3 }, friends.Select(f => f.teamateData.createTime));
-            friends.Sort(new FriendComparer(new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.JoinDate }));
-            Assert.Equal(new[] { 20, 30, 20 }, friends.Select(f => f.teamateData.Level));
+            string list = Path.Combine(Data, "battle", "teammate-list.json");
+            File.WriteAllText(list, File.ReadAllText(list).Replace("\"lv\": 9,", "\"lv\": 19,"));
+            ToLobby();
+            const string Ch = "UI Root/Camera/Controllers/Chapter2(Clone)/", Helpers = Ch + "FriendSelection(Clone)/", Sort = Helpers + "FriendSort(Clone)/Board/";
+            string screen = Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "Stages/Stage1", "wait 3", "click " + Ch + "StageSelectionLayer(Clone)/Container/Battles/battle0/Battle", "wait 3",
+                "click UI Root/Camera/NavBar/TitleBar/sortBtn", "wait 1", "click " + Sort + "Controller/Rank", "click " + Sort + "OK", "wait 1", "screen");
+            Assert.Contains(Helpers + "Box/List/Table/Friend_0/Name: Wanderer", screen);
         }
     }
 }

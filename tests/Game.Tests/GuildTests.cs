@@ -58,10 +58,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MembersSortLeaderCoLeadersThenLastLoginAndTheLeaderPromotesAndRemoves()
+        public void MembersSortLeaderCoLeadersThenLastLoginOrByThePickedKeyAndTheLeaderPromotesAndRemoves()
         {
             string screen = Guild("click " + Home + "Lobby", "wait 3");
             Assert.Equal(new[] { "Tester", "Aria", "Bram" }, new[] { 0, 1, 2 }.Select(i => Between(screen, Lobby + "Members/View/Grid/Cell " + i + "/Name: ")));
+            const string Sort = Lobby + "MemberSort(Clone)/Board/";
+            screen = Play("click UI Root/Camera/NavBar/TitleBar/sortBtn", "wait 1", "click " + Sort + "Controller/Rank", "click " + Sort + "OK", "wait 1", "screen");
+            Assert.Equal(new[] { "Aria", "Tester", "Bram" }, new[] { 0, 1, 2 }.Select(i => Between(screen, Lobby + "Members/View/Grid/Cell " + i + "/Name: ")));
             screen = Play("click " + Lobby + "Members/View/Grid/Cell 2", "wait 2", "click " + Detail + "Menu/GuildAction(Clone)#2", "wait 2",
                 "click " + Lobby + "Members/View/Grid/Cell 1", "wait 2", "click " + Detail + "Menu/GuildAction(Clone)#4", "wait 1", Confirm, "wait 2", "screen");
             Assert.Contains("api/guild/change_position position_id=2&user_id=10003", Requests());
