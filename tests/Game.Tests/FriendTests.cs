@@ -51,6 +51,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithTheListFullARequestIsOnlyRejectedOrClosed()
+        {
+            File.WriteAllText(Path.Combine(Data, "init.json"), File.ReadAllText(Path.Combine(Data, "init.json")).Replace("\"fd_limit\":30", "\"fd_limit\":2"));
+            Open();
+            Play("click " + Page + "Tabs/Requests", "wait 2", "click " + Page + "Requests/View/Grid/Cell 0", "wait 2");
+            Assert.Contains("cannot click", Play("click " + Detail + "Menu/Action(Clone)"));
+            Assert.DoesNotContain("FDDetailPanel", Play("click " + Detail + "Menu/Action(Clone)#3", "wait 1", "screen"));
+            Play("click " + Page + "Requests/View/Grid/Cell 0", "wait 2", "click " + Detail + "Menu/Action(Clone)#2", "wait 2");
+            Assert.Equal(new[] { "api/user/cancel-fd-request user_id=10005" }, Requests().Where(r => r.Contains("fd-request ")));
+            Assert.DoesNotContain("FDDetailPanel", Screen());
+        }
+
+        [Fact]
         public void SearchFindsPlayersAndSuggestsSomeWithoutAName()
         {
             Open();
