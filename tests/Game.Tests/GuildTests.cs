@@ -183,7 +183,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RaidShowsClearedCurrentAndBossFloors()
+        public void RaidShowsClearedCurrentAndBossFloorsAndTheMissions()
         {
             string screen = Guild("click " + Home + "Boss", "wait 3");
             string floors = Raid + "Stage/Tower/Floors/Floor(Clone)/";
@@ -194,6 +194,7 @@ namespace Game.Tests
             Assert.Contains(Raid + "Stage/Fights: 3", screen);
             Assert.Contains(Raid + "Stage/Crowns/1: Crown_On", screen);
             Assert.Contains(Raid + "Stage/Crowns/2: Crown_Off", screen);
+            Assert.Contains(Raid + "Stage/Missions/Labels/1: Fight the boss once", Play("click " + Raid + "Stage/MissionsBtn", "wait 1", "screen"));
         }
 
         [Fact]
