@@ -121,5 +121,14 @@ namespace Game.Tests
             Assert.Contains(x + "Grid/Cell 0/SoldOut: sold_out", bought);
             Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]None left[-]", Play("wait 3", "click " + x + "Grid/Cell 0", "wait 1", "screen"));
         }
+
+        [Fact]
+        public void GuildAndPvPButtonsOpenTheGuildShopAndTheHonourExchange()
+        {
+            ToLobby();
+            Assert.Contains(Shop + "GuildShop(Clone)/Items/View/Grid/Cell 0/Name: AP Potion",
+                Play("click UI Root/Camera/NavBar/BottomBar/Shop", "wait 2", "click " + Shop + "Guild", "wait 3", "screen"));
+            Assert.Contains(Shop + "Arena(Clone)/Exchange/Honour: 800", Play("click UI Root/Camera/NavBar/BackButton", "wait 2", "click " + Shop + "PvP", "wait 3", "screen"));
+        }
     }
 }
