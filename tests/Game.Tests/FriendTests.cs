@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -98,6 +100,22 @@ namespace Game.Tests
             Assert.Contains("api/me/remove-fd user_id=10004", Requests());
             Assert.Contains("remove_friend {\"user_id\":\"10001\",\"friend_id\":\"10004\"}", this.Received());
             Assert.DoesNotContain(List + "View/Grid/Cell 1/", Screen());
+        }
+
+        [Fact]
+        public void FriendOrderFallsToTheNextKeyOnATie()
+        {
+            List<FriendSelectionBase> friends = new List<FriendSelectionBase>();
+            foreach (int[] f in new[] { new[] { 20, 5, 3 }, new[] { 30, 1, 2 }, new[] { 20, 9, 1 } })
+            {
+                FriendSelectionBase cell = new GameObject().AddComponent<FriendSelectionBase>();
+                cell.importTeamateData(new TeamateData { Level = f[0], CoopContribution = f[1], createTime = f[2] });
+                friends.Add(cell);
+            }
+            friends.Sort(new FriendComparer(new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.Rank, SummonedPetFilterPopup.SortingEnum.BossRaid }));
+            Assert.Equal(new long[] { 2, 1, 3 }, friends.Select(f => f.teamateData.createTime));
+            friends.Sort(new FriendComparer(new List<SummonedPetFilterPopup.SortingEnum> { SummonedPetFilterPopup.SortingEnum.JoinDate }));
+            Assert.Equal(new[] { 20, 30, 20 }, friends.Select(f => f.teamateData.Level));
         }
 
         [Fact]
