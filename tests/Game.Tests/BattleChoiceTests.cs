@@ -45,6 +45,10 @@ namespace Game.Tests
             Assert.Contains("Chapter1(Clone)/Stages/Stage1/Crowns/Count: [BFFF00]0[-]/3", first);
             Assert.Contains("Container/Battles/battle1/Count: 3/3", first);
             Assert.Equal(new[] { "api/chapter/2/stage", "api/stage/3", "api/chapter/1/stage", "api/stage/1" }, Requests().Select(r => r.Trim()).Where(r => r.StartsWith("api/chapter/") || r.StartsWith("api/stage/") && !r.Contains('_')));
+            File.WriteAllText(Path.Combine(Data, "init.json"), File.ReadAllText(Path.Combine(Data, "init.json")).Replace("\"1016\":", "\"101\":{\"completed\":true},\"102\":{\"completed\":true},\"1016\":"));
+            Start();
+            ToLobby();
+            Assert.Contains(Layer + "Battles/battle0/Name: Molten Span", Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "Stages/Stage2", "wait 3", "screen"));
         }
 
         [Fact]
@@ -68,6 +72,7 @@ namespace Game.Tests
             Assert.Contains("api/stage/unlock_stage stage_id=9801", Requests());
             Assert.Contains("0.Clockwork Vault/Remain: Unlocks left: [AEFF00]2/3[-]", Screen());
             Assert.Contains(Ch + "StageSelectionLayer(Clone)/Container/Battles/battle0/Name: Gear Keeper", Play("click " + Ch + "ClockTower(Clone)/List/Grid/0.Clockwork Vault/Board", "wait 3", "screen"));
+            Assert.Contains(Ch + "ClockTower(Clone)/Keys/Key1/Count: 0", Play("click UI Root/Camera/NavBar/BackButton", "wait 2", "screen"));
         }
 
         [Fact]

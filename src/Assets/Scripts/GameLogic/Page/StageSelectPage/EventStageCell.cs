@@ -165,6 +165,7 @@ public class EventStageCell : MonoBehaviour
     {
         UnlockRemainLabel.text = Localization.Get("unlockRemain") + ": " + Converter.ColorString((_stageObj.UnlockAmount - (_dEStage != null ? _dEStage.UnlockCount + 1 : 1)) + "/" + _stageObj.UnlockAmount, EColor.LIGHT_GREEN);
         m_LockSprite.gameObject.SetActive(false);
+        MainGameController.RunningGame.playerInfo.ReduceAsset(RewardType.Item, _stageObj.KeyID, _stageObj.KeyAmount);
         SoundManger.PlaySound(SoundManger.SoundEffectType.func_guild_buildingLevelUp);
         StartCoroutine(AnimationManager.PlayLevelUpAnimation(gameObject.transform, 0.1f, Vector3.zero, 2000));
         
