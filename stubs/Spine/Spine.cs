@@ -59,7 +59,8 @@ namespace Spine
             tracks[index] = entry;
         }
 
-        // Advances every track; a finished entry gives way to the queued one, or ends when none is queued and it does not loop.
+        // Advances every track, firing the events since its last update (a Time set ahead fires those it passes, as Spine does; setting LastTime too
+        // passes them silently); a finished entry gives way to the queued one, or ends when none is queued and it does not loop.
         public void Update(float delta)
         {
             delta *= TimeScale;
@@ -67,11 +68,11 @@ namespace Spine
             {
                 TrackEntry current = tracks[i];
                 if (current == null) continue;
-                current.LastTime = current.Time;
                 current.Time += delta;
                 foreach (EventTimeline line in current.Animation.Timelines.OfType<EventTimeline>())
                     foreach (Event e in line.Events)
                         if (e.Time > current.LastTime && e.Time <= current.Time && tracks[i] == current) Event?.Invoke(this, i, e);
+                current.LastTime = current.Time;
                 if (tracks[i] != current) continue;
                 TrackEntry next = current.next;
                 if (next != null)

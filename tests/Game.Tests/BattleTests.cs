@@ -82,7 +82,7 @@ namespace Game.Tests
             Assert.Contains(B + "UI/battleWave/wave: 1/2", start);
             Assert.Contains(B + "UI/Moves: 3", start);
             Assert.Contains(B + "UI/battleWave/wave: 2/2", PlayRound1());
-            Link("23 24 34 44 54");
+            foreach (string move in Rounds[0]) Link(move, 5);
             string result = Play("wait 16", "screen");
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
             Assert.Contains(Page + "Exp: + 700", result);
@@ -124,6 +124,7 @@ namespace Game.Tests
             Assert.Contains(B + "UI/roundLimit/label: 1/1", Enter("1003"));
             string result = PlayRound1();
             Assert.Contains(B + "UI/dropCoins/label: 218", result);
+            Assert.Contains(B + "UI/enemyHpBar/label: 2815/5000", result);
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", result);
             Assert.DoesNotContain("UI Root/UIAlert", result);
             Assert.Contains("\"coins\":\"218\"", Report());
@@ -269,6 +270,9 @@ namespace Game.Tests
             Enter();
             Assert.Contains(Icons + "1028/Skill/CD: 1", Screen());
             Assert.Contains(Icons + "1028/Ready: skill_ready", PlayRound1());
+            string link = Link("23 24 34 44 54");
+            Assert.Contains(B + "UI/Moves: 2", link);
+            Assert.Contains(Icons + "1028/Ready: skill_ready", link);
             string alert = Play("click " + Icons + "1028", "wait 1", "screen");
             Assert.Contains(B + "SkillAlert/Text: Flame Burst\\nDeals 120% fire damage to every enemy.", alert);
             Assert.Contains(B + "UI/CutScene: Annie", Play("click " + B + "SkillAlert/Launch", "wait 1", "screen"));
@@ -281,8 +285,10 @@ namespace Game.Tests
             ToLobby();
             Assert.DoesNotContain(B + "UI/God/Charged", Enter());
             Assert.Contains(B + "UI/God/Charged: god_charged", Link(Round1[0], 2));
-            Assert.Contains(B + "UI/battleWave/wave: 2/2", Play("click " + B + "UI/God", "wait 5", "screen"));
-            Assert.Contains(B + "UI/Moves: 2", Screen());
+            string cast = Play("click " + B + "UI/God", "wait 5", "screen");
+            Assert.Contains(B + "UI/battleWave/wave: 2/2", cast);
+            Assert.Contains(Icons + "1028/property: Icon_Fire", cast);
+            Assert.Contains(B + "UI/Moves: 2", cast);
         }
 
         [Fact]
@@ -290,9 +296,9 @@ namespace Game.Tests
         {
             ToLobby();
             Play("click UI Root/Camera/NavBar/TopBar/Settings", "wait 2", "click " + Settings + "Battle", "wait 2");
-            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/Off: off", Screen());
-            Play("click " + Settings + "BattleOptions(Clone)/Board/SkipGod", "wait 1", "click " + Settings + "BattleOptions(Clone)/Board/Close", "wait 2");
-            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipGod/On: on", Play("click " + Settings + "Battle", "wait 2", "screen"));
+            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipPet/Off: off", Screen());
+            Play("click " + Settings + "BattleOptions(Clone)/Board/SkipPet", "wait 1", "click " + Settings + "BattleOptions(Clone)/Board/Close", "wait 2");
+            Assert.Contains(Settings + "BattleOptions(Clone)/Board/SkipPet/On: on", Play("click " + Settings + "Battle", "wait 2", "screen"));
             Enter();
             PlayRound1();
             string cast = Play("click " + Icons + "1028", "wait 1", "click " + B + "SkillAlert/Launch", "wait 1", "screen");

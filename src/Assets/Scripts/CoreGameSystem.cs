@@ -299,7 +299,7 @@ public partial class CoreGameSystem : MonoBehaviour
         List<Pet> petsReady = new List<Pet>();
         foreach (Pet pet in GetPlayerTeam(true))
         {
-            if (pet.IsAlive() && pet.runtimeSkill.HasSkill &&
+            if (IsPVPBattle && pet.IsAlive() && pet.runtimeSkill.HasSkill &&
                 pet.GetSkillCD() == 0 && pet.CanCastSkill())
             {
                 petsReady.Add(pet);
@@ -996,6 +996,7 @@ public partial class CoreGameSystem : MonoBehaviour
                     displayBuffText(Localization.Get("DeathImmunity"), victim);
                 }
                 victim.setHP(hp);
+                currentMode.SetEnemyHP(Mathf.FloorToInt(GetEnemyTeam(true).Sum(p => p.GetHP())));
                 if (log)
                 {
                     if (_isCoopMode || IsGuildBoss)

@@ -1228,7 +1228,7 @@ public class Pet : MonoBehaviour {
 	public void SkillCastPlay(CutScene cutScene, GameObject panelObj, EventDelegate.Callback callBack) {
 		this.playSkillState();
 
-		bool skipAnimation = Config.Notification_SKIP_GOD_SKILL_ANI;
+		bool skipAnimation = Config.Notification_SKIP_PET_SKILL_ANI;
 
         if (core.IsPVPBattle || skipAnimation)
         {
