@@ -46,7 +46,7 @@ namespace Game.Tests
             Assert.Contains(Bt + "Rank: PVPIcon_Back_C", arena);
             Assert.Contains(Bt + "Score/Value: 1450/1600", arena);
             Assert.Contains(Bt + "Tickets/Value: [B1FF00]3[-]/5", arena);
-            Assert.Contains(Bt + "Season/Value: 3day5hour", arena);
+            Assert.Contains(Bt + "Season/Value: 3 day 5 hour", arena);
             Assert.Contains(Bt + "Opponents/1/Name: Mira", arena);
             Assert.Contains(Bt + "Opponents/1/Rank: PVPIcon_Back_B", arena);
             Assert.Contains(Bt + "Opponents/3/Points: 1280", arena);
@@ -128,11 +128,11 @@ namespace Game.Tests
         {
             Change("pvp/pvp_init", "\"pvp_last_used_time\":0", "\"pvp_last_used_time\":" + DateTimeOffset.UtcNow.AddSeconds(-90).ToUnixTimeSeconds());
             string arena = Arena("click " + Bt + "Opponents/1/Challenge", "wait 1");
-            Assert.Contains(Bt + "Status: challengeCoolDown:[FF2B00]08:", arena);
-            Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]challengeInCooldown[-]", arena);
-            Assert.Contains("UI Root/UIAlert/Message: Confirmreset?\\ngem x20", Play("click " + Bt + "ClearCooldown", "wait 1", "screen"));
+            Assert.Contains(Bt + "Status:  Cooldown:[FF2B00]08:", arena);
+            Assert.Contains("PopupAlert(Clone)/Text: [eb3b1e]Wait for the cooldown to end.[-]", arena);
+            Assert.Contains("UI Root/UIAlert/Message: Confirm Reset?\\nGems x20", Play("click " + Bt + "ClearCooldown", "wait 1", "screen"));
             arena = Play(Confirm, "wait 2", "click " + Bt + "Tickets/Refill", "wait 1", Confirm, "wait 2", "screen");
-            Assert.Contains(Bt + "Status: canChallenge", arena);
+            Assert.Contains(Bt + "Status: Ready to challenge", arena);
             Assert.DoesNotContain(Bt + "ClearCooldown", arena);
             Assert.Contains(Bt + "Tickets/Value: [B1FF00]5[-]/5", arena);
             Assert.DoesNotContain(Bt + "Tickets/Refill", arena);
@@ -152,7 +152,7 @@ namespace Game.Tests
         public void NoChallengeWithoutTickets()
         {
             Change("pvp/pvp_init", "\"pvp\":3", "\"pvp\":0");
-            Assert.Contains("PopupAlert(Clone)/Text: [ff0000]challengeRemainnotEnough[-]", Arena("click " + Bt + "Opponents/2/Challenge", "wait 1"));
+            Assert.Contains("PopupAlert(Clone)/Text: [ff0000] Challenges: none left[-]", Arena("click " + Bt + "Opponents/2/Challenge", "wait 1"));
             Assert.DoesNotContain("TeamEditor", Screen());
         }
 
@@ -219,9 +219,9 @@ namespace Game.Tests
             string E = A + "Exchange/", M = A + "MultiPurchase(Clone)/";
             string shop = Arena("click " + A + "Tabs/Exchange", "wait 3");
             Assert.Contains(E + "Honour: 800", shop);
-            Assert.Contains(E + "Items/View/Grid/Cell 0/Name: gem", shop);
+            Assert.Contains(E + "Items/View/Grid/Cell 0/Name: Gems", shop);
             Assert.Contains(E + "Items/View/Grid/Cell 2/SoldOut: sold_out", shop);
-            Assert.Contains("UI Root/UIAlert/Message: peeQuantity", Play("click " + E + "Items/View/Grid/Cell 2", "wait 1", "screen"));
+            Assert.Contains("UI Root/UIAlert/Message: This item is sold out.", Play("click " + E + "Items/View/Grid/Cell 2", "wait 1", "screen"));
             Assert.Contains(M + "Amount: 1/2", Play(Confirm, "wait 1", "click " + E + "Items/View/Grid/Cell 0", "wait 1", "screen"));
             shop = Play("click " + M + "OK", "wait 2", "screen");
             Assert.Contains(E + "Honour: 500", shop);

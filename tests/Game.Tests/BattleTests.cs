@@ -213,7 +213,7 @@ namespace Game.Tests
             Enter();
             string dead = PlayRound1();
             Assert.Contains(B + "UI/playerHpBar/label: 0/4940", dead);
-            Assert.Contains("UI Root/UIAlert/Message: 使用鑽石復活?\\ngem x50", dead);
+            Assert.Contains("UI Root/UIAlert/Message: 使用鑽石復活?\\nGems x50", dead);
             string result = Play("click " + Alert + "Btn_Cancel", "wait 6", "screen");
             Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabLose(Clone): Defeat", result);
             Assert.Contains(Page + "Suggestion/Summon/Label: Summon pets", result);

@@ -22,12 +22,12 @@ namespace Game.Tests
             Explorer();
             string list = Play("click UI Root/Camera/Controllers/Main/Explore", "wait 2", "screen");
             Assert.Contains(Page + "View/Grid/Cell 0/Type: Icon_Acpeting", list);
-            Assert.Contains(Page + "View/Grid/Cell 0/Default/Duration: 1hour30 minutes", list);
+            Assert.Contains(Page + "View/Grid/Cell 0/Default/Duration: 1 hour 30 minutes", list);
             Assert.Contains(Page + "View/Grid/Cell 1/Type: Icon_Exploring", list);
             Assert.Contains(Page + "View/Grid/Cell 2/Type: Icon_Reward", list);
             Assert.Contains(Page + "Count: 3/1", list);
             Assert.Contains("Cell 0/Rewards/Grid/RewardIcon_1/Icon: UI_PVP_Diamond", Play("click " + Page + "Bottom/Switch", "screen"));
-            Assert.Contains("UIAlert/Message: ConfirmRefresh?", Play("click " + Page + "Bottom/Refresh", "wait 1", "screen"));
+            Assert.Contains("UIAlert/Message: Confirm Refresh?", Play("click " + Page + "Bottom/Refresh", "wait 1", "screen"));
             string swapped = Play(Confirm, "wait 1", "screen");
             Assert.Contains("api/explore/reset_quests", Requests());
             Assert.Contains(Page + "View/Grid/Cell 0/Title: Old ruins", swapped);

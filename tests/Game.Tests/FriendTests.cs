@@ -46,7 +46,7 @@ namespace Game.Tests
             Assert.Contains(Page + "Tabs/Requests/New: new", Screen());
             string screen = Play("click " + Page + "Tabs/Requests", "wait 2", "click " + Page + "Requests/View/Grid/Cell 0", "wait 2", "screen");
             Assert.Contains(Detail + "Name: Rin", screen);
-            Assert.Contains(Detail + "Menu/Action(Clone)/Label: acceptFrd", screen);
+            Assert.Contains(Detail + "Menu/Action(Clone)/Label: Accept request", screen);
             Assert.DoesNotContain("FDDetailPanel", Play("click " + Detail + "Menu/Action(Clone)", "wait 2", "screen"));
             Assert.Contains("api/user/accept-fd-request user_id=10005", Requests());
             Assert.Contains("add_friend {\"user_id\":\"10001\",\"friend_id\":\"10005\"}", this.Received());
@@ -69,7 +69,7 @@ namespace Game.Tests
         {
             Open();
             Play("click " + Page + "Tabs/Search", "wait 2", "click " + Page + "Search/View/Grid/Cell 0", "wait 2", "click " + Detail + "Menu/GuildAction(Clone)", "wait 2");
-            Assert.Contains(Detail + "Menu/Action(Clone)/Label: cancelRequest", Screen());
+            Assert.Contains(Detail + "Menu/Action(Clone)/Label: Cancel request", Screen());
             Play("click " + Detail + "Menu/Action(Clone)", "wait 2");
             Assert.Contains(Detail + "Menu/GuildAction(Clone)/Label: Add friend", Screen());
             Assert.Equal(new[] { "api/user/send-fd-request user_id=10003", "api/user/cancel-fd-request user_id=10003" }, Requests().Where(r => r.Contains("fd-request ")));

@@ -80,7 +80,7 @@ namespace Game.Tests
         [Fact]
         public void LeaderQuitsOnlyWhenAloneAndIsThenOutOfTheGuild()
         {
-            Assert.Contains("UI Root/UIAlert/Message: leaderCannotQuit", Guild("click " + Home + "Lobby", "wait 3", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1"));
+            Assert.Contains("UI Root/UIAlert/Message: The leader can't quit", Guild("click " + Home + "Lobby", "wait 3", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1"));
             Assert.DoesNotContain(Requests(), r => r.StartsWith("api/guild/quit_guild"));
             Change("guild/get_guild_detail", "\"member_amount\":3", "\"member_amount\":1");
             Start();
@@ -88,7 +88,7 @@ namespace Game.Tests
             Assert.Contains("api/guild/quit_guild", Requests());
             Answer("guild/get_guild_message_count", "{\"error_code\":13004}");
             string screen = Play("wait 12", "screen");
-            Assert.Contains("UI Root/UIAlert/Message: removedFromGuild", screen);
+            Assert.Contains("UI Root/UIAlert/Message: You have been removed from the guild.", screen);
             Assert.Contains("CreateGuild(Clone)/Guilds/Guild(Clone)/Name: Moonfall", screen);
         }
 
@@ -101,7 +101,7 @@ namespace Game.Tests
             Answer("guild/quit_guild", "{\"me\":" + me.ToJsonString() + "}");
             string screen = Guild("click " + Home + "Lobby", "wait 3", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1", Confirm, "wait 2");
             Assert.Contains("api/guild/quit_guild", Requests());
-            Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [ff0000]guildQuited[-]", screen);
+            Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [ff0000]You left the guild.[-]", screen);
             const string Page = "UI Root/Camera/Controllers/CreateGuild(Clone)/";
             screen = Play("type " + Page + "Name Moon", "click " + Page + "Search", "wait 2", "click " + Page + "Create", "wait 2", "click " + Page + "GuildIcons(Clone)/Icons/2", "wait 3", "screen");
             Assert.Contains("api/guild/find_guild guild_name=Moon", Requests());

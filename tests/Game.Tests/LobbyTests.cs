@@ -122,11 +122,11 @@ namespace Game.Tests
         [Fact]
         public void RefillingAPOffersAPotionFirstThenGemsUpToTheDailyLimit()
         {
-            Assert.Contains("UI Root/UIAlert/Message: Confirm使用?\\nAP Potion x1", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
+            Assert.Contains("UI Root/UIAlert/Message: Confirm 使用?\\nAP Potion x1", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
             Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");
             Assert.Equal("api/user/use_item amount=1&itemID=9001001", Requests().Last());
             Assert.Contains("TopBar/AP: [00ff00]70[-]/60", Screen());
-            Assert.Contains("UI Root/UIAlert/Message: Confirmpurchase?\\ngem x50\\nBuy 60 AP", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
+            Assert.Contains("UI Root/UIAlert/Message: Confirm Purchase?\\nGems x50\\nBuy 60 AP", Play("click UI Root/Camera/NavBar/TopBar/AP", "wait 1", "screen"));
             string answer = System.IO.Path.Combine(Data, "user/purchase_ap.json");
             System.IO.File.WriteAllText(answer, System.IO.File.ReadAllText(answer).Replace("\"purchase_ap_count\":1", "\"purchase_ap_count\":3"));
             Play("click UI Root/UIAlert/UIGrid/Btn_Confirm", "wait 2");

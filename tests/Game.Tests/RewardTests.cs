@@ -26,7 +26,7 @@ namespace Game.Tests
             const string Cell = Quests + "List/View/Grid/Cell 0/";
             Assert.Contains(Cell + "Text: Own 5 pets", screen);
             Assert.Contains(Cell + "Progress/Label: 3/5", screen);
-            Assert.Contains("NavBar/TitleBar/Title: achievement", screen);
+            Assert.Contains("NavBar/TitleBar/Title: Achievements", screen);
             Answer("reward/get_user_reward_achievement.json", "\"count\":3,\"status\":0", "\"count\":5,\"status\":1");
             Answer("reward/get_reward.json", "\"group_id\":1,\"reward_id\":1,\"count\":3", "\"group_id\":2,\"reward_id\":2,\"count\":5");
             screen = Play("click UI Root/Camera/NavBar/BackButton", "wait 2", "click " + Main + "Quests", "wait 2", "click " + Quests + "Tabs/Achievement", "wait 2",

@@ -37,9 +37,9 @@ namespace Game.Tests
             string screen = Play(Open, "wait 1", "click " + Page + "/Notifications", "wait 1", "screen");
             Assert.Contains(Switches + "/DailyBoss/Off: off", screen);
             Assert.Contains(Switches + "/FreeDraw/On: on", screen);
-            Assert.DoesNotContain("BossNotificationTitle", screen);
-            Assert.DoesNotContain("DailyNotificationTitle", screen);
-            Assert.Contains("FreeDrawNotificationTitle", screen);
+            Assert.DoesNotContain("Guild raid", screen);
+            Assert.DoesNotContain("Daily reward", screen);
+            Assert.Contains("Free summon", screen);
         }
 
         [Fact]
@@ -60,9 +60,9 @@ namespace Game.Tests
             // 20 AP missing at 3 per 300 s: full at the 7th tick after the last use
             DateTime ap = DateTime.ParseExact(Regex.Match(screen, "notification 1: (.{19})").Groups[1].Value, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
             Assert.InRange((ap - DateTimeOffset.FromUnixTimeSeconds(last + 2100).LocalDateTime).TotalSeconds, -3, 3);
-            Assert.Matches("notification 1[1-7]: .{10} 12:00:00 DailyNotificationTitle", screen);
-            Assert.Matches("notification 2[1-7]: .{10} 21:00:00 BossNotificationTitle", screen);
-            Assert.Matches("notification 5: .{10} 15:00:00 FreeDrawNotificationTitle", screen);
+            Assert.Matches("notification 1[1-7]: .{10} 12:00:00 Daily reward", screen);
+            Assert.Matches("notification 2[1-7]: .{10} 21:00:00 Guild raid", screen);
+            Assert.Matches("notification 5: .{10} 15:00:00 Free summon", screen);
         }
     }
 }

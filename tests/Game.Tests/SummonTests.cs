@@ -46,7 +46,7 @@ namespace Game.Tests
             Assert.DoesNotContain(Multi + "Redraw", covered);
             string revealed = Play("click " + Page + "MultiSummonResult(Clone)", "wait 5", "screen");
             Assert.DoesNotContain("Cover", revealed);
-            Assert.Contains(Multi + "Redraw/Label: redraw", revealed);
+            Assert.Contains(Multi + "Redraw/Label: Draw again", revealed);
             Play("click " + Multi + "Redraw", "wait 1", Yes, "wait 4");
             Assert.Equal(2, Requests().Count(r => r == "api/gachapon/draw id=2&type=ten"));
             Assert.Contains(Multi + "Row1/Result(Clone)/Cover", Screen());
