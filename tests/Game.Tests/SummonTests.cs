@@ -48,7 +48,7 @@ namespace Game.Tests
             Assert.Contains(Page + "GodDetail(Clone)/Bottom/lb_name: Sun God", Play("click " + Page + "PetDetail(Clone)/FullView", "wait 5", "screen"));
             string revealed = Play("click " + Page + "GodDetail(Clone)/FullView", "wait 5", "screen");
             Assert.DoesNotContain("Cover", revealed);
-            Assert.Contains(Multi + "Redraw/Label: redraw", revealed);
+            Assert.Contains(Multi + "Redraw/Label: Draw again", revealed);
             Play("click " + Multi + "Redraw", "wait 1", Yes, "wait 4");
             Assert.Equal(2, Requests().Count(r => r == "api/gachapon/draw id=2&type=ten"));
             Assert.Contains(Multi + "Row1/Result(Clone)/Cover", Screen());
