@@ -56,8 +56,13 @@ namespace Game.Tests
             Assert.Contains("TipsPanel_Userguide(Clone)/Tips: Link three", Play(Guide, "screen"));
             Assert.Contains(B + "DrawAfter/Prefabs._guideFinger(Clone): finger", Play(Guide, Guide, Guide, "screen"));
             Assert.Contains(B + "UI/Moves: 2", Link("01 11 20"));
-            string charged = Link("51 52 42 43");
-            Assert.Contains("UI Root/GuideDialog/UILabel: Linked blocks charge", charged);
+            Assert.Contains("UI Root/GuideDialog/UILabel: Linked blocks charge", Screen());
+            // the script's blocks lie row by row: the four greens, then two yellows beside the bomb it dropped, then the second wave's links
+            foreach (string move in new[] { "51 52 42 43", "41 32 33", "50 51 61", "34 43 54 64", "40 51 61 52" })
+                Play("wait 1", Guide, "wait 1", Guide, "wait 1", Guide, "wait 1", Guide, "wait 7", Guide, "wait 1", "drag " + string.Join(" ", move.Split(' ').Select(c => B + "Board/Connects/" + c)), "wait 3");
+            string map = Play("wait 15", "screen");
+            Assert.Contains(Map + "Story/Message/Text: The thousand-year army was seen near the village.", map);
+            Assert.Contains("\"TutorialStoryStage\":\"1\"", File.ReadAllText(Path.Combine(Device, "persistent", "userdata.json")));
         }
 
         [Fact]
@@ -76,21 +81,39 @@ namespace Game.Tests
             Assert.DoesNotContain("GameExplain", Play("click " + Page + "Close", "wait 1", "screen"));
         }
 
+        // A type of the running program's assemblies.
+        Type Game(string name, string assembly)
+        {
+            object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+            return AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).LoadFromAssemblyName(new AssemblyName(assembly)).GetType(name);
+        }
+
+        // Waits for the guide battle's core and seeds its random table, for a board the test knows.
+        void Seed()
+        {
+            MethodInfo find = Game("UnityEngine.Object", "Stubs").GetMethod("FindObjectOfType", new[] { typeof(Type) });
+            dynamic core = null;
+            for (int i = 0; i < 200 && core == null; i++) { Play("wait 0.1"); core = find.Invoke(null, new object[] { Game("CoreGameSystem", "Assembly-CSharp") }); }
+            core._arcR.RenewTable("seed");
+        }
+
+        // The seeded board's links: the first wave's enemy falls to them, the boss wave's survives its first round.
+        static readonly string[] Wave1 = { "00 11 20 30 31", "33 34 43 53", "14 24 23 34 43" }, Wave2 = { "31 40 51 61", "22 32 31 40 50 60", "21 31 41 51" };
+
         [Fact]
         public void WonGuideBattleIsCountedAndTheMapOpensTheNext()
         {
             NewPlayer(2);
             Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/992");
-            object host = typeof(HostWorld).GetField("host", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
-            Func<string, string, Type> game = (name, assembly) => AssemblyLoadContext.GetLoadContext(host.GetType().Assembly).LoadFromAssemblyName(new AssemblyName(assembly)).GetType(name);
-            MethodInfo find = game("UnityEngine.Object", "Stubs").GetMethod("FindObjectOfType", new[] { typeof(Type) });
-            dynamic core = null;
-            for (int i = 0; i < 200 && core == null; i++) { Play("wait 0.1"); core = find.Invoke(null, new object[] { game("CoreGameSystem", "Assembly-CSharp") }); }
-            core._arcR.RenewTable("seed");
+            Seed();
             Assert.Contains("UI Root/GuideDialog/UILabel: Defeat the enemy", Play("wait 8", "screen"));
             Play(Guide, "wait 1");
-            foreach (string move in new[] { "10 11 21 31 32", "20 21 32 33 42", "34 43 44" }) Link(move);
-            string map = Play("wait 12", "screen");
+            foreach (string move in Wave1) Link(move);
+            Assert.Contains(B + "UI/battleWave/wave: 2/2", Play("wait 8", "screen"));
+            Play(Guide, "wait 1");
+            foreach (string move in Wave2) Link(move);
+            Assert.Contains(B + "UI/God/Charged: god_charged", Play("wait 8", Guide, "wait 3", "screen"));
+            string map = Play("click " + B + "UI/God", "wait 12", "screen");
             Assert.Contains(Map + "Story/Message/Text: Their leader waits at the old tower.", map);
             Assert.Contains(Map + "Stages/993/Finger: finger", map);
             Assert.DoesNotContain(Requests(), r => r.StartsWith("api/battle/992/end"));
@@ -98,16 +121,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LastGuideBattleOpensWithItsGuideAndItsBossTellsItsStory()
+        public void LastGuideBattleIsLostAsScriptedAfterItsBossAndGodsTellTheirStories()
         {
-            string test = Path.Combine(Data, "system", "pet_test.json");
-            File.WriteAllText(test, File.ReadAllText(test).Replace("{\"pets\":[{\"pet_id\":\"1050\"", "{\"setting\":{\"is_boss_wave\":true},\"pets\":[{\"is_boss\":true,\"pet_id\":\"1050\""));
             NewPlayer(3);
-            string battle = Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/993", "wait 17", "screen");
+            Play("click " + Map + "Story", "click " + Map + "Story", "wait 1", "click " + Map + "Stages/993");
+            Seed();
+            Assert.Contains("UI Root/GuideDialog/UILabel: The last trial", Play("wait 8", "screen"));
             foreach (string id in new[] { "53", "57", "52" }) Assert.Contains("api/story/" + id, Requests());
-            Assert.Contains("UI Root/GuideDialog/UILabel: The last trial", battle);
-            Assert.Contains(B + "UI/Story/Message/Text: So you are the one the village sent.", battle);
+            Play(Guide, "wait 1");
+            foreach (string move in Wave1) Link(move);
+            Assert.Contains(B + "UI/Story/Message/Text: So you are the one the village sent.", Play("wait 8", "screen"));
             Assert.Contains("UI Root/GuideDialog/UILabel: Their leader is here.", Play("click " + B + "UI/Story", "wait 1", "screen"));
+            Play(Guide, "wait 1");
+            foreach (string move in Wave2) Link(move);
+            Assert.Contains(B + "UI/Story/Message/Text: Take my power, Newcomer!", Play("wait 8", "screen"));
+            Assert.Contains(B + "UI/Story/Message/Text: A god's power will not save you.", Play("click " + B + "UI/Story", "wait 3", "click " + B + "UI/God", "wait 5", "screen"));
+            Play("click " + B + "UI/Story", "wait 12");
+            Assert.Equal("RegisterScene", Game("UnityEngine.Engine", "Stubs").GetProperty("SceneName").GetValue(null));
+            Assert.Contains("\"TutorialStoryStage\":\"3\"", File.ReadAllText(Path.Combine(Device, "persistent", "userdata.json")));
         }
 
         [Fact]

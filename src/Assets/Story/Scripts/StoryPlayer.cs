@@ -58,7 +58,7 @@ public class StoryPlayer : MonoBehaviour
         }
         JSONNode node = _messages[_index];
         nameLabel.text = node["character"]["name"].Value.Replace("$name", MainGameController.RunningGame.playerInfo.PlayerName);
-        message.message.text = node["message"].Value;
+        message.message.text = node["message"].Value.Replace("$name", MainGameController.RunningGame.playerInfo.PlayerName);
         if (_playMusic && !string.IsNullOrEmpty(node["bg_music"].Value)) SoundManger.PlayBackgroundMusic(node["bg_music"].Value);
     }
 

@@ -32,7 +32,7 @@ namespace GameEngine_Battle
 		public DateTime EndTime = DateTime.MaxValue;
 		public JSONArray BotList;
 		public List<BattleWave> Waves = new List<BattleWave>();
-		public bool IsPVPBattle, IsCoopBattle, IsGuildBoss, IsExplore, IsSharedToFd, IsSharedToGuild, isStarted;
+		public bool IsPVPBattle, IsCoopBattle, IsGuildBoss, IsGuide, IsExplore, IsSharedToFd, IsSharedToGuild, isStarted;
 		public JSONNode preStoryNode, preBossStory, postStoryNode, postBattleStory;
 		public string coopHostId = string.Empty;
 		public List<string> coopMembers = new List<string>();
@@ -42,11 +42,12 @@ namespace GameEngine_Battle
 		public Dictionary<string, string> coopNames = new Dictionary<string, string>();
 		public Dictionary<string, JSONNode> coopKizuna = new Dictionary<string, JSONNode>();
 
-		public bool IsNormalBattle { get { return !IsPVPBattle && !IsCoopBattle && !IsGuildBoss; } }
+		public bool IsNormalBattle { get { return !IsPVPBattle && !IsCoopBattle && !IsGuildBoss && !IsGuide; } }
 
 		public BattleObject() { }
 
-		public BattleObject(string battleId) { BattleId = battleId; }
+		// the guide map's scripted battle, known by its id alone
+		public BattleObject(string battleId) { BattleId = battleId; IsGuide = true; }
 
 		public BattleObject(JSONNode node)
 		{

@@ -19,29 +19,38 @@ public partial class CoreGameSystem : MonoBehaviour
 
 	protected virtual void onBlockDropDownFinished() { displayAvailableBlocks(); }
 
-	// drops the blocks into the holes of each column and fills the top with new ones
+	// drops the blocks into the holes of each column and fills the top with new ones, column by column; the guide's scripted
+	// blocks are written row by row: there the emptied cells, row by row from the top and left to right, each take the next
+	// block (so a full board's first row of blocks lands at the bottom)
 	protected IEnumerator updateEmptyFill(bool notify)
 	{
 		if (_tiles.Length == 0) yield break;
 		refillingBlocks = true;
 		int w = _tiles.GetLength(0), h = _tiles.GetLength(1);
+		List<int> emptied = new List<int>();
+		for (int i = 0; i < w * h; i++)
+		{
+			int x = isGuide ? i % w : i / h, y = isGuide ? i / w : i % h;
+			if (_tiles[x, y] == null) emptied.Add(x);
+		}
+		int[] to = new int[w], added = new int[w];
 		for (int x = 0; x < w; x++)
 		{
-			int to = h - 1;
+			to[x] = h - 1;
 			for (int y = h - 1; y >= 0; y--)
 			{
 				Block b = _tiles[x, y];
 				if (b == null) continue;
-				if (y != to) DropTo(b, x, y, to);
-				to--;
+				if (y != to[x]) DropTo(b, x, y, to[x]);
+				to[x]--;
 			}
-			for (int y = to; y >= 0; y--)
-			{
-				Block b = pushNewItem(NextDropIndex(), x, true);
-				if (b == null) break;
-				b.transform.localPosition = (Vector3)blocks.GetStartPosition(x) + (Vector3)blocks.upOffset * (to - y);
-				DropTo(b, x, 0, y);
-			}
+		}
+		foreach (int x in emptied)
+		{
+			Block b = pushNewItem(NextDropIndex(), x, true);
+			if (b == null) continue;
+			b.transform.localPosition = (Vector3)blocks.GetStartPosition(x) + (Vector3)blocks.upOffset * added[x]++;
+			DropTo(b, x, 0, to[x]--);
 		}
 		while (isBlocksMoveToAnim()) yield return null;
 		refillingBlocks = false;
