@@ -130,12 +130,13 @@ namespace Game.Tests
             foreach (string id in new[] { "53", "57", "52" }) Assert.Contains("api/story/" + id, Requests());
             Play(Guide, "wait 1");
             foreach (string move in Wave1) Link(move);
-            Assert.Contains(B + "UI/Story/Message/Text: So you are the one the village sent.", Play("wait 8", "screen"));
+            // the boss's story names its effects: the message box rides the one meant for it
+            Assert.Contains(B + "UI/Story/MessageSize(Clone)/Message/Text: So you are the one the village sent.", Play("wait 8", "screen"));
             Assert.Contains("UI Root/GuideDialog/UILabel: Their leader is here.", Play("click " + B + "UI/Story", "wait 1", "screen"));
             Play(Guide, "wait 1");
             foreach (string move in Wave2) Link(move);
             Assert.Contains(B + "UI/Story/Message/Text: Take my power, Newcomer!", Play("wait 8", "screen"));
-            Assert.Contains(B + "UI/Story/Message/Text: A god's power will not save you.", Play("click " + B + "UI/Story", "wait 3", "click " + B + "UI/God", "wait 5", "screen"));
+            Assert.Contains(B + "UI/Story/StoryShake(Clone)/Message/Text: A god's power will not save you.", Play("click " + B + "UI/Story", "wait 3", "click " + B + "UI/God", "wait 5", "screen"));
             Play("click " + B + "UI/Story", "wait 12");
             Assert.Equal("RegisterScene", Game("UnityEngine.Engine", "Stubs").GetProperty("SceneName").GetValue(null));
             Assert.Contains("\"TutorialStoryStage\":\"3\"", File.ReadAllText(Path.Combine(Device, "persistent", "userdata.json")));

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using SimpleJSON;
 using UnityEngine;
 
 // Plays a story (its "messages"): one message at a time, the speaker's name and the text; a tap shows the next, and after
-// the last the player hides and runs what Show or SetAfter gave. With playMusic each message's bg_music plays.
+// the last the player hides and runs what Show or SetAfter gave. With playMusic each message's bg_music plays. The effects
+// a message names ("effects": Resources Prefabs/Story/<name>) are ridden by the story's elements they are for (the message
+// box, the background) while it shows.
 public class StoryPlayer : MonoBehaviour
 {
     public static bool isShow;
@@ -15,6 +18,7 @@ public class StoryPlayer : MonoBehaviour
     private int _index;
     private bool _playMusic;
     private Action _after;
+    private readonly List<StoryTween> _effects = new List<StoryTween>();
 
     // Puts the player on the layer of the menu's UI.
     public void ConfigForMenu()
@@ -48,6 +52,9 @@ public class StoryPlayer : MonoBehaviour
 
     private void Next()
     {
+        foreach (StoryElement element in GetComponentsInChildren<StoryElement>()) element.Alight();
+        foreach (StoryTween effect in _effects) Destroy(effect.gameObject);
+        _effects.Clear();
         if (++_index >= _messages.Count)
         {
             gameObject.SetActive(false);
@@ -57,9 +64,19 @@ public class StoryPlayer : MonoBehaviour
             return;
         }
         JSONNode node = _messages[_index];
-        nameLabel.text = node["character"]["name"].Value.Replace("$name", MainGameController.RunningGame.playerInfo.PlayerName);
-        message.message.text = node["message"].Value.Replace("$name", MainGameController.RunningGame.playerInfo.PlayerName);
+        string player = MainGameController.RunningGame.playerInfo.PlayerName;
+        nameLabel.text = node["character"]["name"].Value.Replace("$name", player);
+        message.message.text = node["message"].Value.Replace("$name", player);
         if (_playMusic && !string.IsNullOrEmpty(node["bg_music"].Value)) SoundManger.PlayBackgroundMusic(node["bg_music"].Value);
+        foreach (JSONNode name in node["effects"].AsArray)
+        {
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/Story/" + name.Value);
+            foreach (StoryElement element in GetComponentsInChildren<StoryElement>())
+            {
+                StoryTween effect = element.RideEffect(prefab);
+                if (effect != null) _effects.Add(effect);
+            }
+        }
     }
 
     private void OnDisable()

@@ -7,10 +7,6 @@ public class StoryFade : StoryTween
     public float from;
     public float to = 1f;
 
-    public virtual void SetBackground(StoryBackground background)
-    {
-    }
-
     protected override void Lerp(float t)
     {
         base.Lerp(t);

@@ -4,7 +4,7 @@ using UnityEngine;
 // delay, calling StartTween when it starts, Lerp each frame and EndTween at the end. target names the story element it rides.
 public class StoryTween : MonoBehaviour
 {
-    public enum Target { MessageBox }
+    public enum Target { MessageBox, Background }
 
     public Target target;
     public float duration = 0.5f;
@@ -46,6 +46,10 @@ public class StoryTween : MonoBehaviour
     }
 
     public virtual void SetMessage(StoryMessage msg)
+    {
+    }
+
+    public virtual void SetBackground(StoryBackground background)
     {
     }
 
