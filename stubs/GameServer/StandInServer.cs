@@ -1,8 +1,10 @@
 // Stands in for the game's HTTP server: answers /api/<path> from <data>/<path>.<user>.json (the X-SYMENIA-USER header) or <data>/<path>.json
 // ({{server}} there reads as its own host:port, {{today}} as the date, {{now-N}} as its unix time in seconds N seconds before the answer,
-// {{<field>}} as the request's field; a file holding "error_code" is answered as that failure) and serves download files from <data>.
+// {{<field>}} as the request's field, then {{=<expression>}} as the expression's value (DataTable.Compute); a file holding "error_code" is answered as that failure) and serves download files from <data>.
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -125,6 +127,7 @@ namespace GameServer
             if (answer != null) answer = Regex.Replace(answer, @"\{\{now-(\d+)\}\}", m => (now - long.Parse(m.Groups[1].Value)).ToString());
             foreach (var field in fields)
                 answer = answer?.Replace("{{" + field.Key + "}}", JsonSerializer.Serialize(field.Value)[1..^1]);
+            if (answer != null) answer = Regex.Replace(answer, @"\{\{=(.+?)\}\}", m => Convert.ToString(new DataTable().Compute(m.Groups[1].Value, null), CultureInfo.InvariantCulture));
             string json = answer != null && JsonNode.Parse(answer) is JsonObject error && error.ContainsKey("error_code")
                 ? "{\"success\":false,\"server_time\":" + now + "," + answer.Trim().Substring(1)
                 : answer != null

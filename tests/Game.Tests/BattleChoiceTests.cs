@@ -49,6 +49,7 @@ namespace Game.Tests
             Start();
             ToLobby();
             Assert.Contains(Layer + "Battles/battle0/Name: Molten Span", Play("click UI Root/Camera/Controllers/Main/Adventure", "wait 3", "click " + Ch + "Stages/Stage2", "wait 3", "screen"));
+            Assert.Contains(Layer + "Battles/battle0/Name: Cinder Gate", Play("click UI Root/Camera/NavBar/BackButton", "wait 2", "click " + Ch + "Stages/Stage1", "wait 3", "screen"));
         }
 
         [Fact]

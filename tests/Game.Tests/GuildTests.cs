@@ -159,7 +159,12 @@ namespace Game.Tests
             string screen = Guild("click " + Home + "Shop", "wait 3", "click " + Shop + "Items/View/Grid/Cell 1", "wait 2", "click " + Shop + "MultiPurchase(Clone)/More");
             Assert.Contains(Shop + "Items/View/Grid/Cell 1/Cost: 150", screen);
             Assert.Contains(Shop + "MultiPurchase(Clone)/Price: [FFFFFFFF]350[-]", screen);
-            screen = Play("click " + Shop + "MultiPurchase(Clone)/Cancel", "wait 1", "click " + Shop + "Items/View/Grid/Cell 0", "wait 2", "click " + Shop + "MultiPurchase(Clone)/OK", "wait 3", "screen");
+            Assert.Contains(Shop + "MultiPurchase(Clone)/Description: Used to level up and evolve pets.", screen);
+            screen = Play("click " + Shop + "MultiPurchase(Clone)/OK", "wait 3", "screen");
+            Assert.Contains("api/guild/purchase_gift amount=2&gift_id=2", Requests());
+            Assert.Contains(Shop + "Points: 150", screen);
+            Assert.Contains("UI Root/Camera/NavBar/TopBar/Coins: 15,000", screen);
+            screen = Play("click " + Shop + "Items/View/Grid/Cell 0", "wait 2", "click " + Shop + "MultiPurchase(Clone)/OK", "wait 3", "screen");
             Assert.Contains("api/guild/purchase_gift amount=1&gift_id=1", Requests());
             Assert.Contains(Shop + "Items/View/Grid/Cell 0/Left: [4E3D33]2/3[-]", screen);
             screen = Play("click " + Shop + "Reset", "wait 1", Confirm, "wait 3", "screen");
