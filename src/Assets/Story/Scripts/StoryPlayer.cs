@@ -52,7 +52,8 @@ public class StoryPlayer : MonoBehaviour
 
     private void Next()
     {
-        foreach (StoryElement element in GetComponentsInChildren<StoryElement>()) element.Alight();
+        StoryElement[] elements = GetComponentsInChildren<StoryElement>();
+        foreach (StoryElement element in elements) element.Alight();
         foreach (StoryTween effect in _effects) Destroy(effect.gameObject);
         _effects.Clear();
         if (++_index >= _messages.Count)
@@ -71,7 +72,7 @@ public class StoryPlayer : MonoBehaviour
         foreach (JSONNode name in node["effects"].AsArray)
         {
             GameObject prefab = Resources.Load<GameObject>("Prefabs/Story/" + name.Value);
-            foreach (StoryElement element in GetComponentsInChildren<StoryElement>())
+            foreach (StoryElement element in elements)
             {
                 StoryTween effect = element.RideEffect(prefab);
                 if (effect != null) _effects.Add(effect);
