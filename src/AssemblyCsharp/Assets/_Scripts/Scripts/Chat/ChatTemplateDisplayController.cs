@@ -193,7 +193,7 @@ public class ChatTemplateDisplayController : MonoBehaviour {
 		
 		//初始化Emojy常用語Grid
 		cellCount = emojiAtlas.spriteList.Count;
-		int gridNumEmoji = gridNum * pageTemplateCountEmoji;
+		int gridNumEmoji = (int)Mathf.Ceil ((float)cellCount / pageTemplateCountEmoji) * pageTemplateCountEmoji;
 		gridCount =0;
 		grid = null;
 
@@ -302,12 +302,14 @@ public class ChatTemplateDisplayController : MonoBehaviour {
 
 	public void nextPage()
 	{
+		if (currentPageID >= ((isBattleMode || mode == TemplateMode.PresetMsg) ? pageCount : pageCountEmoji) - 1) return;
 		currentPageID ++;
 		StartCoroutine(moveTo());
 	}
 	
 	public void prePage()
 	{
+		if (currentPageID <= 0) return;
 		currentPageID --;
 		StartCoroutine(moveTo());
 	}
@@ -348,7 +350,7 @@ public class ChatTemplateDisplayController : MonoBehaviour {
 		GameObject targetGameObject = null;
 		List<UIGrid> targetGridLsit = null;
 
-		if(!isBattleMode || mode == TemplateMode.PresetMsg){
+		if(isBattleMode || mode == TemplateMode.PresetMsg){
 			targetGameObject = this.container.gameObject;
 			targetGridLsit = gridList;
 		}else if(mode == TemplateMode.Emoji){
@@ -356,7 +358,7 @@ public class ChatTemplateDisplayController : MonoBehaviour {
 			targetGridLsit = emojiGridList;
 		}
 
-		msgScrollGrid.CenterOn(targetGridLsit[currentPageID].transform);
+		(targetGridLsit == gridList ? msgScrollGrid : emojiScrollGrid).CenterOn(targetGridLsit[currentPageID].transform);
 		
 		for(int i =0; i < targetGridLsit.Count; i++)
 		{							
