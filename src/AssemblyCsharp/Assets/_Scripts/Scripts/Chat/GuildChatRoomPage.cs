@@ -62,6 +62,7 @@ public class GuildChatRoomPage : PageControllerBase {
 		                                                 (www, ae) =>
 		                                                 {
 			Utility.Trace("Update chat room fail!!!!!");		
+			isGetHistoryEnd = true;
 			Utility.hideHalfLoadingIndicator();
 		}, 15f, 30);
 		while (!isGetHistoryEnd)
@@ -139,6 +140,7 @@ public class GuildChatRoomPage : PageControllerBase {
 						hasChange |= true;
 					}
 					bubbleDict.Remove(key);
+					keys.RemoveAt(0);
 					yield return null;
 				}
 				yield return new WaitForEndOfFrame();
@@ -199,6 +201,7 @@ public class GuildChatRoomPage : PageControllerBase {
 				                                                 (www, ae) =>
 				                                                 {
 					Utility.Trace("Update chat room fail!!!!!");		
+					isGetHistoryEnd = true;
 					Utility.hideHalfLoadingIndicator();
 				}, 15f, 30);
 				while (!isGetHistoryEnd)
