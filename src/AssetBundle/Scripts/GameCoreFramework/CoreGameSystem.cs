@@ -780,7 +780,7 @@ public partial class CoreGameSystem : MonoBehaviour
 	
 		protected virtual void descreasePlayerPetsSkillTurn() {
 			foreach (Pet pet in _playerPets)
-				if (pet.runtimeSkill.HasSkill)
+				if (pet != null && pet.runtimeSkill.HasSkill)
 				{
 					pet.IncSkillCD(-1, false);
 					_petIconControllers[pet.PetData.SerialId].SetSkillCDValue(pet.GetSkillCD());
