@@ -142,6 +142,10 @@ public abstract class BundleKeeper : MonoBehaviour {
 	/// <returns></returns>
 	public Sprite GetSprite(string key, string path)
 	{
+		if ( ! bundles.ContainsKey(key))
+		{
+			return null;
+		}
 		var texture = bundles[key].LoadAsset<Texture2D>(path);
 		if (texture != null)
 		{
