@@ -99,7 +99,7 @@ protected System.Collections.Generic.List<Pet> SC_FindTargets(Pet pet, int f, in
 					targets.Add(p_enemy_target[0]);
 				else {
 					if (pet.AttackOnTarget.Count > 0)
-						targets.Add(p_enemy_target[pet.AttackOnTarget.FirstValue(0)]);
+						targets.Add(p_enemy_target.Find(e => pet.AttackOnTarget.ContainsKey(e.GetInstanceID())) ?? currentTargetEnemyPet(pet));
 					else
 						targets.Add(currentTargetEnemyPet(pet));
 				}
@@ -225,7 +225,7 @@ protected float SDC4_Damage(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp) 
 	int f_index = pp.AffectFactions[0].ID; // Faction Target
 	SecretFloat affect_value = pp.AffectValues[0].Value; // Affect Value
 	int u_index = pp.AffectUnits[0].ID; // Unit
-	float total = (f_index == 1) ? currentMode.GetPlayerHP() : currentMode.GetEnemyHP();
+	float total = ((f_index == 1) != pet.IsEnemy) ? currentMode.GetPlayerHP() : currentMode.GetEnemyHP();
 
 	if (u_index == 1) {
 		total *= (float)affect_value / 100f;
