@@ -34,7 +34,7 @@ public class PetDetailStory : MonoBehaviour
 
 	public void OnClick_PetStory() {
 		if (storyTween != null) {
-			StopCoroutine(storyTween);
+			storyWidget.StopCoroutine(storyTween);
 		}
 		storyPanel.gameObject.SetActive(true);
 		storyPanel.sortingOrder = 215;
@@ -49,19 +49,19 @@ public class PetDetailStory : MonoBehaviour
 
 	public void OnClick_CloseStory() {
 		if (storyTween != null) {
-			StopCoroutine(storyTween);
+			storyWidget.StopCoroutine(storyTween);
 		}
 		storyTween = storyWidget.StartCoroutine(StoryOut());
 	}
 
 	public IEnumerator StoryIn() {
 		isShow = true;
-		yield return storyWidget.StartCoroutine(StoryMove(-420f, 0f));
+		yield return StoryMove(-420f, 0f);
 		storyTween = null;
 	}
 
 	public IEnumerator StoryOut() {
-		yield return storyWidget.StartCoroutine(StoryMove(0f, -420f));
+		yield return StoryMove(0f, -420f);
 		storyPanel.gameObject.SetActive(false);
 		storyTween = null;
 		isShow = false;
