@@ -344,7 +344,8 @@ public class BattleMode_GuildBoss : BattleMode_LinkGame
                 }
             );
             while (wait) yield return null;
-            if (!fail) i++;
+            if (fail) break;
+            i++;
         }
         Utility.hideHalfLoadingIndicator();
     }
