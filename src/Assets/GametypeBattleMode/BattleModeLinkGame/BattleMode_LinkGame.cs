@@ -170,7 +170,7 @@ public abstract class BattleMode_LinkGame : BattleMode
             tran.SetParent(panelBlockDestroy.transform);
             tran.Reset();
         }
-        return tran.gameObject;
+        return tran != null ? tran.gameObject : null;
     }
 
     public void RecycleBlockDestroyParticle(GameObject obj)
