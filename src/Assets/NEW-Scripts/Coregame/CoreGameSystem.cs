@@ -139,7 +139,7 @@ public partial class CoreGameSystem : MonoBehaviour
 		int j = (int)b._posInBoard.y;
 		_tiles [i, j] = null;
 
-		if (Config.poolBlocks == false && 
+		if (Config.poolBlocks == false || 
 			(b.pool < 0 || poolBlocks.ContainsKey(b.pool) == false)) {
 			Destroy (b.gameObject);
 		} else {
@@ -678,7 +678,8 @@ public partial class CoreGameSystem : MonoBehaviour
 		if (iconController != null) {
 			iconController.setupIcon (petData, PetIconController_v2.Mode.BattleIcon, false, true);
 			// logic change between rom's NGUI version and new version
-			NGUITools.AddMissingComponent<SkillReadyLightControl>(_playerPetsGrid.gameObject).Add(iconController._petSkillReadyMask);
+			if (_playerPetsGrid != null)
+				NGUITools.AddMissingComponent<SkillReadyLightControl>(_playerPetsGrid.gameObject).Add(iconController._petSkillReadyMask);
 		}
 	}
 
