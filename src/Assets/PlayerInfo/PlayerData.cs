@@ -285,7 +285,7 @@ public class PlayerData : PlayerBasicInfo
         {
             return true;
         }
-        return (DateTime.Today - lastSignIn.Value).CompareTo(TimeSpan.FromDays(1)) > 0;
+        return (DateTime.Today - lastSignIn.Value).CompareTo(TimeSpan.FromDays(1)) >= 0;
     }
 
 
@@ -776,11 +776,11 @@ public class PlayerData : PlayerBasicInfo
                         break;
                     } case PeriodType.EVERYDAY: {
                         period.from = DateTime.Today.Add( spanFrom );
-                        period.to = period.from.Add( spanTo );
+                        period.to = DateTime.Today.Add( spanTo );
                         break;
                     } case PeriodType.REGULAR_DAY: {
                         period.from = DateTime.Today.AddDays( (int)( period.day - DateTime.Today.DayOfWeek + 7 ) % 7 ).Add( spanFrom );
-                        period.to = period.from.Add( spanTo );
+                        period.to = period.from.Date.Add( spanTo );
                         break;
                     } case PeriodType.EVENT_PERIOD: {
                         if( !DateTime.TryParse( node[ "start_datetime" ], out period.from ) ) {
