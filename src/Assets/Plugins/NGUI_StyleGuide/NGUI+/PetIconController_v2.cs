@@ -765,7 +765,7 @@ public class PetIconController_v2 : MonoBehaviour
 				
 				yield return new WaitForSeconds(duration);
 				
-				setupIcon(PetData);
+				setupIcon(PetData, _mode);
 				TweenScale.Begin(lb_level.gameObject, 0.1f, new Vector3(1.5f, 1.5f, 1.5f));
 				yield return new WaitForSeconds(0.1f);
 				TweenScale.Begin(lb_level.gameObject, 0.1f, Vector3.one);
