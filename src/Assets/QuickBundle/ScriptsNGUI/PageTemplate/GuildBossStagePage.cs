@@ -582,7 +582,7 @@ public class GuildBossStagePage : MonoBehaviour {
 			}
 		}
 
-		bool completeAllStage = floorIndex + 1 == _battleObject.Meta.Waves.Count;
+		bool completeAllStage = clearFloorCount == _battleObject.Meta.Waves.Count;
 		batlleBtn.isEnabled = bossBattleLeft > 0 && !completeAllStage;
 		batlleBtn.SetState(bossBattleLeft > 0 && !completeAllStage ? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);
 	}
