@@ -145,7 +145,7 @@ public class BundleManager : MonoBehaviour
 				}
 			}
 		}
-		hasJson = true;
+		hasJson = ! string.IsNullOrEmpty(url);
 		bundleFolder = Config.PersistentAssetsDirectory + "/AssetBundles";
 		if ( ! string.IsNullOrEmpty(url))
 		{
