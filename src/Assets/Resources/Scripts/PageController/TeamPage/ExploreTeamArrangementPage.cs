@@ -376,8 +376,13 @@ public class ExploreTeamArrangementPage : PageControllerBase
 		if(!isGoingBattle)
 		{
 			isGoingBattle = true;
-			StartCoroutine(GoBattle());
+			StartCoroutine(GoBattleAndRelease());
 		}
+	}
+
+	private IEnumerator GoBattleAndRelease()
+	{
+		yield return StartCoroutine(GoBattle());
 		isGoingBattle = false;
 	}
 
