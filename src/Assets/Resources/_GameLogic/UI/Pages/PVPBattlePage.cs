@@ -126,6 +126,7 @@ public class PVPBattlePage : MonoBehaviour
             args: args,
             onSucceeded: delegate(JSONNode responseJSONNode)
             {
+                Utility.hideHalfLoadingIndicator();
                 SetOpponentList(responseJSONNode["pvp_meta_value"]["user_info"]);
             },
             onFailed: Utility.hideHalfLoadingIndicator
