@@ -124,7 +124,7 @@ public class GlobalSocket : MonoBehaviour
     IEnumerator EmitAfterRegister(string key, JSONNode node)
     {
         if (!isRegistered && !isRegCall) RegisterClient();
-        while (!isRegistered) yield return null;
+        while (!RegisterClient()) yield return null;
         Socket.Emit(key, node);
     }
 
@@ -141,6 +141,8 @@ public class GlobalSocket : MonoBehaviour
 
         if (!pass && retry > 0)
             yield return StartCoroutine(CallWithRetry(fn, fail, timeout, retry - 1));
+        else if (!pass && fail != null)
+            fail();
     }
 
     // after boardcast as user dead
