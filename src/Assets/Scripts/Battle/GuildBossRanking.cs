@@ -70,9 +70,10 @@ public class GuildBossRanking : MonoBehaviour
 			}
 			if (myIndex >= 3)
 			{
-				showingIndex.Add(myIndex);
+				int slotCount = Mathf.Min (ranking.Count, Mathf.Min (howManyIconsToShow, 5)) - 3;
+				int start = Mathf.Max (3, Mathf.Min (myIndex, ranking.Count - slotCount));
 
-				for (int i = myIndex+1; i < ranking.Count && i < howManyIconsToShow; i++) {
+				for (int i = start; i < start + slotCount; i++) {
 					showingIndex.Add(i);
 				}
 			}
