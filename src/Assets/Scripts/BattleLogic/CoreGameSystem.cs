@@ -547,8 +547,7 @@ public partial class CoreGameSystem : MonoBehaviour {
 			int healing = Mathf.FloorToInt(damage * buff.percent);
 			if (!attacker.IsEnemy) {
 				healOnPlayer(healing, attacker);
-            }
-            if(IsPVPBattle) {
+            } else if(IsPVPBattle) {
 				this.healOnEnemyTeam(healing);
 			} else {
                 attacker.HealHP(healing);
