@@ -146,22 +146,22 @@ public class BlockSystem : MonoBehaviour
 				var rd = coor.RightDown();
 
 				
-				if(u != null && blocks[u.x, u.y]._type == type)
+				if(u != null && blocks[u.x, u.y] != null && blocks[u.x, u.y]._type == type)
 					combineGroup(x, y, u.x, u.y);
 				
-				if(d != null && blocks[d.x, d.y]._type == type)
+				if(d != null && blocks[d.x, d.y] != null && blocks[d.x, d.y]._type == type)
 					combineGroup(x, y, d.x, d.y);
 
-				if(lu != null && blocks[lu.x, lu.y]._type == type)
+				if(lu != null && blocks[lu.x, lu.y] != null && blocks[lu.x, lu.y]._type == type)
 					combineGroup(x, y, lu.x, lu.y);
 				
-				if(ld != null && blocks[ld.x, ld.y]._type == type)
+				if(ld != null && blocks[ld.x, ld.y] != null && blocks[ld.x, ld.y]._type == type)
 					combineGroup(x, y, ld.x, ld.y);
 
-				if(ru != null && blocks[ru.x, ru.y]._type == type)
+				if(ru != null && blocks[ru.x, ru.y] != null && blocks[ru.x, ru.y]._type == type)
 					combineGroup(x, y, ru.x, ru.y);
 
-				if(rd != null && blocks[rd.x, rd.y]._type == type)
+				if(rd != null && blocks[rd.x, rd.y] != null && blocks[rd.x, rd.y]._type == type)
 					combineGroup(x, y, rd.x, rd.y);
 
 				
