@@ -518,7 +518,7 @@ public partial class CoreGameSystem : MonoBehaviour
 					case 4: case 54: h = b.isYellow(); break;
 					case 5: h = (b.isRed () || b.isBlue () || b.isGreen () || b.isYellow ()); break;
 					case 7: h = true; break;
-					case 9: h = b.isHeal (); break;
+					case 9: h = withLevel ? b.isHeal1 () : b.isHeal (); break;
 					case 10: h = withLevel ? b.isHeal2 () : b.isHeal(); break;
 					case 11: h = withLevel ? b.isHeal3 () : b.isHeal (); break;
 					case 12: h = withLevel ? b.isLine1 () : b.isLine (); break;
