@@ -11,7 +11,7 @@ public class BackgroundTransition : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (_go) {
-			offsetX += _speed * (60 / Application.targetFrameRate);
+			offsetX += _speed * (60f * Time.deltaTime);
 			
 			if (offsetX > 1)
 				offsetX--;
