@@ -312,7 +312,7 @@ public class MainPageController : PageControllerBase
             int lastDay = PlayerPrefs.GetInt("lastTimeLoginDay");
             int lastMonth = PlayerPrefs.GetInt("lastTimeLoginMonth");
 
-            if(!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey(GameSystemBlocker.BlockedSystemType.Announcement) && (newDay > lastDay || (newMonth-lastMonth) > 0 ))
+            if(!MainGameController.RunningGame.dict_blockSysGuide.ContainsKey(GameSystemBlocker.BlockedSystemType.Announcement) && (newDay != lastDay || newMonth != lastMonth))
             {
                 OnAnnouncementShow(CheckDailySignin);
                 PlayerPrefs.SetInt("lastTimeLoginDay", newDay);
