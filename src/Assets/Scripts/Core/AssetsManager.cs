@@ -479,18 +479,21 @@ public class AssetsManager {
 	{
 		try
 		{	
-			if ( teamiconCache.ContainsKey( petId ) )
-			{
-				return teamiconCache[ petId ];
-			}
-
 			string path = string.Format("/pets/Pet{0}/Pet{0}{1}_Team.png", petId, star  >= 0 ? "_" + star : string.Empty );
 			if ( !System.IO.File.Exists( fullPath( path ) ) ) {
 				path = string.Format("/pets/Pet{0}/Pet{0}_Team.png", petId );
 			}
 
+			if ( teamiconCache.ContainsKey( petId ) && teamiconCache[ petId ] != null && teamiconCache[ petId ].name == path )
+			{
+				return teamiconCache[ petId ];
+			}
+
 			var tex = AssetsManager.CreateTextureFromDocumentPath( path );
-		    teamiconCache[ petId ] = tex;
+			if ( tex != null ) {
+				tex.name = path;
+				teamiconCache[ petId ] = tex;
+			}
 			return tex;
 		}
 		catch( Exception ) {
