@@ -68,11 +68,16 @@ public class KeepFont : BundleKeeper {
 			}
 			string hash = Utility.sha1Hashed(name);
 			KeepFont keeper = GetInstance();
-			if (!additive && keeper.texDict.ContainsKey(hash) && keeper.texDict[hash] != null) {
+			if (keeper.texDict.ContainsKey(hash) && keeper.texDict[hash] != null) {
 				return keeper.texDict[hash];
 			}
 			try {
 				string path = Config.PersistentAssetsDirectory + "/AssetBundles/font/" + hash + ".unity3d";
+				if (keeper.bundles.ContainsKey(hash) && keeper.bundles[hash] != null) {
+					Texture2D loaded = keeper.bundles[hash].LoadAsset<Texture2D>(name + ".png");
+					keeper.texDict[hash] = loaded;
+					return loaded;
+				}
 				if (!keeper.bundles.ContainsKey(hash) && File.Exists(path)) {
 					byte[] bytes = File.ReadAllBytes(path);
 					AssetBundle bundle = AssetBundle.CreateFromMemoryImmediate(bytes);
