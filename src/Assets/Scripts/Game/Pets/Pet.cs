@@ -441,7 +441,7 @@ public class Pet : MonoBehaviour {
         }
         else if (IsDead())
         {
-            if (!isDyingAnimating)
+            if (!isDyingAnimating && !isPlayedDie)
             {
                 DiePlay(true);
             }
@@ -1128,6 +1128,7 @@ public class Pet : MonoBehaviour {
         }
         IsHitAnimating = false;
 		isDyingAnimating = true;
+        isPlayedDie = true;
         SkeletonAnim.state.TimeScale = 1.0f;
         
         if (IsEnemy)
