@@ -50,6 +50,7 @@ public class AutoBattleMachine : MonoBehaviour
 		areaVisitList = new List<Vertex> ();
 		visitList = new List<Vertex> ();
 		vertexAreaList = new List<VertexArea> ();
+		maxPath = new VertexArea ();
 
 		BlockAppendage ctrl = this.core.blocks.appendage;
 
