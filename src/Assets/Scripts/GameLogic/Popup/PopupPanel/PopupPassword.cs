@@ -59,6 +59,8 @@ public class PopupPassword : MonoBehaviour
 
     public void OnChange_Password()
     {
+        if (passLabel.value.Length < 4)
+            return;
         string pass = passLabel.value.Substring(0, 4);
         Set(pass);
     }
