@@ -76,9 +76,9 @@ public class ImageLoader : MonoBehaviour
             _textureBuffer = new Texture2D(2, 2, TextureFormat.ARGB32, false);
         }
         _textureBuffer.filterMode = FilterMode.Trilinear;
-        www.LoadImageIntoTexture(_textureBuffer);
+        bool loaded = string.IsNullOrEmpty(www.error) && _textureBuffer.LoadImage(www.bytes);
 
-        if (!hasFile) {
+        if (!hasFile && loaded) {
             AssetsManager.SaveImageToDisk(_textureBuffer, folderName, filename);
         }
 
