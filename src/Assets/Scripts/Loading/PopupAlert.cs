@@ -69,6 +69,11 @@ public class PopupAlert : MonoBehaviour
 	{
 	}
 
+	private void OnDestroy()
+	{
+		objList.Remove(base.gameObject);
+	}
+
 	private IEnumerator showMessageAnimation()
 	{
 		base.transform.localScale = new Vector3(0f, 0f, 0f);
