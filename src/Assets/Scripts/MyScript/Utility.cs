@@ -267,7 +267,7 @@ public class Utility : MonoBehaviour
         bool isOpen = false;
         if (ServerSettingManager.SharedManager.guild_boss_start_hour != null && ServerSettingManager.SharedManager.guild_boss_start_hour != string.Empty)
         {
-            TimeSpan currentTS = System.DateTime.Now.TimeOfDay;
+            TimeSpan currentTS = GetServerNow(false).TimeOfDay;
             TimeSpan startTS = TimeSpan.Parse(ServerSettingManager.SharedManager.guild_boss_start_hour);
             TimeSpan endTS = TimeSpan.Parse(ServerSettingManager.SharedManager.guild_boss_end_hour);
             if (currentTS >= startTS && currentTS < endTS)
