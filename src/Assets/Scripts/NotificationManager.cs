@@ -63,13 +63,13 @@ public class NotificationManager: MonoBehaviour
     private void Update()
     {
         if (!float.IsInfinity(nextTime)) {
-            if (Time.time.CompareTo(nextTime) <= 0) {
+            if (Time.time.CompareTo(nextTime) >= 0) {
                 notices.Sort((InGameNotification x, InGameNotification y) => {
                     return x.time.CompareTo(y.time);
                 });
                 var now = Utility.CurrentUnixTime(false);
                 foreach (var it in notices) {
-                    if (now.CompareTo(it.time) <= 0) {
+                    if (now.CompareTo(it.time) >= 0) {
                         UnityEngine.Events.UnityEvent<InGameNotification> ev = null;
                         switch (it.type) {
                             case NotifyType.AP:
@@ -79,6 +79,8 @@ public class NotificationManager: MonoBehaviour
                         ev?.Invoke(it);
                     }
                 }
+                notices.RemoveAll(n => now.CompareTo(n.time) >= 0);
+                FindNext();
             } 
         }
     }
