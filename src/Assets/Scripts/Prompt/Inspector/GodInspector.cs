@@ -152,8 +152,13 @@ public class GodInspector : PromptInspector
 				canStarUpDict.Remove(godData.pet_id);
 			}
 		}
+		else
+		{
+			canStarUpDict.Remove(godData.pet_id);
+		}
 		if ((int)godData.currentLv >= godData.maxLv)
 		{
+			canLevelUpDict.Remove(godData.pet_id);
 			return;
 		}
 		bool flag = true;
