@@ -272,6 +272,7 @@ public class PagesManager : MonoBehaviour
 		foreach (PageControllerBase page2 in _navPagesList)
 		{
 			page2.didDisappear();
+			layerList.Remove(page2.gameObject);
 			StoreOrDestroy(page2);
 		}
 		_navPagesList.Clear();
