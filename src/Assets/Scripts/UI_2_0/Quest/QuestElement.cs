@@ -46,7 +46,7 @@ public class QuestElement : MonoBehaviour {
 		if (m_QuestData != null) {
 			m_Description.text = m_QuestData.Description;
 			IsComplete = (m_QuestData.Status == QuestData.QuestStatus.Completed);
-			m_ReDirectBtnModule.gameObject.SetActive ((m_QuestData.Status == QuestData.QuestStatus.Active)&& !(m_QuestData.SettingData.SystemId == GameSystem.SYSTEM));
+			m_ReDirectBtnModule.gameObject.SetActive ((m_QuestData.Status == QuestData.QuestStatus.Active)&& m_QuestData.SettingData != null && !(m_QuestData.SettingData.SystemId == GameSystem.SYSTEM));
 			m_ProgressBar.gameObject.SetActive(m_QuestData.Status == QuestData.QuestStatus.Active);
 			IsNewQuest = m_QuestData.IsNewQuest;
 			AdjustProgress (m_QuestData.CurrentCount, (m_QuestData.SettingData != null) ? m_QuestData.SettingData.TotalCount : 100);
@@ -55,9 +55,9 @@ public class QuestElement : MonoBehaviour {
 
 			m_ClaimedIcon.gameObject.SetActive(m_QuestData.Status == QuestData.QuestStatus.Collected);
 
-			activityLabel.gameObject.SetActive(m_QuestData.SettingData.Activity > 0);
-			activityLabel.text = "+" + m_QuestData.SettingData.Activity;
-			for(int i = 0 ; i< m_QuestData.RewardList.Count ; i++){
+			activityLabel.gameObject.SetActive(m_QuestData.SettingData != null && m_QuestData.SettingData.Activity > 0);
+			activityLabel.text = "+" + ((m_QuestData.SettingData != null) ? m_QuestData.SettingData.Activity : 0);
+			for(int i = 0 ; m_QuestData.RewardList != null && i< m_QuestData.RewardList.Count ; i++){
 				RewardIconController rewardObj = ((GameObject)Instantiate (Resources.Load ("Prefabs/Common/RewardIconPrefab"))).GetComponent<RewardIconController> ();
 				rewardObj.SetupRewardData (m_QuestData.RewardList [i]);
 				rewardObj.transform.parent = rewardGrid.transform;
@@ -65,7 +65,7 @@ public class QuestElement : MonoBehaviour {
 				rewardObj.name = "RewardIcon_"+i;
 			}
 
-			dragScrollViewArea.GetComponent<BoxCollider>().enabled = m_QuestData.RewardList.Count > 3;
+			dragScrollViewArea.GetComponent<BoxCollider>().enabled = m_QuestData.RewardList != null && m_QuestData.RewardList.Count > 3;
 
 			rewardGrid.Reposition ();
 
