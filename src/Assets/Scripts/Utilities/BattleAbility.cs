@@ -111,6 +111,7 @@ public class BattleSkill
     public int IncSkillCD(int inc, bool couldOver = false)
     {
         int originalCD = GetSkillCD();
+        int baseCD = SkillCD;
         int newCD = originalCD + inc;
         if (newCD < 0)
         {
@@ -124,7 +125,7 @@ public class BattleSkill
                 newCD = Mathf.Min(newCD, maxCD);
             }
         }
-        SetSkillCD(newCD);
+        SetSkillCD(Mathf.Max(0, newCD - (originalCD - baseCD)));
         return newCD;
     }
 
