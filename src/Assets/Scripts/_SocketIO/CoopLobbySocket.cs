@@ -44,7 +44,7 @@ public class CoopLobbySocket : MonoBehaviour {
         GlobalSocket.Instance.Emit(key, node);
         yield return new WaitForSeconds(wait);
         if (retry > 0) {
-            yield return StartCoroutine(CallWithRetry(key, node, wait, retry - 1, fail));
+            yield return CallWithRetry(key, node, wait, retry - 1, fail);
         } else {
             if (fail != null) {
                 fail();
