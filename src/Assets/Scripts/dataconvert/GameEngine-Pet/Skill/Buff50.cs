@@ -45,6 +45,7 @@ namespace GameEngine_Pet.Skill
 				if (pet.kizunaOpen || KizunaManager.Opened)
 					heal += KizunaAffect.AffectSkill.GetBoost<KizunaAffect.AffectSkill.ComboHeal>(pet, heal);
 				Heal(pet, heal);
+				heal = 0f;
 			}
 		}
 
