@@ -21,6 +21,16 @@ public class ShopItemCell : MonoBehaviour
     public OnClickCallBack onClickCallBack;
 
     private ShopItemData _itemData;
+    private bool _ownsClick;
+
+    void OnDisable()
+    {
+        if (_ownsClick)
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
+    }
 
     [SerializeField]
     public Payable payItem;
@@ -156,10 +166,18 @@ public class ShopItemCell : MonoBehaviour
         if (Utility.IS_CLICKED)
             yield break;
         Utility.IS_CLICKED = true;
+        _ownsClick = true;
         yield return new WaitForSeconds(0.2f);
-        if (onClickCallBack != null)
-            onClickCallBack(this, _itemData);
-        Utility.IS_CLICKED = false;
+        try
+        {
+            if (onClickCallBack != null)
+                onClickCallBack(this, _itemData);
+        }
+        finally
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
     }
 }
 
