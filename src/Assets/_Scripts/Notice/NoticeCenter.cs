@@ -52,7 +52,7 @@ public class NoticeCenter : MonoBehaviour
         }
 
         yield return new WaitForSeconds(dur * 0.9f);
-        showing.Add(note);
+        showing.Insert(0, note);
         note.transform.SetParent(leftTop);
         note.gameObject.SetActive(true);
         note.FadeOut(5f, 0.5f);
