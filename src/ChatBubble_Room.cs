@@ -148,11 +148,11 @@ public class ChatBubble_Room : MonoBehaviour
                                     break;
                                 //Action_ID_04 = {0} 不願被 {1} 驅逐離開團體
                                 case 4:
-                                    text = string.Format(text_template, senderName);
+                                    text = string.Format(text_template, senderName, targetName);
                                     break;
                                 //Action_ID_05 = {0} 被 {1} 驅逐離開團體
                                 case 5:
-                                    text = string.Format(text_template, targetName);
+                                    text = string.Format(text_template, targetName, senderName);
                                     break;
                                 //Action_ID_06 = {0} 退出, {1} 接任為新團長
                                 case 6:
