@@ -46,6 +46,10 @@ public class ChatRoomPage : PageControllerBase
 
     void OnDestroy()
     {
+        if (ChatSocket.Instance.TalkCallBack != null && ChatSocket.Instance.TalkCallBack.Target == this)
+            ChatSocket.Instance.TalkCallBack = null;
+        if (ChatSocket.Instance.ReceviceCallBack != null && ChatSocket.Instance.ReceviceCallBack.Target == this)
+            ChatSocket.Instance.ReceviceCallBack = null;
         Resources.UnloadUnusedAssets();
     }
 
@@ -84,6 +88,8 @@ public class ChatRoomPage : PageControllerBase
 
             if (messageList.Count > 0 && bubbleList.Count == messageList.Count)
             {
+                if (bubbleList[0] != null)
+                    Destroy(bubbleList[0].gameObject);
                 bubbleList.RemoveAt(0);
             }
 
