@@ -48,7 +48,7 @@ public abstract class NavTween : MonoBehaviour
     {
         float t = InLerp();
         float b = Time.time - (TweenDuration * t); // temps d'inici
-        float e = b + Config.navUpDownDuration; // temps d'arribada
+        float e = b + TweenDuration; // temps d'arribada
         var eof = new WaitForEndOfFrame();
 
         // tween inversament proporcional (si hem aturat el tween "a mitges", surtirem per aqui respectant mes o menys la velocitat)
@@ -67,7 +67,7 @@ public abstract class NavTween : MonoBehaviour
     {
         float t = 1-InLerp();
         float b = Time.time - (TweenDuration * t);
-        float e = b + Config.navUpDownDuration;
+        float e = b + TweenDuration;
         var eof = new WaitForEndOfFrame();
 
         while(Time.time.CompareTo(e) < 0) {
