@@ -734,7 +734,8 @@ public class Coop_LinkMatch : GameSystem_LinkMatch {
 		}
 		if (_gameState == GameState.GAME_PLAYING ||
 			_gameState == GameState.GAME_SWAP_BLOCK) {
-			while (waitReplace.Count > 0) {
+			int pendingReplace = waitReplace.Count;
+			while (pendingReplace-- > 0 && waitReplace.Count > 0) {
 				var obj = waitReplace[0];
 				OnReplaceBlock(obj);
 				waitReplace.RemoveAt(0);
@@ -1211,7 +1212,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch {
 			for (int i = 0; i < coopQueue.Count; i++) {
 				if (coopQueue[i].Equals(who)) {
 					coopQueue[i] = takeover;
-					coopOwnedPet.Add(battle.coopPets[i].SerialId);
+					coopOwnedPet.Add((battle.coopPets[i] ?? battle.coopPets[0]).SerialId);
 				}
 			}
 			if (coopNotAvail.ContainsKey(who)) {
@@ -1514,7 +1515,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch {
 			if (coopQueue[i].Equals(who)) {
 				coopQueue[i] = take;
 				if (isMe) {
-					coopOwnedPet.Add(battle.coopPets[i].SerialId);
+					coopOwnedPet.Add((battle.coopPets[i] ?? battle.coopPets[0]).SerialId);
 				}
 			}
 		}
@@ -1755,7 +1756,8 @@ public class Coop_LinkMatch : GameSystem_LinkMatch {
 	}
 	
 	protected override IEnumerator WaitHostDoneAndNoticeImDone() {
-		while (waitReplace.Count > 0) {
+		int pendingReplace = waitReplace.Count;
+		while (pendingReplace-- > 0 && waitReplace.Count > 0) {
 			OnReplaceBlock(waitReplace[0]);
 			waitReplace.RemoveAt(0);
 		}
@@ -1782,7 +1784,7 @@ public class Coop_LinkMatch : GameSystem_LinkMatch {
 						List<string> list = new List<string>();
 						list.AddUnqiue(coopQueue);
 						for (int i = 0; i < list.Count; i++) {
-							if (!coopIsBot[i]) {
+							if (!coopIsBot[coopQueue.IndexOf(list[i])]) {
 								coopWaitEaster = true;
 								Coop_AskEaster(list[i]);
 								while (coopWaitEaster) {
