@@ -363,10 +363,11 @@ public class CoopLobbyNavPage : PageControllerBase
                 }
                 if (!navPage.isLoaded) {
                     GameObject.Destroy(go);
+                    navPage = null;
                 }
             }
         }
-        if (CoopLobbySocket.Instance.isInRoom) {
+        if (CoopLobbySocket.Instance.isInRoom && navPage != null) {
             float t = Time.time + 15f;
             while (!navPage.isLoaded && Time.time.CompareTo(t) < 0) {
                 yield return null;
