@@ -397,7 +397,8 @@ public class PetDetailPage_v2 : PageControllerBase
 			this.hadUpdate = hadUpdate;
 		}
 
-		MyPetData = newPetData;
+		myPet = newPetData;
+		setupPetData (true);
 		tutorialCheck ();
 	}
 
