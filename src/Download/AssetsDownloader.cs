@@ -152,7 +152,7 @@ public class AssetsDownloader : MonoBehaviour
 								string filepath = Application.persistentDataPath + "/Assets/" + dl.filename;
 								bool couldSkip = File.Exists (filepath);
 								//if local file is exit: check if crc(file name) is exit and if it match current request one
-								couldSkip &= hashDict.ContainsKey (dl.filename) && hashDict [dl.filename].Equals (assetPath);
+								couldSkip &= hashDict.ContainsKey (dl.filename) && hashDict [dl.filename].Equals (dl.url);
 								if (couldSkip) {
 									//now local file is exit and no changes are required by client
 									if (Config.dlKeepSession && runtimeDict.Count > 0 && runtimeDict.ContainsKey (assetPath)) {
@@ -165,7 +165,7 @@ public class AssetsDownloader : MonoBehaviour
 								}
 
 								//force re-download one
-								hashDict [dl.filename] = assetPath;
+								hashDict [dl.filename] = dl.url;
 							}
 							i++;
 						}
