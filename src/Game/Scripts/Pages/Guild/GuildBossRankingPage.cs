@@ -73,6 +73,7 @@ public class GuildBossRankingPage : MonoBehaviour
 						rankCellList.Add(selectionBase);
 					}else{
 						selectionBase = rankCellList[listCount];
+						selectionBase.gameObject.SetActive(true);
 					}
 
 					if(listCount + 1 > 3)
@@ -118,9 +119,13 @@ public class GuildBossRankingPage : MonoBehaviour
 				}
 			
 			
+			for (int i = listCount; i < rankCellList.Count; i++) {
+				rankCellList[i].gameObject.SetActive(false);
+			}
+
 			grid.Reposition();
 			
-			guildCountLabel.text = "/"+rankCellList.Count;
+			guildCountLabel.text = "/"+listCount;
 		
 			if(!isContributed)		// No contribution from player
 			{
