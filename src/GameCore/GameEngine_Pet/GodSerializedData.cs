@@ -160,7 +160,7 @@ namespace GameEngine_Pet {
 
             this.CalcAbilityTable(out atk, out hp, out rhp);
 
-            if (currentLv > 0) {
+            if (currentLv > 0 && this.currentLv.Value <= atk.Count) {
 				this.Attack.Value = atk [this.currentLv - 1];
 				SecretInt tempFullHp = this.FullHP;
 				int tempNowHp = hp [this.currentLv - 1];
