@@ -130,8 +130,8 @@ namespace GameEngine_Pet
 
         public static int CompareQuality(CharacterBaseInfo_v2 x, CharacterBaseInfo_v2 y)
         {
-            int xValue = x.SerialPetData.QualityData.Id;
-            int yValue = y.SerialPetData.QualityData.Id;
+            int xValue = (x.SerialPetData != null) ? x.SerialPetData.QualityData.Id : 0;
+            int yValue = (y.SerialPetData != null) ? y.SerialPetData.QualityData.Id : 0;
             int compare = xValue.CompareTo(yValue) * -1;
             return compare;
         }
