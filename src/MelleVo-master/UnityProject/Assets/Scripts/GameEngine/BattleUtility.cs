@@ -74,5 +74,7 @@ public class ObjectPool : MonoBehaviour
             item.transform.Reset();
             stack.Push(item.gameObject);
         }
+        else
+            Destroy(item.gameObject);
     }
 }
