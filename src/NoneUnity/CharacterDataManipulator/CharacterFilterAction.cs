@@ -60,7 +60,7 @@ public class CharacterFilterAction
                 }
                 break;
             case FilterMode.TeamUp:
-                if (currentTeamData != null && petdata.TeamData.Equals(currentTeamData))
+                if (currentTeamData != null && petdata.TeamData != null && petdata.TeamData.Equals(currentTeamData))
                 {
                     return false;
                 }
