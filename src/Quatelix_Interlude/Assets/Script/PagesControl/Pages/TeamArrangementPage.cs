@@ -441,8 +441,13 @@ public class TeamArrangementPage : PageControllerBase
         if (!isGoingBattle)
         {
             isGoingBattle = true;
-            StartCoroutine(GoBattle());
+            StartCoroutine(GoBattleGuarded());
         }
+    }
+
+    private IEnumerator GoBattleGuarded()
+    {
+        yield return StartCoroutine(GoBattle());
         isGoingBattle = false;
     }
 
