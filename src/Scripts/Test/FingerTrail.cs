@@ -32,7 +32,7 @@ public class FingerTrail : MonoBehaviour
 			circle.Emit (3);
 			lastPress = Time.time;
    
-			startPoint = this.cam.ViewportToScreenPoint (trail.transform.position);
+			startPoint = this.cam.WorldToScreenPoint (trail.transform.position);
 		} else if (isHold) { //hold
 			var last = trail.transform.position;
 			UpdatePosition ();
@@ -41,7 +41,7 @@ public class FingerTrail : MonoBehaviour
    
 			dragLen = Vector2.Distance (
 				startPoint,
-				this.cam.ViewportToScreenPoint (trail.transform.position)
+				this.cam.WorldToScreenPoint (trail.transform.position)
 			);
 
 			tail = moveLen.CompareTo (0) != 0;
