@@ -535,6 +535,7 @@ public class NavBar : MonoBehaviour
 		navTitleBar.rightBtn.button.gameObject.SetActive(navTitleBar.rightBtn.shouldShow);
 		navTitleBar.leftBtn.button.gameObject.SetActive(navTitleBar.leftBtn.shouldShow);
 		navTitleBar.sortBtn.button.gameObject.SetActive(navTitleBar.sortBtn.shouldShow);
+		navTitleBar.confirmBtn.button.gameObject.SetActive(navTitleBar.confirmBtn.shouldShow);
 		if (!navTitleBar.isShown && showTitle)
 		{
 			navTitleBar.SetDock(!navTopBar.isShown);
