@@ -19,8 +19,8 @@ public class FoundSpineEvent : MonoBehaviour
 	{
 		string filepath = Application.persistentDataPath + "/Assets/" + file;
 		if (File.Exists (filepath)) {
-			bundle = AssetsManager.LoadBundle (filepath);
-			LoadSpine (bundle);
+			var loaded = AssetsManager.LoadBundle (filepath);
+			LoadSpine (loaded);
 		}
 	}
 
