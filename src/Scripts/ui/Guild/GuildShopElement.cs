@@ -46,7 +46,9 @@ public class GuildShopElement : ListEleBase
 
         if(node["monthly_count"] != null)
         {
-           cost = MonthlyCost(node["monthly_count"].AsInt + _nodeData["amount"].AsInt , _nodeData["guild_point_cost"].AsInt) - MonthlyCost(_nodeData["monthly_count"].AsInt,_nodeData["guild_point_cost"].AsInt);
+           int step = _nodeData["floating_cost"].AsInt > 0 ? _nodeData["cost_add"].AsInt : 0;
+           int count = _nodeData["monthly_count"].AsInt;
+           cost += MonthlyCost(count + node["amount"].AsInt, step) - MonthlyCost(count, step) - step * node["amount"].AsInt;
            _nodeData["monthly_count"] = node["monthly_count"]; 
        }
 
