@@ -12,7 +12,7 @@ public class SystemUnlockedPopup : MonoBehaviour
         GameObject go = NGUITools.AddChild(GameObject.Find("UI Root"));
         go.name = "SystemUnlockedPopup";
         go.AddComponent<UIPanel>().sortingOrder = 10400;
-        go.AddComponent<BoxCollider>();
+        go.AddComponent<BoxCollider>().size = new Vector3(4096f, 4096f, 0f);
         SystemUnlockedPopup popup = go.AddComponent<SystemUnlockedPopup>();
         NGUITools.AddWidget<UILabel>(go).text = Localization.Get("systemUnlocked") + " " + Localization.Get(system.ToString());
         while (!popup._closed) yield return null;
