@@ -14,7 +14,7 @@ public class PetAnimationCallBack : MonoBehaviour
 			float damageFactore = 1;
 			if(parameters.Length > 1)
 			{
-			damageFactore = float.Parse(parameters[1]);
+			damageFactore = float.Parse(parameters[1], System.Globalization.CultureInfo.InvariantCulture);
 			}
 			onReceviedAnimation(parameters[0], damageFactore);
 		}
