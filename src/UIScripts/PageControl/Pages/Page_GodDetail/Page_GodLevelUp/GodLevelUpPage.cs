@@ -178,7 +178,7 @@ public class GodLevelUpPage : PageControllerBase
 					pointList[i].transform.localPosition = new Vector3(posX, posY, 0);
 				}
 
-				if (i > 0)
+				if (i > 0 && i < pointList.Count)
 				{
 					var signT = pointList[i].linkAni.transform;
 					posFrom = pointList[i - 1].point.transform.position;
