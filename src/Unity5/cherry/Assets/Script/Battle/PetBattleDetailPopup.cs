@@ -89,7 +89,7 @@ public class PetBattleDetailPopup : MonoBehaviour {
 						atkAddon += b.GetAddon(atk,clan.ID, (int)prop);
 					}
 					if (b is RaidAbility.RHP){
-						rhpAddon += b.GetAddon(atk,clan.ID, (int)prop);
+						rhpAddon += b.GetAddon(rhp,clan.ID, (int)prop);
 					}
 				}
 			}
