@@ -17,7 +17,7 @@ namespace GameEngine_Pet.Classes
             foreach (var item in dataNode["property"] .AsArray)
             {
                 EffectProperty property = new EffectProperty(item);
-                if(property.Type.ID == "16" || property.Type.ID == "22")
+                if(property.Type != null && (property.Type.ID == "16" || property.Type.ID == "22"))
                 {
                     property.AffectCharacteristic = new SkillAffectCharacteristic(5);
                 }
