@@ -41,7 +41,7 @@ public class PvPRecord
             string formatter = "yyyy-MM-dd HH:mm:ss";
             if (node["battle_time"] != null)
             {
-                _battleTime = System.DateTime.SpecifyKind(System.DateTime.ParseExact(node["battle_time"].Value, formatter, null), System.DateTimeKind.Utc);
+                _battleTime = System.DateTime.SpecifyKind(System.DateTime.ParseExact(node["battle_time"].Value, formatter, System.Globalization.CultureInfo.InvariantCulture), System.DateTimeKind.Utc);
             }
             _battleLogId = (string)(node["battle_log_id"]);
         }
