@@ -54,6 +54,7 @@ public class GameSystem_LinkMatch : CoreGameSystem
 	public Stack<GameObject> poolLineEffs = new Stack<GameObject>();
 	public Transform storageEffect;
 	private IEnumerator _cancelConnectCoroutine = null;
+	private bool botSkillPending = false;
 
 	public UIPanel thunderPanel = null;
 	public GroupDots groupDots = null;
@@ -658,8 +659,9 @@ public class GameSystem_LinkMatch : CoreGameSystem
 
 						}
 
-						if (forceSkill)
+						if (forceSkill && !botSkillPending)
 						{
+							botSkillPending = true;
 							StartCoroutine(BotSkill(botSkillTarget, botSkillDelay));
 						}
 					}
@@ -1562,14 +1564,15 @@ public class GameSystem_LinkMatch : CoreGameSystem
 			}
 		}
 
-		changeGameState(GameState.GAME_SELECTING_SKILL);
-
 		// 使用可能判定
 		SkillInfo_v2 skill = pet.PetData.ActiveSkills.First(null);
 		if (skill == null || skill.Properties == null || skill.Properties.Count <= 0)
 		{
+			if (_isLongPressed) changeGameState(GameState.GAME_SELECTING_SKILL);
 			return;
 		}
+
+		changeGameState(GameState.GAME_SELECTING_SKILL);
 
 		bool isLaunch = true;
 		isLaunch &= !pet.IsEnemy;
@@ -3859,7 +3862,7 @@ public class GameSystem_LinkMatch : CoreGameSystem
 			}
 		}
 
-		if (large < 3)
+		if (large < 3 && AIBattleMachine != null)
 		{
 			bool noMoreMove = false;
 			yield return StartCoroutine(AIBattleMachine.CalculateBlockList(this._tiles, delegate(List<Block> blockList)
@@ -4026,6 +4029,7 @@ public class GameSystem_LinkMatch : CoreGameSystem
 				Coop_SkillDecide(pet);
 			}
 		}
+		botSkillPending = false;
 	}
 
 	protected virtual bool Coop_SkillDecide(Pet pet)
