@@ -1314,6 +1314,7 @@ public class MainGameController
             Utility.Log(apiError.message);
 
             Utility.hideFullLoadingIndicator();
+            SceneLoading.Close();
         });
     }
 
