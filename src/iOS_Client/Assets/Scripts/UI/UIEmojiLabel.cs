@@ -13,6 +13,7 @@ public class UIEmojiLabel : UILabel
     private string original = string.Empty;
     private readonly char emSpace = '\u2001';
     private List<GameObject> mEmojiList = new List<GameObject>();
+    private Coroutine mEmojiRoutine;
     protected override void OnStart()
     {
         base.OnStart();
@@ -51,6 +52,7 @@ public class UIEmojiLabel : UILabel
                 {
                     mText = string.Empty;
                     MarkAsChanged();
+                    TextChanged();
                     ProcessAndRequest();
                 }
             }
@@ -81,7 +83,8 @@ public class UIEmojiLabel : UILabel
         //start next emoji
         if(Application.isPlaying)
         {
-            StartCoroutine(SetUITextThatHasEmoji(text));
+            if (mEmojiRoutine != null) StopCoroutine(mEmojiRoutine);
+            mEmojiRoutine = StartCoroutine(SetUITextThatHasEmoji(text));
         }
             
     }
