@@ -205,8 +205,8 @@ public class GuildBossNavPage : PageControllerBase
         int TIMES_OF_BOSS_TO_ATTACK = 3;
         int remainCount = TIMES_OF_BOSS_TO_ATTACK;
         BattleCountLabel.text = remainCount + "/" + TIMES_OF_BOSS_TO_ATTACK;
-        PrepareBattleBtn.isEnabled = remainCount > 0;
-        PrepareBattleBtn.SetState((remainCount > 0)? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);
+        PrepareBattleBtn.isEnabled = remainCount > 0 && _battleObject.BossCurrentHP > 0;
+        PrepareBattleBtn.SetState((remainCount > 0 && _battleObject.BossCurrentHP > 0)? UIButtonColor.State.Normal : UIButtonColor.State.Disabled, false);
 
         // Reorder grid
         RankingGrid.enabled = true;
