@@ -487,7 +487,7 @@ namespace GameEngine_Pet.Classes
             if (Stage == SKILL_DESCRIPTION_STAGE.Ready)
             {
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
-                if (int.Parse(PairupID) > 0) parameters.Add("pair_up_id", PairupID);
+                if (!string.IsNullOrEmpty(PairupID) && int.Parse(PairupID) > 0) parameters.Add("pair_up_id", PairupID);
                 if (skillType != null) parameters.Add(skillType.SqlColumnName, skillType.ID.ToString());
                 if (skill_t != null) parameters.Add(skill_t.SqlColumnName, skill_t.ID.ToString());
                 if (skill_m != null) parameters.Add(skill_m.SqlColumnName, skill_m.ID.ToString());
