@@ -33,7 +33,7 @@ public class UIAlert : MonoBehaviour
         alert.panel.sortingOrder = 10300;
         UIWidget blocker = NGUITools.AddWidget<UIWidget>(go);
         blocker.SetDimensions(4096, 4096);
-        blocker.gameObject.AddComponent<BoxCollider>();
+        blocker.gameObject.AddComponent<BoxCollider>().size = new Vector3(4096f, 4096f, 0f);
         alert._blocker = blocker.gameObject;
         alert._blocker.SetActive(false);
         alert.border = NGUITools.AddWidget<UISprite>(go);
@@ -97,7 +97,7 @@ public class UIAlert : MonoBehaviour
         sprite.name = template;
         sprite.spriteName = template;
         sprite.SetDimensions(ButtonWidth, ButtonHeight);
-        sprite.gameObject.AddComponent<BoxCollider>();
+        sprite.gameObject.AddComponent<BoxCollider>().size = new Vector3(ButtonWidth, ButtonHeight, 0f);
         sprite.gameObject.AddComponent<UIButton>();
         NGUITools.AddWidget<UILabel>(sprite.gameObject).text = Localization.Get(template == CancelButtonTemplate ? "cancel" : "confirm");
         _buttons.Reposition();
