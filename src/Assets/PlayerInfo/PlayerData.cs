@@ -439,7 +439,7 @@ public class PlayerData : PlayerBasicInfo
 		
         if (dataNode["last_login_time"] != null)
         {
-            DateTime getDate = DateTime.ParseExact(dataNode["last_login_time"].Value, "yyyy-MM-dd HH:mm:ss", null);
+            DateTime getDate = DateTime.ParseExact(dataNode["last_login_time"].Value, "yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             _lastLoginTime = DateTime.SpecifyKind(getDate, System.DateTimeKind.Utc);
         }
 

@@ -59,7 +59,7 @@ public class FdReuestPanel : FdListBase {
 								c = new DateTime(1970,1,1,0,0,0);
 								string pattern = "yyyy-MM-dd HH:mm:ss";
 								if(player["leader_pet"]["create_time"] != null)
-									c = DateTime.SpecifyKind( DateTime.ParseExact(player["leader_pet"]["create_time"].Value, pattern, null), DateTimeKind.Local );
+									c = DateTime.SpecifyKind( DateTime.ParseExact(player["leader_pet"]["create_time"].Value, pattern, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local );
 
 								MainGameController.RunningGame.playerInfo.lastFdRequestTime = c;
 

@@ -178,13 +178,13 @@ public class NavBar : MonoBehaviour
 								string formatString = "yyyy-MM-dd HH:mm:ss";
 								if (fdNode["leader_pet"]["create_time"] != null)
 								{
-									requestTime = DateTime.SpecifyKind(DateTime.ParseExact(fdNode["leader_pet"]["create_time"].Value, formatString, null), DateTimeKind.Local);
+									requestTime = DateTime.SpecifyKind(DateTime.ParseExact(fdNode["leader_pet"]["create_time"].Value, formatString, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local);
 								}
 
 								string lastFdRequestTimeStr = PlayerPrefs.GetString("lastFdRequestTime");
 								if (lastFdRequestTimeStr != null && lastFdRequestTimeStr != string.Empty)
 								{
-									MainGameController.RunningGame.playerInfo.lastFdRequestTime = DateTime.SpecifyKind(DateTime.ParseExact(lastFdRequestTimeStr, formatString, null), DateTimeKind.Local);
+									MainGameController.RunningGame.playerInfo.lastFdRequestTime = DateTime.SpecifyKind(DateTime.ParseExact(lastFdRequestTimeStr, formatString, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local);
 								}
 								else
 								{

@@ -872,7 +872,7 @@ public class MainPageController : PageControllerBase
                 if (period != null && period != "" && period != "0000-00-00 00:00:00") //ensure that is a valid DateTime string
                 {
                     string format = "yyyy-MM-dd HH:mm:ss";
-                    System.DateTime questExpDate = System.DateTime.SpecifyKind(System.DateTime.ParseExact(period, format, null), System.DateTimeKind.Local);
+                    System.DateTime questExpDate = System.DateTime.SpecifyKind(System.DateTime.ParseExact(period, format, System.Globalization.CultureInfo.InvariantCulture), System.DateTimeKind.Local);
                     if (Utility.TimeLeftStringByDateTime(questExpDate) != Localization.Get("ended"))
                     {
                         ManagerQuest.Instance.UpdateNotification += SwitchRewardPage;

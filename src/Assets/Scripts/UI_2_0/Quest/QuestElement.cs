@@ -134,7 +134,7 @@ public class QuestElement : MonoBehaviour {
 		string timeToDisplay = string.Empty;
 
 		if (timeString != null && timeString != string.Empty && timeString != "0000-00-00 00:00:00") {
-			DateTime dt = DateTime.SpecifyKind (DateTime.ParseExact (timeString, format, null), DateTimeKind.Utc);
+			DateTime dt = DateTime.SpecifyKind (DateTime.ParseExact (timeString, format, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc);
 			timeToDisplay = Localization.Get ("remain") + ":" + Utility.TimeLeftStringByDateTime(dt);
 		}
 		m_ExpiryTime.text = timeToDisplay;

@@ -190,7 +190,7 @@ public class PVPBattlePage : MonoBehaviour
         string lastTime = PlayerPrefs.GetString("lastDefBattleTime");
         if (lastTime!= null && lastTime != string.Empty)
         {
-            MainGameController.RunningGame.playerInfo.PvPInfo.lastDefBattleTime = DateTime.SpecifyKind(DateTime.ParseExact(lastTime, format, null), DateTimeKind.Local);
+            MainGameController.RunningGame.playerInfo.PvPInfo.lastDefBattleTime = DateTime.SpecifyKind(DateTime.ParseExact(lastTime, format, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Local);
         }
         else
         {
