@@ -65,6 +65,7 @@ public class GuildDonateRankingPage : MonoBehaviour {
                     rankCellList.Add(cell);
                 }else {
                     cell = rankCellList[i];
+                    cell.gameObject.SetActive(true);
                 }
 
                 if (i+1 > 3) {
@@ -96,7 +97,10 @@ public class GuildDonateRankingPage : MonoBehaviour {
                 cell.transform.localPosition = Vector3.zero;
             }
 
-            guildCountLabel.text = "/" + rankCellList.Count.ToString();
+            for (int i = donateDataList.Count; i < rankCellList.Count; i++) {
+                rankCellList[i].gameObject.SetActive(false);
+            }
+            guildCountLabel.text = "/" + donateDataList.Count.ToString();
             grid.Reposition();
 
             if (!checkSelf) {

@@ -46,6 +46,7 @@ public class LastGuildRaidRankingPage : MonoBehaviour {
             else
             {
                 cell = rankCellList[i];
+                cell.gameObject.SetActive(true);
             }
 
             if (selfData.guildId == rankData[i].guildId)
@@ -65,6 +66,10 @@ public class LastGuildRaidRankingPage : MonoBehaviour {
         guildRankingLabel.text =
             selfRank != -1 ? selfRank.ToString() : Localization.Get("notInGuildRanking");
 
+        for (int i = rankData.Count; i < rankCellList.Count; i++)
+        {
+            rankCellList[i].gameObject.SetActive(false);
+        }
         grid.Reposition();
     }
 }
