@@ -45,7 +45,7 @@ public class GodFilterAction {
                     return false;
                 break;
             case FilterMode.TeamUp:
-                if (currentTeamData != null && petdata.TeamData.Equals(currentTeamData))
+                if (currentTeamData != null && petdata.TeamData != null && petdata.TeamData.Equals(currentTeamData))
                     return false;
                 break;
         }
