@@ -122,17 +122,36 @@ public class FriendSelectionBase : MonoBehaviour {
 		StartCoroutine (DelayFriendSelected());
 	}
 
+	private bool _ownsClick;
+
+	void OnDisable()
+	{
+		if (_ownsClick)
+		{
+			_ownsClick = false;
+			Utility.IS_CLICKED = false;
+		}
+	}
+
 	public IEnumerator DelayFriendSelected(){
 		if (Utility.IS_CLICKED)
 			yield break;
 
 		Utility.IS_CLICKED = true;
+		_ownsClick = true;
 		yield return new WaitForSeconds (0.2f);
-		if(_FDClicked != null)
+		try
 		{
-			_FDClicked(this);
+			if(_FDClicked != null)
+			{
+				_FDClicked(this);
+			}
 		}
-		Utility.IS_CLICKED = false;
+		finally
+		{
+			_ownsClick = false;
+			Utility.IS_CLICKED = false;
+		}
 	}
 
 	public void OnButtonClicked (){

@@ -90,19 +90,37 @@ public class PackageBanner : MonoBehaviour
         StartCoroutine(DelayShowPackageDetail());
     }
 
+    private bool _ownsClick;
+
+    void OnDisable()
+    {
+        if (_ownsClick)
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
+    }
+
     public IEnumerator DelayShowPackageDetail()
     {
         if (Utility.IS_CLICKED) { yield break; }
         Utility.IS_CLICKED = true;
+        _ownsClick = true;
 
         if (!scaleByPosition)
         {
             yield return new WaitForSeconds(0.2f);
         }
 
-        GameObject detialPopup = CommonMethod.ShowPopUpPage(packageDetailPrefab);
-        detialPopup.GetComponent<PackageDetailPopup>().SetData(packageSetting, onPurchaseSuccess);
-
-        Utility.IS_CLICKED = false;
+        try
+        {
+            GameObject detialPopup = CommonMethod.ShowPopUpPage(packageDetailPrefab);
+            detialPopup.GetComponent<PackageDetailPopup>().SetData(packageSetting, onPurchaseSuccess);
+        }
+        finally
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
     }
 }

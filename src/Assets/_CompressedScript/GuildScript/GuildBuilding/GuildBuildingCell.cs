@@ -169,18 +169,36 @@ public class GuildBuildingCell : MonoBehaviour
         StartCoroutine(DelayOnCellClicked());
     }
 
+    private bool _ownsClick;
+
+    void OnDisable()
+    {
+        if (_ownsClick)
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
+    }
+
     public IEnumerator DelayOnCellClicked()
     {
 		SoundManger.PlaySound(SoundManger.SoundEffectType.btn_nonFooter);
         if (Utility.IS_CLICKED == true)
             yield break;
         Utility.IS_CLICKED = true;
+        _ownsClick = true;
         yield return new WaitForSeconds(0.2f);
 
-        if (OnClicked != null)
-            OnClicked(this);
-		
-        Utility.IS_CLICKED = false;
+        try
+        {
+            if (OnClicked != null)
+                OnClicked(this);
+        }
+        finally
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
     }
 	
 }

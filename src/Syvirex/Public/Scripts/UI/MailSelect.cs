@@ -124,20 +124,38 @@ public class MailSelect : MonoBehaviour {
     }
 
 
+    private bool _ownsClick;
+
+    void OnDisable()
+    {
+        if (_ownsClick)
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
+    }
+
     private IEnumerator DelayOnMailClicked(MailSelect sender)
     {
         if (Utility.IS_CLICKED)
             yield break;
 
         Utility.IS_CLICKED = true;
+        _ownsClick = true;
 
         yield return new WaitForSeconds(0.2f);
 
-        if (onMailClicked != null)
+        try
         {
-            onMailClicked(this);
+            if (onMailClicked != null)
+            {
+                onMailClicked(this);
+            }
         }
-
-        Utility.IS_CLICKED = false;
+        finally
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
     }
 }

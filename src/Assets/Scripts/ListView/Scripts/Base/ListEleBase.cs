@@ -34,6 +34,17 @@ public class ListEleBase : MonoBehaviour
        
     }
 
+    private bool _ownsClick;
+
+    void OnDisable()
+    {
+        if (_ownsClick)
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
+    }
+
     public IEnumerator DelayOnElementClicked()
     {
         if (Utility.IS_CLICKED)
@@ -41,13 +52,21 @@ public class ListEleBase : MonoBehaviour
             yield break;
         }
         Utility.IS_CLICKED = true;
+        _ownsClick = true;
         if (dealyOnClick)
             yield return new WaitForSeconds(0.2f);
-        if (EleClicked != null)
+        try
         {
-            EleClicked.Invoke(this);
+            if (EleClicked != null)
+            {
+                EleClicked.Invoke(this);
+            }
         }
-        Utility.IS_CLICKED = false;
+        finally
+        {
+            _ownsClick = false;
+            Utility.IS_CLICKED = false;
+        }
     }
 
     void Update()
