@@ -182,8 +182,8 @@ public class GuildBossStagePage : MonoBehaviour {
 
 	void Update() {
 		if (_battleObject != null) {
-			if (System.DateTime.Now < _battleObject.raidEndDate) {
-				System.TimeSpan span = _battleObject.raidEndDate - System.DateTime.Now;
+			if (Utility.GetServerNow(false) < _battleObject.raidEndDate) {
+				System.TimeSpan span = _battleObject.raidEndDate - Utility.GetServerNow(false);
 				if (span.Days > 0) {
 					endTimeLabel.text = span.Days + Localization.Get("day") + span.Hours + Localization.Get("hour");
 				} else {
