@@ -77,6 +77,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFailedMissionUpdateIsNotRetriedAndTheFightStillEnds()
+        {
+            File.WriteAllText(Path.Combine(Data, "guild", "update_guild_boss_mission.json"), "{\"error_code\":99}");
+            File.WriteAllText(Path.Combine(Data, "socket", "join_battle.json"),
+                "{\"current_waves\":[{\"pets\":[{\"pet_id\":\"1050\",\"current_hp\":0}]},{\"pets\":[{\"pet_id\":\"1045\",\"level\":20,\"current_hp\":2000,\"current_atk\":10,\"cd\":3}]}]}");
+            Fight();
+            string won = Round();
+            Assert.Contains(Requests(), r => r.StartsWith("api/coop/battle/902/end "));
+            Assert.Single(Requests(), r => r.StartsWith("api/guild/update_guild_boss_mission "));
+            Assert.Contains(B + "DrawAfter/CoreGameSystem.prefabWin(Clone): Victory", won);
+        }
+
+        [Fact]
         public void ARaidBoostInBattleDoublesTheAttackOfAllAndIsUsedOnce()
         {
             Fight();

@@ -191,6 +191,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ChatPollsForNewMessagesEvenWhenTheHistoryRequestFails()
+        {
+            const string Chat = Home + "GuildChat(Clone)/";
+            Answer("guild/get_guild_message", "{\"error_code\":99}");
+            Guild("click UI Root/Camera/NavBar/Chat", "wait 3", Confirm);
+            Answer("guild/get_guild_message_count", "{\"count\":1}");
+            Answer("guild/get_guild_message", "{\"join_date\":1700000000,\"message\":[{\"log_id\":4,\"action_id\":9,\"log_date\":1764554400,\"sender_name\":\"Aria\",\"message\":\"Bring potions.\"}]}");
+            Assert.Contains(Chat + "List/Table/Bubble(Clone)/Message: Bring potions.", Play("wait 16", "screen"));
+        }
+
+        [Fact]
         public void RaidShowsClearedCurrentAndBossFloorsAndTheMissions()
         {
             string screen = Guild("click " + Home + "Boss", "wait 3");
@@ -203,6 +214,13 @@ namespace Game.Tests
             Assert.Contains(Raid + "Stage/Crowns/1: Crown_On", screen);
             Assert.Contains(Raid + "Stage/Crowns/2: Crown_Off", screen);
             Assert.Contains(Raid + "Stage/Missions/Labels/1: Fight the boss once", Play("click " + Raid + "Stage/MissionsBtn", "wait 1", "screen"));
+        }
+
+        [Fact]
+        public void RaidFightsTheBossFloorWhenItIsTheLastStanding()
+        {
+            Change("guild/guild_boss_detail", "\"current_hp\":3000", "\"current_hp\":0");
+            Assert.Contains(Home + "TeamEditor(Clone)", Guild("click " + Home + "Boss", "wait 3", Confirm, "click " + Raid + "Stage/Fight", "wait 3"));
         }
 
         [Fact]
