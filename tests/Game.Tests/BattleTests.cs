@@ -280,6 +280,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TappingThePetWithNoSkillLeavesTheBoardToPlay()
+        {
+            ToLobby();
+            Enter();
+            Play("click " + Icons + "1045", "wait 1");
+            Assert.Contains(B + "UI/Moves: 2", Link(Round1[0]));
+        }
+
+        [Fact]
         public void TheGodSkillChargesWithTheBlocksLinkedAndIsCastFromItsOrb()
         {
             ToLobby();

@@ -134,12 +134,12 @@ namespace Game.Tests
             Assert.Equal(34, sent.Split(',').Length);
         }
 
-        List<Block> AutoPick(Block[,] board)
+        List<Block> AutoPick(Block[,] board, AutoBattleMachine machine = null)
         {
             CoreGameSystem core = off.AddComponent<CoreGameSystem>();
             core.blocks = off.AddComponent<BlockSystem>();
             core.blocks.appendage = off.AddComponent<BlockAppendage>();
-            AutoBattleMachine machine = new GameObject("auto").AddComponent<AutoBattleMachine>();
+            machine = machine ?? new GameObject("auto").AddComponent<AutoBattleMachine>();
             machine.core = core;
             List<Block> picked = null;
             machine.StartCoroutine(machine.CalculateBlockList(board, list => picked = list));
@@ -155,6 +155,14 @@ namespace Game.Tests
             Assert.Equal(3, picked.Count);
             Assert.All(picked, b => Assert.Equal((int)Y, b._type));
             Assert.Empty(AutoPick(Board()));
+        }
+
+        [Fact]
+        public void AutoBattlePicksNoneOnABoardWithoutALinkAfterABoardWithOne()
+        {
+            AutoBattleMachine machine = new GameObject("auto").AddComponent<AutoBattleMachine>();
+            Assert.Equal(3, AutoPick(Board((2, 1), (2, 2), (3, 1)), machine).Count);
+            Assert.Empty(AutoPick(Board(), machine));
         }
 
         LockType LockPrefab<LockType>() where LockType : BlockLock
