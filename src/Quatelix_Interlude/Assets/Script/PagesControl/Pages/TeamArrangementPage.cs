@@ -441,11 +441,11 @@ public class TeamArrangementPage : PageControllerBase
         if (!isGoingBattle)
         {
             isGoingBattle = true;
-            StartCoroutine(GoBattleGuarded());
+            StartCoroutine(GoBattleAndRelease());
         }
     }
 
-    private IEnumerator GoBattleGuarded()
+    private IEnumerator GoBattleAndRelease()
     {
         yield return StartCoroutine(GoBattle());
         isGoingBattle = false;
