@@ -279,7 +279,7 @@ public class PlayerData : PlayerBasicInfo
 	
 	public SignInRecord playerDailySignInRecord;
 	
-    public bool HasSignInToday()
+    public bool IsSignInDue()
     {
         if (lastSignIn == null)
         {

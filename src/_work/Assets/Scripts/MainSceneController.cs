@@ -382,7 +382,7 @@ public class MainSceneController : MonoBehaviour {
 			if (signInRecord != null) {
 				DateTime systemDateTime = DateTime.Now;;
 				if (signInRecord.canSign (systemDateTime)){
-					if(MainGameController.RunningGame.playerInfo.HasSignInToday()){
+					if(MainGameController.RunningGame.playerInfo.IsSignInDue()){
 						return;
 					}
 				}

@@ -333,7 +333,7 @@ public class MainPageController : PageControllerBase
             if(signInRecord!=null)
             {
                 System.DateTime time = System.DateTime.Now;
-                if (signInRecord.canSign(time) && MainGameController.RunningGame.playerInfo.HasSignInToday())
+                if (signInRecord.canSign(time) && MainGameController.RunningGame.playerInfo.IsSignInDue())
                 {
                     MainGameController.RunningGame.playerInfo.lastSignIn = System.DateTime.Today;
                     StartCoroutine(MainGameController.RunningGame.GetMainScene().openDailySignin(signInRecord.signID, signInRecord.count, CheckStatusAndMainSceneTurtoral));
