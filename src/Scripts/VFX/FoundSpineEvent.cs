@@ -19,8 +19,7 @@ public class FoundSpineEvent : MonoBehaviour
 	{
 		string filepath = Application.persistentDataPath + "/Assets/" + file;
 		if (File.Exists (filepath)) {
-			var loaded = AssetsManager.LoadBundle (filepath);
-			LoadSpine (loaded);
+			LoadSpine (AssetsManager.LoadBundle (filepath));
 		}
 	}
 

@@ -111,7 +111,6 @@ public class BattleSkill
     public int IncSkillCD(int inc, bool couldOver = false)
     {
         int originalCD = GetSkillCD();
-        int baseCD = SkillCD;
         int newCD = originalCD + inc;
         if (newCD < 0)
         {
@@ -125,7 +124,7 @@ public class BattleSkill
                 newCD = Mathf.Min(newCD, maxCD);
             }
         }
-        SetSkillCD(Mathf.Max(0, newCD - (originalCD - baseCD)));
+        SetSkillCD(Mathf.Max(0, newCD - (originalCD - SkillCD)));
         return newCD;
     }
 
