@@ -72,7 +72,7 @@ namespace Game.Tests
             const string Found = Page + "Search/View/Grid/Cell 0/Name: ";
             Assert.Contains(Found + "Wanderer", Play("click " + Page + "Tabs/Search", "wait 2", "screen"));
             Assert.Contains(Found + "Tess", Play("type " + Page + "Search/Input Tess", "click " + Page + "Search/Find", "wait 2", "screen"));
-            Assert.Contains("api/user/search q=tess", Requests());
+            Assert.Contains("api/user/search q=Tess", Requests());
             File.WriteAllText(Path.Combine(Data, "user", "search.json"), "{\"user_list\":[]}");
             Assert.DoesNotContain(Found, Play("type " + Page + "Search/Input Nobody", "click " + Page + "Search/Find", "wait 2", "screen"));
         }

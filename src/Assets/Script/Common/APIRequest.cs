@@ -94,11 +94,10 @@ public class APIRequest {
 
             _www = new WWW(_fullPath, encoding.GetBytes(json), headers);
         } else {
+            _fullPath = _fullPath.ToLower();
             string queryString = paramtersToQueryStr(_parameters);
             if (queryString.Length > 0)
                 _fullPath = _fullPath + "?" + queryString;
-            
-            _fullPath = _fullPath.ToLower();
 
             Dictionary<string, string> headers = generalHeaders(null, _cookies);
 
