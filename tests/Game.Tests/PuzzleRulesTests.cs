@@ -125,6 +125,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SpecialBlocksAreTakenApartFromTheBaseOnes()
+        {
+            BlockSystem system = off.AddComponent<BlockSystem>();
+            system.blocks = Board();
+            Block bomb = system.blocks[3, 2] = NewBlock(BlockType.MATCHED_BOMB1, 3, 2, off);
+            Assert.Equal(new[] { bomb }, system.GetSpecial(35, false));
+            Assert.DoesNotContain(bomb, system.GetBasic(35, false));
+        }
+
+        [Fact]
         public void BoardIsSentAsItsTypesFromTheBottomRow()
         {
             Block[,] board = Board((0, 4));

@@ -92,7 +92,7 @@ public class BlockSystem : MonoBehaviour
 	{
 		var blocks = new List<Block>();
 		foreach (var b in this.blocks)
-			if (b != null && b.isBaseBlock()) blocks.Add(b);
+			if (b != null && (isSpecial ? b.isSpecialBlock() : b.isBaseBlock())) blocks.Add(b);
 		
 		// shuffle
 		if (shuffle)
