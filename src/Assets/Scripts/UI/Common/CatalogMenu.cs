@@ -36,8 +36,8 @@ public class CatalogMenu : MonoBehaviour
             foreach (var item in DataList)
             {
                 CatalogBtn item_btn = Object.Instantiate(m_MenuBtnPref) as CatalogBtn;
-                item_btn.gameObject.transform.localScale = Vector3.one;
                 item_btn.gameObject.transform.parent = m_Grid.transform;
+                item_btn.gameObject.transform.localScale = Vector3.one;
                 item_btn.gameObject.transform.localPosition = Vector3.zero;
                 
                 ImageFromFile image_texture = item_btn.GetComponent<ImageFromFile>();
