@@ -413,12 +413,14 @@ protected int SDC204(Pet pet, GameEngine_Pet.Skill.EffectProperty_v2 pp, System.
 
 	// Value
 	float total = SC_PetAbility(pet, a_index, true);
-	float total_value = (float)Batch;
+	float total_value = (float)affect_value;
 	int devote = SC_Devote(pet, list_rune_in_baord);
 
 	if (devote > 0) {
-		total_value *= devote * (float)affect_value;
+		total_value *= devote / (float)Batch;
 	}
+	if (u_index_2 == 1) total_value /= 100f;
+	if (u_index_3 == 1) limit = (float)limit / 100f;
 
 	// Limit Value
 	if (total_value.CompareTo((float)limit) > 0) total_value = (float)limit;
