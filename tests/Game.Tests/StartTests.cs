@@ -28,6 +28,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SettingsAreAskedFromTheVersionTheLastStartKept()
+        {
+            ToLobby();
+            Assert.Contains("api/system/get_pet_settings pet_ver=1.0", Requests());
+            Start();
+            ToLobby();
+            Assert.Contains("api/system/get_pet_settings pet_ver=1", Requests());
+        }
+
+        [Fact]
         public void AccountLoginAsksForBothFieldsThenLogsIn()
         {
             const string ok = "click UI Root/Camera/Login/LoginAccount/OK";

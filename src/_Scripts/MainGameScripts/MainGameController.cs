@@ -420,7 +420,7 @@ public class MainGameController
 	private static void getSetting(string configKey, string versionKey, string apiPath, Action callback = null)
 	{
 		Hashtable hashTable = new Hashtable();
-		hashTable.Add(versionKey, "1.0");
+		hashTable.Add(versionKey, Config.CurrentSetting[configKey] != null ? (string)Config.CurrentSetting[configKey].Value : "1.0");
 
 		APIRequest apiRequest = new APIRequest(apiPath, NetworkHandler.HTTP_METHOD_GET, hashTable);
 		
