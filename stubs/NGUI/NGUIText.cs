@@ -1,4 +1,5 @@
-// Stand-in for NGUI's NGUIText: text alignment and an estimate of glyph widths (no font is ever rasterized).
+// Stand-in for NGUI's NGUIText: text alignment, markup and an estimate of glyph widths (no font is ever rasterized).
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class NGUIText
@@ -8,6 +9,11 @@ public static class NGUIText
     // The font and size of the label processed last.
     public static Font dynamicFont;
     public static int fontSize = 16;
+
+    static readonly Regex Markup = new Regex(@"\[(?:[0-9a-fA-F]{6}(?:[0-9a-fA-F]{2})?|-|/?[bisu]|/?sub|/?sup|/?url(?:=[^\]]*)?|c|/c)\]");
+
+    // The text as printed: without its colour and style codes.
+    public static string StripSymbols(string text) { return Markup.Replace(text ?? "", ""); }
 
     // Full-width characters (CJK, kana, emoji, wide spaces) take the whole size, the others half of it.
     public static float GetGlyphWidth(int ch, int prev)

@@ -1,6 +1,5 @@
 // Stand-in for NGUI's UILabel: text with size, color and effects; its printed size and glyph quads are estimated (no font is rasterized).
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using UnityEngine;
 
 public class UILabel : UIWidget
@@ -78,15 +77,13 @@ public class UILabel : UIWidget
         foreach (UILabel label in Object.FindObjectsOfType<UILabel>()) label.ProcessText();
     }
 
-    static readonly Regex Markup = new Regex(@"\[(?:[0-9a-fA-F]{6}(?:[0-9a-fA-F]{2})?|-|/?[bisu]|/?sub|/?sup|/?url(?:=[^\]]*)?|c|/c)\]");
-
     void ProcessText()
     {
         mChanged = false;
         mPrintedSize = mFontSize;
         NGUIText.fontSize = mFontSize;
         NGUIText.dynamicFont = mTrueTypeFont;
-        string shown = Markup.Replace(mText ?? "", "");
+        string shown = NGUIText.StripSymbols(mText);
         float wrapWidth = mOverflow == Overflow.ResizeFreely ? float.MaxValue : mWidth;
 
         // Lay the characters out in lines, wrapping at the label's width.
@@ -99,7 +96,7 @@ public class UILabel : UIWidget
         for (int i = 0; i < shown.Length; i++)
         {
             char ch = shown[i];
-            if (ch == '\n') { origins.Add(new Vector2(x, line)); advances.Add(0f); lineOf.Add(line); lineWidths.Add(x); x = 0f; line++; continue; }
+            if (ch == '\n') { lineWidths.Add(x); x = 0f; line++; continue; }
             float w = NGUIText.GetGlyphWidth(ch, 0) + (x > 0f ? mSpacingX : 0);
             if (x > 0f && x + w > wrapWidth) { lineWidths.Add(x); x = 0f; line++; w -= mSpacingX; }
             origins.Add(new Vector2(x, line)); advances.Add(w); lineOf.Add(line);
@@ -113,7 +110,7 @@ public class UILabel : UIWidget
         if (mOverflow == Overflow.ResizeFreely) SetSize(Mathf.CeilToInt(mCalculatedSize.x), Mathf.CeilToInt(mCalculatedSize.y));
         else if (mOverflow == Overflow.ResizeHeight) SetSize(mWidth, Mathf.CeilToInt(mCalculatedSize.y));
 
-        // Four vertices per character, bottom-left first, in the widget's space.
+        // Four vertices per printed character (a line break has none), bottom-left first, in the widget's space.
         geometry.verts.Clear();
         Vector4 d = drawingDimensions;
         for (int i = 0; i < origins.Count; i++)

@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -46,6 +47,18 @@ namespace Game.Tests
             Assert.False(UIEmojiLabel.HasEmoji("x"));
             Assert.Equal("1F60D", UIEmojiLabel.EmojiToSpriteName("😍"));
             Assert.Equal("😍", UIEmojiLabel.SpriteNameToEmoji("1F60D"));
+        }
+
+        [Fact]
+        public void EmojiSitsOnItsOwnSpaceAfterColourCodesAndALineBreak()
+        {
+            UIEmojiLabel label = new GameObject("Message").AddComponent<UIEmojiLabel>();
+            label.emAtlas = new GameObject("Emoji").AddComponent<UIAtlas>();
+            label.trueTypeFont = Font.CreateDynamicFontFromOSFont("Arial", 22);
+            Engine.Step();
+            label.text = "[ff0000]Hi[-]\n😀";
+            Assert.True(Engine.RunUntil(() => label.transform.Find("1F600") != null, 1f));
+            Assert.Equal(label.geometry.verts[8], label.transform.Find("1F600").localPosition);
         }
     }
 }

@@ -173,14 +173,16 @@ public class UIEmojiLabel : UILabel
 
                 NGUIText.dynamicFont = null;
 
-                spt.gameObject.SetActive(true);
+                // the quad of the emoji's space: markup and line breaks print none, and overflow can cut the text before it
+                int quad = NGUIText.StripSymbols(base.text.Substring(0, emojiReplacements[j].pos)).Replace("\n", string.Empty).Length * 4;
+                spt.gameObject.SetActive(quad < geometry.verts.Count);
                 string emojiKey = emojiReplacements[j].emoji;
                 spt.spriteName = spt.name = emojiKey;
                 spt.depth = this.depth + 1;
                 spt.width = size;
                 spt.height = size;
-                spt.transform.localPosition = new Vector3(geometry.verts[emojiReplacements[j].pos * 4].x,
-                                                            geometry.verts[emojiReplacements[j].pos * 4].y);  //left bottom
+                if (quad < geometry.verts.Count)
+                    spt.transform.localPosition = new Vector3(geometry.verts[quad].x, geometry.verts[quad].y);  //left bottom
                 spt.UpdateVisibility(true, true);
                 mEmojiList.Add(spt.gameObject);
             }
