@@ -101,9 +101,12 @@ namespace Game.Tests
             Change("init", "\"position_id\":1", "\"position_id\":5");
             var me = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(Data, "init.json")))["me"].AsObject();
             me.Remove("guild_info");
+            Answer("guild/quit_guild", "{\"error_code\":13001}");
+            Guild("click " + Home + "Lobby", "wait 3", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1", Confirm, "wait 2");
+            Assert.DoesNotContain(this.Received(), r => r.StartsWith("remove_guild"));
             Answer("guild/quit_guild", "{\"me\":" + me.ToJsonString() + "}");
-            string screen = Guild("click " + Home + "Lobby", "wait 3", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1", Confirm, "wait 2");
-            Assert.Contains("api/guild/quit_guild", Requests());
+            string screen = Play(Confirm, "wait 1", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1", Confirm, "wait 2", "screen");
+            Assert.Contains(this.Received(), r => r.StartsWith("remove_guild {\"member_id\":\"10001\""));
             Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [ff0000]You left the guild.[-]", screen);
             const string Page = "UI Root/Camera/Controllers/CreateGuild(Clone)/";
             screen = Play("type " + Page + "Name Moon", "click " + Page + "Search", "wait 2", "click " + Page + "Create", "wait 2", "click " + Page + "GuildIcons(Clone)/Icons/2", "wait 3", "screen");

@@ -493,16 +493,15 @@ public class GuildPageCotorller : PageControllerBase
 		APIRequester.Instance.SendAPIRequestWithResponse(request,
 		                                                 delegate(JSONNode jsonNode)
 		                                                 {
+															FdDetailPage.RemoveGuild(guildId, userId);
+															NavBar.shardedNavBar.ShowChatButton(false, true);
 															OnDisbandGuildResponse(jsonNode);
 														}, 
 														delegate(WWW www, APIError apiError)
 														{
-															FdDetailPage.RemoveGuild(guildId, userId);
-
 															Utility.hideHalfLoadingIndicator();
 															
 															PopupAlert.ShowAlertMessage(apiError.message, 2, "ff0000", 10002);
-															NavBar.shardedNavBar.ShowChatButton(false, true);
 						  								});
 	}
 	
