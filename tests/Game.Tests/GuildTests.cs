@@ -60,9 +60,13 @@ namespace Game.Tests
         [Fact]
         public void MembersSortLeaderCoLeadersThenLastLoginOrByThePickedKeyAndTheLeaderPromotesAndRemoves()
         {
+            foreach (var (name, rank) in new[] { ("Tester", 9), ("Aria", 5), ("Bram", 2) })
+                Change("guild/get_guild_detail", "\"display_name\":\"" + name + "\"", "\"display_name\":\"" + name + "\",\"pvp_info\":{\"ranking\":" + rank + "}");
             string screen = Guild("click " + Home + "Lobby", "wait 3");
             Assert.Equal(new[] { "Tester", "Aria", "Bram" }, new[] { 0, 1, 2 }.Select(i => Between(screen, Lobby + "Members/View/Grid/Cell " + i + "/Name: ")));
             const string Sort = Lobby + "MemberSort(Clone)/Board/";
+            screen = Play("click UI Root/Camera/NavBar/TitleBar/sortBtn", "wait 1", "click " + Sort + "Controller/PvP", "click " + Sort + "OK", "wait 1", "screen");
+            Assert.Equal(new[] { "Bram", "Aria", "Tester" }, new[] { 0, 1, 2 }.Select(i => Between(screen, Lobby + "Members/View/Grid/Cell " + i + "/Name: ")));
             screen = Play("click UI Root/Camera/NavBar/TitleBar/sortBtn", "wait 1", "click " + Sort + "Controller/Rank", "click " + Sort + "OK", "wait 1", "screen");
             Assert.Equal(new[] { "Aria", "Tester", "Bram" }, new[] { 0, 1, 2 }.Select(i => Between(screen, Lobby + "Members/View/Grid/Cell " + i + "/Name: ")));
             screen = Play("click " + Lobby + "Members/View/Grid/Cell 2", "wait 2", "click " + Detail + "Menu/GuildAction(Clone)#2", "wait 2",

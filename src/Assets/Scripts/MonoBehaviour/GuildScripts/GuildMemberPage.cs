@@ -250,8 +250,8 @@ public class GuildMemberPage : GuildSubPage
                 break;
 
             case SummonedPetFilterPopup.SortingEnum.PVPRank:
-                sortedResult = dictInfo.Where(key => key.Value.GuildContribution >= 0)
-                    .OrderByDescending(key => key.Value.GuildContribution)
+                sortedResult = dictInfo.Where(key => key.Value.PvPInfo.PVPRanking >= 0)
+                    .OrderBy(key => key.Value.PvPInfo.PVPRanking)
                     .ThenBy(key => key.Value.PlayerName).ToDictionary(key => key.Key, val => val.Value);
                 break;
 
