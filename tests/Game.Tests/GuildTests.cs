@@ -110,6 +110,7 @@ namespace Game.Tests
             Assert.DoesNotContain(this.Received(), r => r.StartsWith("remove_guild"));
             Answer("guild/quit_guild", "{\"me\":" + me.ToJsonString() + "}");
             string screen = Play(Confirm, "wait 1", "click UI Root/Camera/NavBar/TitleBar/leftBtn", "wait 1", Confirm, "wait 2", "screen");
+            Assert.Contains("api/guild/quit_guild", Requests());
             Assert.Contains(this.Received(), r => r.StartsWith("remove_guild {\"member_id\":\"10001\""));
             Assert.Contains("UI Root/Camera/PopupAlert(Clone)/Text: [ff0000]You left the guild.[-]", screen);
             const string Page = "UI Root/Camera/Controllers/CreateGuild(Clone)/";
